@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using CyriBex.Core;
 using UnityEngine;
-using PC = PlaceCostRules;
+using PC = CyriBex.Cheats.PlaceCostRules;
 
 namespace CyriBex.Cheats
 {

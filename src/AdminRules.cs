@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using CyriBex.Core;
 
 namespace CyriBex.Cheats
 {

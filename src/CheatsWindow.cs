@@ -530,6 +530,7 @@ internal sealed class CheatsWindow : MonoBehaviour
         RectTransform recovery = TipParts.Stack(_recovery, "Recovery", true);
         Kit.Button(recovery, Core.Lang.T("cheats.heal", "Heal"), () => Result(CheatsActions.Heal()));
         Kit.Button(recovery, Core.Lang.T("cheats.repair", "Repair"), () => Result(CheatsActions.Repair()));
+        Kit.Button(recovery, Core.Lang.T("cheats.clear_ground_items", "Clear ground items"), () => Result(DestroyTools.ClearGround()));
         _return = Kit.Button(recovery, Core.Lang.T("cheats.return", "Return"), () => Result(PinTravel.Return()));
         BuildPlayerHelpers();
         BuildWorld();

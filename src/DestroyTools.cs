@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace CyriBex.Cheats
 {
-  internal static class DestroyTools
+  internal static partial class DestroyTools
   {
     /// <summary>
     /// Stores the network id taken at preview time, so removal can confirm that the drop is still
@@ -46,7 +46,7 @@ namespace CyriBex.Cheats
       // The key calls DeleteAimed, which returns early unless the delete tool is active.
       Keys.Register(DeleteKey, "Delete", DeleteAimed, KeyScope.Game);
       page.Key("delete_key", DeleteKey, "Delete aimed object", false);
-      Ledger.Add("cheats destroy tools", () => { DropRemoval = null; _delete = null; });
+      Ledger.Add("cheats destroy tools", () => { DropRemoval = null; _delete = null; Drops.Clear(); });
     }
 
     private static bool CanRemoveDrops =>

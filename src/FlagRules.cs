@@ -13,7 +13,7 @@ namespace CyriBex.Cheats
         /// </summary>
         public static List<string> Current(bool player, bool wind, bool god, bool ghost, bool fly,
             bool noCost, bool dev, bool safe, SafeAction actions, bool encumbered, bool loot, int multiplier,
-            bool noCarry = false, bool noDurability = false, bool delete = false)
+            bool noCarry = false, bool noDurability = false, bool delete = false, bool unlimitedAmmo = false)
         {
             List<string> flags = new List<string>();
             if (player)
@@ -25,6 +25,7 @@ namespace CyriBex.Cheats
                 if (noCost) { flags.Add("NO COST"); }
                 if (noCarry) { flags.Add("NO CARRY LIMIT"); }
                 if (noDurability) { flags.Add("NO DURABILITY LOSS"); }
+                if (unlimitedAmmo) { flags.Add("UNLIMITED AMMO"); }
                 if (delete) { flags.Add("DELETE"); }
                 if (safe)
                 {
@@ -60,6 +61,7 @@ namespace CyriBex.Cheats
                 case "NO COST": return Lang.T("cheats.no_cost", "No cost");
                 case "NO CARRY LIMIT": return Lang.T("cheats.no_carry_limit", "No carry limit");
                 case "NO DURABILITY LOSS": return Lang.T("cheats.no_durability_loss", "No durability loss");
+                case "UNLIMITED AMMO": return Lang.T("cheats.unlimited_ammo", "Unlimited ammo");
                 case "DELETE": return Lang.T("cheats.delete", "Delete");
                 case "SAFE STAMINA": return Lang.T("cheats.safe_stamina", "Safe stamina");
                 case "FREE SPRINT": return Lang.T("cheats.free_sprint", "Free sprint");
@@ -90,6 +92,7 @@ namespace CyriBex.Cheats
                 // god.
                 case "NO CARRY LIMIT": return "loot";
                 case "NO DURABILITY LOSS": return "god";
+                case "UNLIMITED AMMO": return "arrow";
                 case "DELETE": return "warn";
                 default: return "dev";
             }

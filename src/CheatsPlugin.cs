@@ -1,0 +1,38 @@
+/*
+ * The plug-in start: the mod loader creates this component, and Awake binds the settings to the
+ * plug-in's config file, creates the cheats settings page, runs every module's Init, registers
+ * the key that opens the cheats window and moves the old stamina action defaults.
+ */
+using BepInEx;
+using CyriBex.Core;
+
+namespace CyriBex.Cheats
+{
+    [BepInPlugin("miteren.cyribex.cheats", "CyriBex Cheats", "1.0.0")]
+    public sealed class CheatsPlugin : BaseUnityPlugin
+    {
+        private const string WindowKey = "cheats.window";
+
+        private void Awake()
+        {
+            Settings.Bind(Config);
+            SettingsPage page = Settings.Page("cheats", "Cheats");
+            AdminTable.Init();
+            CheatsWindow.Init();
+            BoatWind.Init(page);
+            BuildCheats.Init(page);
+            CreatureCheats.Init(page);
+            DestroyTools.Init(page);
+            FlagsTab.Init(page);
+            LootMultiplier.Init(page);
+            MapReveal.Init(page);
+            SafeStamina.Init(page);
+            VeinMining.Init(page);
+            WorldCheats.Init(page);
+            Keys.Register(WindowKey, "F6", CheatsWindow.Open, KeyScope.Game);
+            page.Key("window_key", WindowKey, "Open the cheats window", false);
+            // The action switches are bound by SafeStamina.Init, so the move runs after it.
+            SafeStamina.MoveActionDefaults(Config);
+        }
+    }
+}

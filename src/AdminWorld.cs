@@ -65,7 +65,8 @@ namespace CyriBex.Cheats
             string point = call.Args.Word(0);
             // TryPoint runs only when a word was given; with no word the caller's full position,
             // height included, is used.
-            if (point != null && !AdminRules.TryPoint(point, out float x, out float z, out float y, out bool hasY))
+            float x = 0f, z = 0f, y = 0f; bool hasY = false;
+            if (point != null && !AdminRules.TryPoint(point, out x, out z, out y, out hasY))
             {
                 return AdminPlayers.Usage("move_spawn");
             }

@@ -26,6 +26,7 @@ namespace CyriBex.Cheats
             FlagsTab.Init(page);
             LootMultiplier.Init(page);
             MapReveal.Init(page);
+            PlayerHelpers.Init(page);
             SafeStamina.Init(page);
             VeinMining.Init(page);
             WorldCheats.Init(page);
@@ -33,6 +34,13 @@ namespace CyriBex.Cheats
             page.Key("window_key", WindowKey, "Open the cheats window", false);
             // The action switches are bound by SafeStamina.Init, so the move runs after it.
             SafeStamina.MoveActionDefaults(Config);
+        }
+
+        // The network calls are registered once a world's network exists.
+        private void Update()
+        {
+            NearbyCheats.Attach();
+            CheatWorld.Attach();
         }
     }
 }

@@ -36,6 +36,10 @@ namespace CyriBex.Cheats
         // finalizer pops, so nested calls keep the innermost action on top.
         private static readonly List<SafeAction> Running = new List<SafeAction>();
 
+        internal static Setting<bool> UnlimitedStamina { get; private set; }
+        internal static Setting<bool> UnlimitedEitr { get; private set; }
+        internal static Setting<bool> UnlimitedAmmo { get; private set; }
+
         public static bool Enabled { get { return _on != null && _on.Value; } }
 
         internal static SafeAction Actions { get { return EnabledActions(); } }
@@ -53,6 +57,9 @@ namespace CyriBex.Cheats
             _sneak = page.Toggle("safe_sneak", "Free sneak", true, SettingPolicy.Host, true);
             _encumbered = page.Toggle("safe_encumbered", "Free while encumbered", false, SettingPolicy.Host, true);
             _ignored = page.Text("safe_ignored", "Ignored creatures", "", SettingPolicy.Host, true);
+            UnlimitedStamina = page.Toggle("unlimited_stamina", "Unlimited stamina", false, SettingPolicy.Admin, true);
+            UnlimitedEitr = page.Toggle("unlimited_eitr", "Unlimited eitr", false, SettingPolicy.Admin, true);
+            UnlimitedAmmo = page.Toggle("unlimited_ammo", "Unlimited ammo", false, SettingPolicy.Admin, true);
 
             // _harmony must be assigned before Wrap runs, because Wrap patches through it.
             _harmony = new Harmony("miteren.cyribex.cheats.safestamina");
@@ -161,6 +168,8 @@ namespace CyriBex.Cheats
         }
 
         private static bool On(Setting<bool> s) { return s != null && s.Value; }
+
+        private static bool Unlimited(Setting<bool> s, Player p) { return On(s) && p != null && p == Player.m_localPlayer; }
 
         private static SafeAction EnabledActions()
         {
@@ -280,7 +289,22 @@ namespace CyriBex.Cheats
                     return false;
                 }
                 // Returning false skips the game's stamina deduction.
-                return !Free(__instance);
+                return !Free(__instance) && !Unlimited(UnlimitedStamina, __instance);
+            }
+
+            [HarmonyPatch(typeof(Player), nameof(Player.UseEitr))]
+            [HarmonyPrefix]
+            private static bool UseEitr(Player __instance) => !Unlimited(UnlimitedEitr, __instance);
+
+            // With unlimited ammo the loaded ammo is handed out and nothing is taken from the inventory.
+            [HarmonyPatch(typeof(Attack), nameof(Attack.UseAmmo))]
+            [HarmonyPrefix]
+            private static bool UseAmmo(Attack __instance, out ItemDrop.ItemData ammoItem, ref bool __result)
+            {
+                ammoItem = __instance.m_ammoItem;
+                if (!Unlimited(UnlimitedAmmo, __instance.m_character as Player)) return true;
+                __result = ammoItem != null;
+                return false;
             }
 
             [HarmonyPatch(typeof(Player), "HaveStamina")]

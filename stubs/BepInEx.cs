@@ -15,13 +15,13 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
+        public System.Version Version { get; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = new Version(Version);
+            this.Version = new System.Version(Version);
         }
     }
 

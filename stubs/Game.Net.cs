@@ -215,6 +215,8 @@ public class ZPackage
     public void Write(ZPackage v) => Write(v.GetArray());
 
     public int ReadInt() => _reader.ReadInt32();
+    public ushort ReadUShort() => _reader.ReadUInt16();
+    public byte ReadByte() => _reader.ReadByte();
     public uint ReadUInt() => _reader.ReadUInt32();
     public float ReadSingle() => _reader.ReadSingle();
     public long ReadLong() => _reader.ReadInt64();
@@ -482,6 +484,8 @@ public class ZRoutedRpc
     {
         long self = ZDOMan.GetSessionID();
         if (target != self && target != Everybody) return;
+        // A package arrives as the bytes that were sent, read from the start.
+        args = Array.ConvertAll(args, arg => arg is ZPackage package ? new ZPackage(package.GetArray()) : arg);
         if (!targetZDO.IsNone())
         {
             ZNetView view = ZNetScene.instance?.FindInstance(ZDOMan.instance?.GetZDO(targetZDO));

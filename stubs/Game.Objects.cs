@@ -1,15 +1,480 @@
 // Stand-in for the game's world objects and items (global namespace): only the members the mod calls.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class Container{ public void CheckAccess(){} }
-public class Destructible{ public void Damage(){} }
-public class ItemDrop{ public class ItemData{ public class SharedData{} public enum ItemType{None} } }
-public class InventoryGui{}
-public class MineRock{ public void Damage(){} }
-public class MineRock5{ public void Damage(){} public void DamageArea(){} }
-public class ObjectDB{}
-public class Piece{ public void SetCreator(){} }
-public class PrivateArea{ public void HaveLocalAccess(){} }
-public class Ship{ public void GetSailForce(){} public void GetWindAngle(){} public void GetWindAngleFactor(){} public void UpdateSail(){} }
+public interface Hoverable
+{
+    string GetHoverName();
+    float GetHoverOffset();
+}
+
+public class ItemDrop : MonoBehaviour
+{
+    public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
+    public ItemData m_itemData = new ItemData();
+
+    public class ItemData
+    {
+        public enum ItemType { None, Customization, Trophy }
+
+        public class SharedData
+        {
+            public string m_name = "";
+            public ItemType m_itemType = ItemType.None;
+            public Sprite[] m_icons = new Sprite[0];
+            public int m_maxStackSize = 1;
+            public int m_maxQuality = 1;
+            public bool m_useDurability;
+            public float m_maxDurability = 100f;
+            public float m_durabilityPerLevel = 50f;
+            public bool m_questItem;
+            public Skills.SkillType m_skillType = Skills.SkillType.None;
+        }
+
+        public SharedData m_shared = new SharedData();
+        public GameObject m_dropPrefab;
+        public int m_stack = 1;
+        public float m_durability = 100f;
+        public int m_quality = 1;
+        public int m_variant;
+        public bool m_equipped;
+        public bool m_cheated;
+        public string m_crafterName = "";
+        public Dictionary<string, string> m_customData = new Dictionary<string, string>();
+
+        public ItemData Clone()
+        {
+            ItemData copy = (ItemData)MemberwiseClone();
+            copy.m_customData = new Dictionary<string, string>(m_customData);
+            return copy;
+        }
+
+        public float GetMaxDurability() => GetMaxDurability(m_quality);
+        public float GetMaxDurability(int quality) => m_shared.m_maxDurability + Mathf.Max(0, quality - 1) * m_shared.m_durabilityPerLevel;
+
+        public static ValueTuple<int, ItemData> Load(ZPackage pkg, Version.Item version) => new ValueTuple<int, ItemData>(0, new ItemData());
+    }
+
+    protected virtual void Awake() => s_instances.Add(this);
+    protected virtual void OnDestroy() => s_instances.Remove(this);
+
+    public bool IsPiece() => false;
+    public void Save() { }
+    public void Load() { }
+
+    public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
+    {
+        if (item.m_dropPrefab == null) return null;
+        ItemDrop drop = UnityEngine.Object.Instantiate(item.m_dropPrefab, position, rotation).GetComponent<ItemDrop>();
+        if (drop == null) return null;
+        drop.m_itemData = item.Clone();
+        if (amount > 0) drop.m_itemData.m_stack = amount;
+        return drop;
+    }
+}
+
+public class Inventory
+{
+    public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
+
+    public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
+    public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
+    public bool CanAddItem(ItemDrop.ItemData item, int stack = -1) => true;
+    public bool CanAddItem(GameObject prefab, int stack = -1) => prefab != null && prefab.GetComponent<ItemDrop>() != null;
+
+    public bool AddItem(ItemDrop.ItemData item)
+    {
+        if (item == null) return false;
+        m_inventory.Add(item);
+        Changed(false, false);
+        return true;
+    }
+
+    public bool AddItem(GameObject prefab, int amount)
+    {
+        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
+        if (drop == null) return false;
+        ItemDrop.ItemData item = drop.m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_stack = amount;
+        return AddItem(item);
+    }
+
+    public bool RemoveItem(ItemDrop.ItemData item)
+    {
+        bool removed = m_inventory.Remove(item);
+        if (removed) Changed(false, false);
+        return removed;
+    }
+
+    public bool RemoveItem(ItemDrop.ItemData item, int amount)
+    {
+        if (item == null || !m_inventory.Contains(item)) return false;
+        item.m_stack -= amount;
+        if (item.m_stack <= 0) m_inventory.Remove(item);
+        Changed(false, false);
+        return true;
+    }
+
+    public void RemoveItem(string name, int amount, int itemQuality = -1, bool worldLevelBased = true)
+    {
+        foreach (ItemDrop.ItemData item in m_inventory.ToArray())
+        {
+            if (amount <= 0) break;
+            if (item.m_shared.m_name != name || (itemQuality >= 0 && item.m_quality != itemQuality)) continue;
+            int take = Math.Min(item.m_stack, amount);
+            item.m_stack -= take;
+            amount -= take;
+            if (item.m_stack <= 0) m_inventory.Remove(item);
+        }
+        Changed(false, false);
+    }
+
+    public int CountItems(string name, int quality = -1, bool matchWorldLevel = true)
+    {
+        int count = 0;
+        foreach (ItemDrop.ItemData item in m_inventory)
+            if (item.m_shared.m_name == name && (quality < 0 || item.m_quality == quality)) count += item.m_stack;
+        return count;
+    }
+
+    public void Changed(bool updateWeight, bool updateCraft) { }
+}
+
+public class InventoryGui : MonoBehaviour
+{
+    public static InventoryGui instance;
+    public RectTransform m_player;
+    public RectTransform m_container;
+    public RectTransform m_crafting;
+    public Container m_currentContainer;
+    private bool m_visible;
+
+    protected virtual void Awake() => instance = this;
+    protected virtual void OnDestroy() { if (instance == this) instance = null; }
+
+    public static bool IsVisible() => instance != null && instance.m_visible;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Show(Container container, int activeGroup = 1)
+    {
+        m_currentContainer = container;
+        m_visible = true;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Hide()
+    {
+        m_currentContainer = null;
+        m_visible = false;
+    }
+}
+
+public enum DestructibleType { None, Default, Tree, Character, Everything }
+
+public class DropTable
+{
+    public class DropData { }
+
+    public List<DropData> m_drops = new List<DropData>();
+}
+
+public class DropOnDestroyed : MonoBehaviour
+{
+    public DropTable m_dropWhenDestroyed = new DropTable();
+}
+
+public class Destructible : MonoBehaviour
+{
+    public ZNetView m_nview;
+    public float m_health = 1f;
+    public int m_minToolTier;
+    public HitData.DamageModifiers m_damages;
+    public GameObject m_spawnWhenDestroyed;
+    public DestructibleType m_destructibleType = DestructibleType.Default;
+    public bool m_firstFrame = true;
+    public bool m_destroyed;
+
+    protected virtual void Awake() => m_nview = GetComponent<ZNetView>();
+
+    public DestructibleType GetDestructibleType() => m_destructibleType;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Damage(HitData hit)
+    {
+        if (m_firstFrame || m_destroyed || m_nview == null || !m_nview.IsValid()) return;
+        float health = m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health) - hit.GetTotalDamage();
+        m_nview.GetZDO().Set(ZDOVars.s_health, health);
+        if (health <= 0f) m_destroyed = true;
+    }
+}
+
+public class MineRock : MonoBehaviour
+{
+    public ZNetView m_nview;
+    public float m_health = 2f;
+    public int m_minToolTier;
+    public HitData.DamageModifiers m_damageModifiers;
+    public DropTable m_dropItems = new DropTable();
+    public EffectList m_hitEffect = new EffectList();
+    public EffectList m_destroyedEffect = new EffectList();
+    public Collider[] m_hitAreas;
+
+    protected virtual void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        m_hitAreas = GetComponentsInChildren<Collider>();
+    }
+
+    public float GetHealth() => m_health;
+    public Collider GetHitArea(int index) => m_hitAreas != null && index >= 0 && index < m_hitAreas.Length ? m_hitAreas[index] : null;
+    public int GetAreaIndex(Collider area) => m_hitAreas == null ? -1 : Array.IndexOf(m_hitAreas, area);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Damage(HitData hit)
+    {
+        int index = GetAreaIndex(hit.m_hitCollider);
+        if (index >= 0) RPC_Hit(0L, hit, index);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void RPC_Hit(long sender, HitData hit, int hitAreaIndex)
+    {
+        if (m_nview == null || !m_nview.IsValid()) return;
+        string key = "Health" + hitAreaIndex.ToString();
+        float health = m_nview.GetZDO().GetFloat(key, m_health) - hit.GetTotalDamage();
+        m_nview.GetZDO().Set(key, health);
+        m_hitEffect.Create(hit.m_point, Quaternion.identity);
+        if (health <= 0f) m_destroyedEffect.Create(hit.m_point, Quaternion.identity);
+    }
+}
+
+public class MineRock5 : MonoBehaviour
+{
+    public class HitArea
+    {
+        public Collider m_collider;
+        public float m_health;
+    }
+
+    public ZNetView m_nview;
+    public float m_health = 80f;
+    public int m_minToolTier;
+    public HitData.DamageModifiers m_damageModifiers;
+    public DropTable m_dropItems = new DropTable();
+    public EffectList m_hitEffect = new EffectList();
+    public EffectList m_destroyedEffect = new EffectList();
+    public List<HitArea> m_hitAreas;
+    public uint m_lastDataRevision;
+
+    protected virtual void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        m_hitAreas = new List<HitArea>();
+        foreach (Collider collider in GetComponentsInChildren<Collider>()) m_hitAreas.Add(new HitArea { m_collider = collider, m_health = m_health });
+    }
+
+    public HitArea GetHitArea(int index) => m_hitAreas != null && index >= 0 && index < m_hitAreas.Count ? m_hitAreas[index] : null;
+    public int GetAreaIndex(Collider area) => m_hitAreas == null ? -1 : m_hitAreas.FindIndex(a => a.m_collider == area);
+    public void LoadHealth() { }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Damage(HitData hit)
+    {
+        int index = GetAreaIndex(hit.m_hitCollider);
+        if (index >= 0) DamageArea(index, hit);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public bool DamageArea(int hitAreaIndex, HitData hit)
+    {
+        HitArea area = GetHitArea(hitAreaIndex);
+        if (area == null || area.m_health <= 0f) return false;
+        area.m_health -= hit.GetTotalDamage();
+        m_hitEffect.Create(hit.m_point, Quaternion.identity);
+        if (area.m_health <= 0f) m_destroyedEffect.Create(hit.m_point, Quaternion.identity);
+        return true;
+    }
+}
+
+public class Piece : MonoBehaviour
+{
+    public class Requirement
+    {
+        public ItemDrop m_resItem;
+        public int m_amount = 1;
+    }
+
+    public string m_name = "";
+    public Requirement[] m_resources = new Requirement[0];
+    public long m_creator;
+    public ZNetView m_nview;
+
+    protected virtual void Awake() => m_nview = GetComponent<ZNetView>();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SetCreator(long uid)
+    {
+        m_creator = uid;
+        if (m_nview != null && m_nview.IsValid()) m_nview.GetZDO().Set(ZDOVars.s_creator, uid);
+    }
+}
+
+public class WearNTear : MonoBehaviour
+{
+    private static readonly List<WearNTear> s_allInstances = new List<WearNTear>();
+    public float m_health = 100f;
+    private ZNetView m_nview;
+
+    protected virtual void Awake()
+    {
+        s_allInstances.Add(this);
+        m_nview = GetComponent<ZNetView>();
+    }
+
+    protected virtual void OnDestroy() => s_allInstances.Remove(this);
+
+    public static List<WearNTear> GetAllInstances() => s_allInstances;
+
+    public bool Repair()
+    {
+        if (m_nview == null || !m_nview.IsValid()) return false;
+        if (m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health) >= m_health) return false;
+        m_nview.GetZDO().Set(ZDOVars.s_health, m_health);
+        return true;
+    }
+
+    public void Remove(bool blockDrop = false)
+    {
+        if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject);
+    }
+}
+
+public class Container : MonoBehaviour
+{
+    private readonly Inventory m_inventory = new Inventory();
+    public uint m_lastRevision;
+
+    public Inventory GetInventory() => m_inventory;
+    public void Load() { }
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public bool CheckAccess(long playerID) => true;
+}
+
+public class ObjectDB : MonoBehaviour
+{
+    public static ObjectDB instance;
+    public List<GameObject> m_items = new List<GameObject>();
+    public List<StatusEffect> m_StatusEffects = new List<StatusEffect>();
+
+    protected virtual void Awake() => instance = this;
+
+    public GameObject GetItemPrefab(string name) => m_items.Find(item => item != null && item.name == name);
+    public GameObject GetItemPrefab(int hash) => m_items.Find(item => item != null && item.name.GetStableHashCode() == hash);
+    public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.Find(status => status.m_nameHash == nameHash);
+}
+
+public class ShipControlls : MonoBehaviour
+{
+    private long m_user;
+    public long GetUser() => m_user;
+}
+
+public class Ship : MonoBehaviour
+{
+    public ShipControlls m_shipControlls;
+    public ZNetView m_nview;
+    public float m_sailForce;
+    public float m_windAngle;
+
+    protected virtual void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        m_shipControlls = GetComponentInChildren<ShipControlls>();
+    }
+
+    public bool IsOwner() => m_nview != null && m_nview.IsValid() && m_nview.IsOwner();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Vector3 GetSailForce(float sailSize, float dt)
+    {
+        Vector3 windDir = EnvMan.instance.GetWindDir();
+        return windDir * sailSize * GetWindAngleFactor();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetWindAngleFactor()
+    {
+        Vector3 windDir = EnvMan.instance.GetWindDir();
+        Vector3 forward = transform.forward;
+        return Mathf.Clamp01((windDir.x * forward.x + windDir.y * forward.y + windDir.z * forward.z) * 0.5f + 0.5f);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateSail()
+    {
+        Vector3 windDir = EnvMan.instance.GetWindDir();
+        m_sailForce = windDir.magnitude;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetWindAngle()
+    {
+        Vector3 windDir = EnvMan.instance.GetWindDir();
+        Vector3 forward = transform.forward;
+        return m_windAngle = (float)(Math.Atan2(windDir.x, windDir.z) - Math.Atan2(forward.x, forward.z)) * Mathf.Rad2Deg;
+    }
+}
+
+public class PrivateArea : MonoBehaviour
+{
+    public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false) => true;
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public bool HaveLocalAccess() => true;
+}
+
+public class Pickable : MonoBehaviour
+{
+    public bool m_picked;
+    public void SetPicked(bool picked) => m_picked = picked;
+}
+
+public class ItemStand : MonoBehaviour
+{
+    public StatusEffect m_guardianPower;
+}
+
+public class OfferingBowl : MonoBehaviour { }
+public class BossStone : MonoBehaviour { }
+public class TombStone : MonoBehaviour { }
+public class TreeBase : MonoBehaviour { }
+public class Growup : MonoBehaviour { }
+public class CreatureSpawner : MonoBehaviour { }
+public class SpawnArea : MonoBehaviour { }
+public class TriggerPersistentEventOnDestroy : MonoBehaviour { }
+public class Turret : MonoBehaviour { }
+public class Valkyrie : MonoBehaviour { }
+public class Vegvisir : MonoBehaviour { }
+public class ConditionalObject : MonoBehaviour { }
+
+public class Fish : MonoBehaviour
+{
+    public bool m_outOfWater;
+    public bool IsOutOfWater() => m_outOfWater;
+}
+
+public class VisEquipment : MonoBehaviour
+{
+    private int m_chestItem, m_helmetItem, m_legItem, m_shoulderItem, m_shoulderVariant, m_utilityItem;
+    private int m_leftItem, m_leftVariant, m_leftQuality, m_rightItem, m_rightQuality;
+
+    public void SetChestItem(int hash) => m_chestItem = hash;
+    public void SetHelmetItem(int hash) => m_helmetItem = hash;
+    public void SetLegItem(int hash) => m_legItem = hash;
+    public void SetShoulderItem(int hash, int variant) { m_shoulderItem = hash; m_shoulderVariant = variant; }
+    public void SetUtilityItem(int hash) => m_utilityItem = hash;
+    public void SetLeftItem(int hash, int variant, int quality) { m_leftItem = hash; m_leftVariant = variant; m_leftQuality = quality; }
+    public void SetRightItem(int hash, int quality) { m_rightItem = hash; m_rightQuality = quality; }
+}

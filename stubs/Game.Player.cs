@@ -1,29 +1,380 @@
-// Stand-in for the game's characters and items (global namespace): only the members the mod calls.
+// Stand-in for the game's characters, their AI, skills, hits and status effects (global namespace): only the members the mod calls.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class Character : MonoBehaviour
 {
+    private static readonly List<Character> s_characters = new List<Character>();
+    public string m_name = "";
+    public bool m_boss;
+    public float m_health = 100f;
+    public ZNetView m_nview;
+    public SEMan m_seman = new SEMan();
+    protected bool m_dead;
+    private float m_maxHealth = 100f;
+    private int m_level = 1;
+    private bool m_tamed;
+
+    protected virtual void Awake()
+    {
+        s_characters.Add(this);
+        m_nview = GetComponent<ZNetView>();
+        if (m_nview == null) return;
+        m_nview.Register<HitData>("RPC_Damage", (sender, hit) => { SetHealth(m_health - hit.GetTotalDamage()); CheckDeath(); });
+        m_nview.Register<float, bool>("RPC_Heal", (sender, amount, showText) => Heal(amount, showText));
+    }
+
+    protected virtual void OnDestroy() => s_characters.Remove(this);
+
+    public static List<Character> GetAllCharacters() => s_characters;
+
+    public static void GetCharactersInRange(Vector3 point, float radius, List<Character> characters)
+    {
+        foreach (Character character in s_characters)
+            if (Vector3.Distance(character.transform.position, point) < radius) characters.Add(character);
+    }
+
+    public ZDOID GetZDOID() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
+    public BaseAI GetBaseAI() => GetComponent<BaseAI>();
+    public SEMan GetSEMan() => m_seman;
+    public virtual bool IsPlayer() => false;
+    public bool IsBoss() => m_boss;
+    public bool IsDead() => m_dead;
+    public bool IsTamed() => m_tamed;
+    public void SetTamed(bool tamed) => m_tamed = tamed;
+    public float GetHealth() => m_health;
+    public void SetHealth(float health) => m_health = Mathf.Min(health, m_maxHealth);
+    public float GetMaxHealth() => m_maxHealth;
+    public void SetMaxHealth(float health) => m_maxHealth = health;
+    public void SetLevel(int level) => m_level = level;
+    public void Heal(float hp, bool showText = true) => SetHealth(m_health + hp);
+    public void Jump(bool force = false) { }
+
+    public void CheckDeath()
+    {
+        if (m_dead || m_health > 0f) return;
+        m_dead = true;
+        ZNetScene.instance.Destroy(gameObject);
+    }
 }
 
 public class Humanoid : Character
 {
+    private readonly Inventory m_inventory = new Inventory();
+    public ItemDrop.ItemData m_rightItem;
+    public ItemDrop.ItemData m_leftItem;
+
+    public Inventory GetInventory() => m_inventory;
+    public ItemDrop.ItemData GetRightItem() => m_rightItem;
+    public ItemDrop.ItemData GetLeftItem() => m_leftItem;
+
+    public void UnequipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
+    {
+        if (item == null) return;
+        item.m_equipped = false;
+        if (m_rightItem == item) m_rightItem = null;
+        if (m_leftItem == item) m_leftItem = null;
+    }
+
+    public bool Pickup(GameObject go, bool autoequip = true, bool autoPickupDelay = true)
+    {
+        ItemDrop drop = go.GetComponent<ItemDrop>();
+        if (drop == null || !m_inventory.AddItem(drop.m_itemData)) return false;
+        ZNetScene.instance.Destroy(go);
+        return true;
+    }
 }
 
 public class Player : Humanoid
 {
     public static Player m_localPlayer;
-    public enum PlacementStatus { Valid }
-    public string m_name = "Player";
+    public static readonly List<Player> s_players = new List<Player>();
+    public enum PlacementStatus { Valid, Invalid, BlockedByPlayer, NoBuildZone, PrivateZone, MoreSpace, NoTeleportArea, ExtensionMissingStation, WrongBiome, NeedCultivated, NeedDirt }
+    public PlacementStatus m_placementStatus;
+    public GameObject m_placementGhost;
+    public Transform m_eye;
+    public int m_interactMask = ~0;
+    public int m_removeRayMask = ~0;
+    public float m_maxInteractDistance = 5f;
+    public float m_maxPlaceDistance = 5f;
+    public float m_stamina = 100f;
+    public float m_maxStamina = 100f;
+    public float m_eitr;
+    public float m_maxEitr;
+    public float m_staminaRegen = 5f;
+    public float m_staminaRegenTimeMultiplier = 1f;
+    public float m_staminaRegenTimer;
+    public bool m_wallRunning;
+    public bool m_godMode;
+    public bool m_ghostMode;
+    public bool m_debugFly;
+    public bool m_noPlacementCost;
+    public bool m_noCarryWeight;
+    public bool m_noDurability;
+    public bool m_swimming;
+    public bool m_onGround = true;
+    public bool m_inInterior;
+    public bool m_teleporting;
+    public long m_playerID = 1;
+    public Ship m_controlledShip;
+    private readonly Skills m_skills = new Skills();
+
+    protected override void Awake()
+    {
+        base.Awake();
+        s_players.Add(this);
+        m_eye = transform;
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        s_players.Remove(this);
+    }
+
+    public override bool IsPlayer() => true;
     public string GetPlayerName() => m_name;
-    public ZDOID GetZDOID() => GetComponent<ZNetView>() is ZNetView view && view.GetZDO() != null ? view.GetZDO().m_uid : ZDOID.None;
-    public void UpdatePlacementGhost() { }
+    public long GetPlayerID() => m_playerID;
+    public Skills GetSkills() => m_skills;
+    public Ship GetControlledShip() => m_controlledShip;
+
+    public static Player GetClosestPlayer(Vector3 point, float maxRange)
+    {
+        Player closest = null;
+        foreach (Player player in s_players)
+        {
+            float distance = Vector3.Distance(player.transform.position, point);
+            if (distance < maxRange && (closest == null || distance < Vector3.Distance(closest.transform.position, point))) closest = player;
+        }
+        return closest;
+    }
+
+    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) => MessageHud.instance?.ShowMessage(type, msg, amount, icon);
+
+    public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
+    {
+        transform.position = pos;
+        transform.rotation = rot;
+        return true;
+    }
+
+    public float GetMaxStamina() => m_maxStamina;
+    public float GetMaxEitr() => m_maxEitr;
+    public void AddStamina(float v) => m_stamina = Mathf.Min(m_maxStamina, m_stamina + v);
+    public void AddEitr(float v) => m_eitr = Mathf.Min(m_maxEitr, m_eitr + v);
+    public void UseEitr(float v) => m_eitr = Mathf.Max(0f, m_eitr - v);
+    public void UseStamina(float v) => m_stamina = Mathf.Max(0f, m_stamina - v);
+    public bool HaveStamina(float amount = 0f) => m_stamina > amount;
+    public void UpdateStats(float dt) { }
+    public bool InAttack() => false;
+    public bool InDodge() => false;
+    public bool InIntro() => false;
+    public bool IsBlocking() => false;
+    public bool IsEncumbered() => false;
+    public bool IsSwimming() => m_swimming;
+    public bool IsOnGround() => m_onGround;
+    public bool InInterior() => m_inInterior;
+    public bool IsTeleporting() => m_teleporting;
+    public bool TakeInput() => true;
+    public bool InGodMode() => m_godMode;
+    public bool InGhostMode() => m_ghostMode;
+    public bool IsDebugFlying() => m_debugFly;
+    public bool NoCostCheat() => m_noPlacementCost;
+    public float GetRunSpeedFactor() => 1f;
+    public bool NoCarryWeightCheat() => m_noCarryWeight;
+    public bool NoDurabilityCheat() => m_noDurability;
+    public void SetPlacementGhostValid(bool valid) { }
+    public void UpdatePlacementGhost(bool flashGuardStone) { }
+    public void CheckRun(Vector3 moveDir, float dt) { }
+    public void OnJump() { }
+    public void UpdateCrouch(float dt) { }
+    public void OnSneaking() { }
+    public void UpdatePlacement(bool takeInput, float dt) { }
+    public void Repair(ItemDrop.ItemData toolItem, Piece repairPiece) { }
 }
 
-// Placeholders still to fill:
-public class Attack{ public void DoMeleeAttack(){} public void ModifyDamage(){} }
-public class HitData{ public struct DamageModifiers{} public enum DamageModifier{Normal} }
-public class MonsterAI{}
-public class Tameable{}
-public class EffectList{ public void Create(){} }
+public class Attack
+{
+    public Humanoid m_character;
+    public ItemDrop.ItemData m_weapon;
+    public ItemDrop.ItemData GetWeapon() => m_weapon;
+    public ItemDrop.ItemData m_ammoItem;
+
+    public bool UseAmmo(out ItemDrop.ItemData ammoItem)
+    {
+        ammoItem = m_ammoItem;
+        if (ammoItem == null) return false;
+        m_character.GetInventory().RemoveItem(ammoItem, 1);
+        return true;
+    }
+    public bool Start() => true;
+    public void Update(float dt) { }
+    public void OnAttackTrigger() { }
+    public void DoMeleeAttack() { }
+    public void ModifyDamage(HitData hitData, float damageFactor = 1f) { }
+}
+
+public class HitData
+{
+    public enum HitType { Undefined, PlayerHit }
+    public enum DamageModifier { Normal, Resistant, Weak, Immune, Ignore }
+
+    public struct DamageTypes
+    {
+        public float m_damage;
+        public float m_chop;
+        public float m_pickaxe;
+    }
+
+    public struct DamageModifiers
+    {
+        public DamageModifier m_chop;
+        public DamageModifier m_pickaxe;
+        public DamageModifier m_pierce;
+    }
+
+    public DamageTypes m_damage;
+    public Vector3 m_point;
+    public Collider m_hitCollider;
+    public float m_pushForce;
+    public float m_radius;
+    public float m_skillRaiseAmount = 1f;
+    public int m_statusEffectHash;
+    public int m_toolTier;
+    public bool m_ranged;
+    public Skills.SkillType m_skill;
+    public HitType m_hitType;
+    public ZDOID m_attacker;
+
+    public HitData Clone() => (HitData)MemberwiseClone();
+    public float GetTotalDamage() => m_damage.m_damage + m_damage.m_chop + m_damage.m_pickaxe;
+    public bool CheckToolTier(int minToolTier, bool alwaysAllowTierZero = false) => m_toolTier >= minToolTier || (alwaysAllowTierZero && minToolTier == 0);
+
+    public Character GetAttacker()
+    {
+        GameObject attacker = ZNetScene.instance?.FindInstance(m_attacker);
+        return attacker != null ? attacker.GetComponent<Character>() : null;
+    }
+
+    public void ApplyResistance(DamageModifiers modifiers, out DamageModifier significantModifier)
+    {
+        m_damage.m_chop *= Factor(modifiers.m_chop);
+        m_damage.m_pickaxe *= Factor(modifiers.m_pickaxe);
+        significantModifier = modifiers.m_pickaxe;
+    }
+
+    private static float Factor(DamageModifier modifier) => modifier switch
+    {
+        DamageModifier.Resistant => 0.5f,
+        DamageModifier.Weak => 1.5f,
+        DamageModifier.Immune or DamageModifier.Ignore => 0f,
+        _ => 1f,
+    };
+}
+
+public class BaseAI : MonoBehaviour
+{
+    public enum AggravatedReason { Damage }
+    private static readonly List<BaseAI> s_instances = new List<BaseAI>();
+    private bool m_aggravated;
+    private bool m_alerted;
+    private bool m_huntPlayer;
+
+    protected virtual void Awake() => s_instances.Add(this);
+    protected virtual void OnDestroy() => s_instances.Remove(this);
+
+    public static List<BaseAI> GetAllInstances() => s_instances;
+    public static bool IsEnemy(Character a, Character b) => a.IsPlayer() != b.IsPlayer() && !a.IsTamed() && !b.IsTamed();
+    public bool IsAggravated() => m_aggravated;
+    public void SetAggravated(bool aggro, AggravatedReason reason) => m_aggravated = aggro;
+    public bool IsAlerted() => m_alerted;
+    public void SetAlerted(bool alert) => m_alerted = alert;
+    public void SetHuntPlayer(bool hunt) => m_huntPlayer = hunt;
+}
+
+public class AnimalAI : BaseAI
+{
+}
+
+public class MonsterAI : BaseAI
+{
+    public bool m_passiveAggresive;
+    public Character m_targetCreature;
+    public StaticTarget m_targetStatic;
+    private bool m_despawnInDay;
+    private bool m_eventCreature;
+
+    public void MakeTame()
+    {
+        GetComponent<Character>()?.SetTamed(true);
+        SetAlerted(false);
+        m_targetCreature = null;
+    }
+
+    public void SetDespawnInDay(bool despawn) => m_despawnInDay = despawn;
+    public void SetEventCreature(bool eventCreature) => m_eventCreature = eventCreature;
+}
+
+public class StaticTarget : MonoBehaviour
+{
+}
+
+public class Tameable : MonoBehaviour
+{
+    public EffectList m_tamedEffect = new EffectList();
+    public ZNetView m_nview;
+    public MonsterAI m_monsterAI;
+
+    private void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        m_monsterAI = GetComponent<MonsterAI>();
+    }
+
+    public void Tame() => m_monsterAI?.MakeTame();
+}
+
+public class EffectList
+{
+    public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1) => Array.Empty<GameObject>();
+}
+
+public class Skills
+{
+    public enum SkillType { None, Swords, Axes, Pickaxes, Run, Jump, Swim }
+    private readonly Dictionary<SkillType, float> m_levels = new Dictionary<SkillType, float>();
+
+    public float GetSkillLevel(SkillType skill) => m_levels.TryGetValue(skill, out float level) ? level : 0f;
+    public void SetSkillLevel(SkillType skill, float level) => m_levels[skill] = level;
+}
+
+public class StatusEffect
+{
+    public int m_nameHash;
+    public float m_ttl;
+    public int m_level;
+    public void SetLevel(int itemLevel, float skillLevel) => m_level = itemLevel;
+}
+
+public class SEMan
+{
+    private readonly List<StatusEffect> m_statusEffects = new List<StatusEffect>();
+
+    public StatusEffect GetStatusEffect(int nameHash) => m_statusEffects.Find(s => s.m_nameHash == nameHash);
+
+    public StatusEffect AddStatusEffect(int nameHash, bool resetTime = false, int itemLevel = 0, float skillLevel = 0f, int variant = -1)
+    {
+        if (GetStatusEffect(nameHash) != null || ObjectDB.instance?.GetStatusEffect(nameHash) == null) return null;
+        StatusEffect status = new StatusEffect { m_nameHash = nameHash, m_ttl = ObjectDB.instance.GetStatusEffect(nameHash).m_ttl };
+        m_statusEffects.Add(status);
+        return status;
+    }
+
+    public void ModifyStaminaRegen(ref float staminaMultiplier) { }
+}
+
+public static class Projectile
+{
+    public static GameObject FindHitObject(Collider collider) => collider != null ? collider.gameObject : null;
+}

@@ -163,6 +163,8 @@ namespace UnityEngine
             return default(T);
         }
 
+        public Component GetComponent(string type) => Components.Find(c => c.GetType().Name == type);
+
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -270,6 +272,7 @@ namespace UnityEngine
         public Transform transform => go?.transform;
         public override string name { get { return go.name; } set { go.name = value; } }
         public T GetComponent<T>() => go.GetComponent<T>();
+        public Component GetComponent(string type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);

@@ -51,6 +51,7 @@ namespace CyriBex.Core
 
         /// <summary>The positional word at index, or null past the end.</summary>
         public string Word(int index) => index >= 0 && index < Words.Count ? Words[index] : null;
+        public string Word(int index, string fallback) => Word(index) ?? fallback;
 
         public bool Has(string key) => _options.ContainsKey(key);
 

@@ -51,8 +51,7 @@ public class ItemDrop : MonoBehaviour
             return copy;
         }
 
-        public float GetMaxDurability() => GetMaxDurability(m_quality);
-        public float GetMaxDurability(int quality) => m_shared.m_maxDurability + Mathf.Max(0, quality - 1) * m_shared.m_durabilityPerLevel;
+        public float GetMaxDurability() => m_shared.m_maxDurability + Mathf.Max(0, m_quality - 1) * m_shared.m_durabilityPerLevel;
 
         public static ValueTuple<int, ItemData> Load(ZPackage pkg, Version.Item version) => new ValueTuple<int, ItemData>(0, new ItemData());
     }

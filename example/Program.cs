@@ -112,8 +112,9 @@ namespace CyriBex.Example
 
         private static string Label(Component control)
         {
-            TMP_Text text = control.GetComponentInChildren<TMP_Text>();
-            return text != null ? text.text : "";
+            foreach (TMP_Text text in control.GetComponentsInChildren<TMP_Text>())
+                if (text.GetComponentInParent<Selectable>() == control) return text.text;
+            return "";
         }
 
         private static void Click(string label)

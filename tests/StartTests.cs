@@ -1,3 +1,4 @@
+using CyriBex.Core;
 using Xunit;
 
 namespace CyriBex.Tests
@@ -10,7 +11,18 @@ namespace CyriBex.Tests
             string help = Host.Run("help");
             Assert.Contains("spawn_object", help);
             Assert.Contains("playerlist", help);
-            Assert.NotNull(CyriBex.Core.Settings.Find("cheats.safe_stamina"));
+            Assert.NotNull(Settings.Find("cheats.safe_stamina"));
+        }
+
+        [Fact]
+        public void SettingsKeyOpensTheWindowWhereAToggleChangesItsSetting()
+        {
+            var setting = (Setting<bool>)Settings.Find("cheats.safe_stamina");
+            bool before = setting.Value;
+            string screen = Host.Run("key F7", "click Safe stamina", "screen");
+            Assert.Contains("Safe radius", screen);
+            Assert.Equal(!before, setting.Value);
+            Host.Run("click Safe stamina", "click Close");
         }
     }
 }

@@ -47,7 +47,7 @@ namespace CyriBex.Core
                 Action refresh;
                 if (setting is Setting<bool> toggle)
                 {
-                    KitToggle control = Kit.Toggle(row.Lead, "", toggle.Value, on => Report(row, toggle.TrySetLocal(on, out string reason), reason));
+                    KitToggle control = Kit.Toggle(row.Lead, setting.ShownLabel, toggle.Value, on => Report(row, toggle.TrySetLocal(on, out string reason), reason));
                     refresh = () => { control.Value = toggle.Value; control.Interactable = toggle.Editable; };
                 }
                 else

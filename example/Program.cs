@@ -2,6 +2,7 @@
 // stand-in world (a local player who hosts, item, creature and piece prefabs), creates the plug-in
 // on a GameObject, then runs one frame for each line of standard input:
 //   a game console line | key NAME | click TEXT | type TEXT | screen
+// (click TEXT #N clicks the Nth one; click <TEXT> focuses the text field showing TEXT, or its hint while empty; type goes to the focused field, else the first.)
 using System;
 using System.Collections.Generic;
 using CyriBex.Cheats;
@@ -64,6 +65,9 @@ namespace CyriBex.Example
                 ItemDrop drop = item.AddComponent<ItemDrop>();
                 drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
                 drop.m_itemData.m_shared.m_maxStackSize = 50;
+                drop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Material;
+                drop.m_itemData.m_shared.m_icons = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero, 100f, 0, SpriteMeshType.FullRect, Vector4.zero) };
+                Localization.instance.m_words["$item_" + name.ToLowerInvariant()] = name;
                 scene.m_prefabs.Add(item);
                 db.m_items.Add(item);
             }
@@ -71,6 +75,7 @@ namespace CyriBex.Example
             {
                 GameObject creature = Prefab(holder, name);
                 creature.AddComponent<Humanoid>().m_name = "$enemy_" + name.ToLowerInvariant();
+                Localization.instance.m_words["$enemy_" + name.ToLowerInvariant()] = name;
                 if (name == "Boar") { creature.AddComponent<MonsterAI>(); creature.AddComponent<Tameable>(); }
                 else creature.AddComponent<MonsterAI>();
                 scene.m_prefabs.Add(creature);
@@ -80,10 +85,45 @@ namespace CyriBex.Example
             wall.AddComponent<WearNTear>();
             scene.m_prefabs.Add(wall);
 
+            GameObject zone = new GameObject("Zone");
+            Heightmap map = zone.AddComponent<Heightmap>();
+            map.m_width = 64;
+            map.m_buildData = new Heightmap.BuildData { m_baseHeights = new float[65 * 65] };
+            ZoneSystem.instance.m_zones[ZoneSystem.GetZone(Vector3.zero)] = new ZoneSystem.ZoneData { m_root = zone };
+            ZoneSystem.instance.m_vegetation.Add(new ZoneSystem.ZoneVegetation { m_name = "stones", m_prefab = scene.GetPrefab("Stone") });
+            GameObject ruin = new GameObject("Ruin");
+            ruin.transform.SetParent(holder.transform);
+            UnityEngine.Object.Instantiate(wall, ruin.transform).transform.localPosition = new Vector3(0f, 0f, 3f);
+            ZoneSystem.instance.m_locations.Add(new ZoneSystem.ZoneLocation { m_prefabName = "Ruin", m_prefab = new AssetReference<GameObject>(ruin) });
+            GameObject hall = new GameObject("Hall");
+            hall.transform.SetParent(holder.transform);
+            UnityEngine.Object.Instantiate(wall, hall.transform);
+            game.AddComponent<DungeonDB>().m_rooms.Add(new DungeonDB.RoomData { m_prefab = new AssetReference<Room>(hall.AddComponent<Room>()) });
+            GameObject dungeon = new GameObject("Dungeon");
+            dungeon.transform.position = new Vector3(0f, 0f, 1000f);
+            dungeon.AddComponent<ZNetView>().GetZDO().Set(ZDOVars.s_roomData, new byte[4]);
+            dungeon.AddComponent<DungeonGenerator>();
+
             GameObject player = new GameObject("Player");
             player.AddComponent<ZNetView>();
             Player.m_localPlayer = player.AddComponent<Player>();
             Player.m_localPlayer.m_name = "Ann";
+
+            ZNetPeer bob = new ZNetPeer { m_uid = 2L, m_playerName = "Bob", m_refPos = new Vector3(40f, 30f, -40f) };
+            ZDO bobZdo = ZDOMan.instance.CreateNewZDO(bob.m_refPos, 0);
+            bobZdo.SetOwner(bob.m_uid);
+            bob.m_characterID = bobZdo.m_uid;
+            ZNet.instance.m_peers.Add(bob);
+            ZNet.World = new World { m_name = "Example", m_seedName = "ExampleSeed" };
+            db.m_StatusEffects.Add(new StatusEffect { m_nameHash = "Rested".GetStableHashCode(), m_ttl = 300f });
+            EnvMan.instance.m_environments.Add(EnvMan.instance.m_currentEnv = new EnvSetup { m_name = "Clear" });
+            game.AddComponent<RandEventSystem>().m_events.Add(new RandomEvent { m_name = "army_boars" });
+            Game.instance.m_StartLocation = "StartTemple";
+            ZoneSystem.instance.m_locationInstances[ZoneSystem.GetZone(Vector3.zero)] = new ZoneSystem.LocationInstance
+            {
+                m_location = new ZoneSystem.ZoneLocation { m_prefabName = "StartTemple", m_prefab = new AssetReference<GameObject>(Prefab(holder, "StartTemple")) },
+                m_placed = true,
+            };
         }
 
         private static GameObject Prefab(GameObject holder, string name)
@@ -117,12 +157,29 @@ namespace CyriBex.Example
             return "";
         }
 
+        /// <summary>The text field last clicked as &lt;TEXT&gt;: its text, or its hint while empty.</summary>
+        private static TMP_InputField _focused;
+
         private static void Click(string label)
         {
+            if (label.StartsWith("<") && label.EndsWith(">"))
+            {
+                string shown = label.Substring(1, label.Length - 2);
+                foreach (var (node, _) in Shown())
+                    if (node.GetComponent<TMP_InputField>() is TMP_InputField field && field.interactable
+                        && (field.text.Length > 0 ? field.text : (field.placeholder as TMP_Text)?.text ?? "") == shown)
+                    { _focused = field; return; }
+                Console.WriteLine("no text field: " + shown);
+                return;
+            }
+            // "click TEXT #N" clicks the Nth control labelled TEXT.
+            int mark = label.LastIndexOf(" #"), nth = 1;
+            if (mark > 0 && int.TryParse(label.Substring(mark + 2), out nth)) label = label.Substring(0, mark);
+            else nth = 1;
             foreach (var (node, _) in Shown())
             {
                 Selectable control = node.GetComponent<Selectable>();
-                if ((control is Button || control is Toggle) && control.interactable && Label(control) == label)
+                if ((control is Button || control is Toggle) && control.interactable && Label(control) == label && --nth == 0)
                 {
                     if (control is Button button) button.onClick.Invoke();
                     else ((Toggle)control).isOn = !((Toggle)control).isOn;
@@ -134,7 +191,7 @@ namespace CyriBex.Example
 
         private static void Type(string text)
         {
-            TMP_InputField field = null;
+            TMP_InputField field = _focused != null && _focused.gameObject.activeInHierarchy && _focused.interactable ? _focused : null;
             foreach (var (node, _) in Shown())
                 if (field == null && node.GetComponent<TMP_InputField>() is TMP_InputField found && found.interactable) field = found;
             if (field == null) { Console.WriteLine("no text field"); return; }

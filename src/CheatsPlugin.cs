@@ -41,6 +41,7 @@ namespace CyriBex.Cheats
         {
             NearbyCheats.Attach();
             CheatWorld.Attach();
+            BuildCheats.Tick();
         }
     }
 }

@@ -17,7 +17,7 @@ public class ItemDrop : MonoBehaviour
 
     public class ItemData
     {
-        public enum ItemType { None, Customization, Trophy }
+        public enum ItemType { None, Material, Customization, Trophy }
 
         public class SharedData
         {
@@ -56,12 +56,38 @@ public class ItemDrop : MonoBehaviour
         public static ValueTuple<int, ItemData> Load(ZPackage pkg, Version.Item version) => new ValueTuple<int, ItemData>(0, new ItemData());
     }
 
-    protected virtual void Awake() => s_instances.Add(this);
+    protected virtual void Awake()
+    {
+        s_instances.Add(this);
+        m_itemData = m_itemData.Clone();
+        if (m_itemData.m_dropPrefab == null) m_itemData.m_dropPrefab = ObjectDB.instance?.GetItemPrefab(Utils.GetPrefabName(gameObject));
+        Load();
+    }
     protected virtual void OnDestroy() => s_instances.Remove(this);
 
     public bool IsPiece() => false;
-    public void Save() { }
-    public void Load() { }
+
+    public void Save()
+    {
+        ZDO zdo = GetComponent<ZNetView>()?.GetZDO();
+        if (zdo == null) return;
+        zdo.Set(ZDOVars.s_durability, m_itemData.m_durability);
+        zdo.Set(ZDOVars.s_stack, m_itemData.m_stack);
+        zdo.Set(ZDOVars.s_quality, m_itemData.m_quality);
+        zdo.Set(ZDOVars.s_variant, m_itemData.m_variant);
+        zdo.Set(ZDOVars.s_crafterName, m_itemData.m_crafterName);
+    }
+
+    public void Load()
+    {
+        ZDO zdo = GetComponent<ZNetView>()?.GetZDO();
+        if (zdo == null) return;
+        m_itemData.m_durability = zdo.GetFloat(ZDOVars.s_durability, m_itemData.m_durability);
+        m_itemData.m_stack = zdo.GetInt(ZDOVars.s_stack, m_itemData.m_stack);
+        m_itemData.m_quality = zdo.GetInt(ZDOVars.s_quality, m_itemData.m_quality);
+        m_itemData.m_variant = zdo.GetInt(ZDOVars.s_variant, m_itemData.m_variant);
+        m_itemData.m_crafterName = zdo.GetString(ZDOVars.s_crafterName, m_itemData.m_crafterName);
+    }
 
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
     {
@@ -359,7 +385,7 @@ public class Container : MonoBehaviour
     public Inventory GetInventory() => m_inventory;
     public void Load() { }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool CheckAccess(long playerID) => true;
+    public bool CheckAccess(long playerID) => GetComponent<Piece>() is not Piece piece || piece.m_creator == playerID;
 }
 
 public class ObjectDB : MonoBehaviour
@@ -431,7 +457,7 @@ public class PrivateArea : MonoBehaviour
 {
     public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false) => true;
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool HaveLocalAccess() => true;
+    public bool HaveLocalAccess() => Player.m_localPlayer != null && GetComponent<Piece>()?.m_creator == Player.m_localPlayer.GetPlayerID();
 }
 
 public class Pickable : MonoBehaviour

@@ -21,6 +21,14 @@ public class Character : MonoBehaviour
         s_characters.Add(this);
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null) return;
+        ZDO zdo = m_nview.GetZDO();
+        if (zdo != null)
+        {
+            m_maxHealth = zdo.GetFloat(ZDOVars.s_maxHealth, m_maxHealth);
+            m_health = zdo.GetFloat(ZDOVars.s_health, m_health);
+            m_level = zdo.GetInt(ZDOVars.s_level, m_level);
+            m_tamed = zdo.GetBool(ZDOVars.s_tamed, m_tamed);
+        }
         m_nview.Register<HitData>("RPC_Damage", (sender, hit) => { SetHealth(m_health - hit.GetTotalDamage()); CheckDeath(); });
         m_nview.Register<float, bool>("RPC_Heal", (sender, amount, showText) => Heal(amount, showText));
     }
@@ -42,12 +50,12 @@ public class Character : MonoBehaviour
     public bool IsBoss() => m_boss;
     public bool IsDead() => m_dead;
     public bool IsTamed() => m_tamed;
-    public void SetTamed(bool tamed) => m_tamed = tamed;
+    public void SetTamed(bool tamed) { m_tamed = tamed; m_nview?.GetZDO()?.Set(ZDOVars.s_tamed, tamed); }
     public float GetHealth() => m_health;
-    public void SetHealth(float health) => m_health = Mathf.Min(health, m_maxHealth);
+    public void SetHealth(float health) { m_health = Mathf.Min(health, m_maxHealth); m_nview?.GetZDO()?.Set(ZDOVars.s_health, m_health); }
     public float GetMaxHealth() => m_maxHealth;
-    public void SetMaxHealth(float health) => m_maxHealth = health;
-    public void SetLevel(int level) => m_level = level;
+    public void SetMaxHealth(float health) { m_maxHealth = health; m_nview?.GetZDO()?.Set(ZDOVars.s_maxHealth, health); }
+    public void SetLevel(int level) { m_level = level; m_nview?.GetZDO()?.Set(ZDOVars.s_level, level); }
     public void Heal(float hp, bool showText = true) => SetHealth(m_health + hp);
     public void Jump(bool force = false) { }
 
@@ -102,6 +110,7 @@ public class Player : Humanoid
     public float m_maxStamina = 100f;
     public float m_eitr;
     public float m_maxEitr;
+    public float m_runStaminaDrain = 10f;
     public float m_staminaRegen = 5f;
     public float m_staminaRegenTimeMultiplier = 1f;
     public float m_staminaRegenTimer;
@@ -186,7 +195,7 @@ public class Player : Humanoid
     public bool NoDurabilityCheat() => m_noDurability;
     public void SetPlacementGhostValid(bool valid) { }
     public void UpdatePlacementGhost(bool flashGuardStone) { }
-    public void CheckRun(Vector3 moveDir, float dt) { }
+    public void CheckRun(Vector3 moveDir, float dt) { if (moveDir.sqrMagnitude > 0f && HaveStamina()) UseStamina(m_runStaminaDrain * dt); }
     public void OnJump() { }
     public void UpdateCrouch(float dt) { }
     public void OnSneaking() { }

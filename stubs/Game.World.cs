@@ -102,9 +102,29 @@ public class ZoneSystem : MonoBehaviour
         return true;
     }
 
-    public void SpawnLocation(ZoneLocation location, int seed, Vector3 pos, Quaternion rot, SpawnMode mode, List<GameObject> spawnedGhostObjects, bool cheated) { }
+    /// <summary>Makes each networked part of the location's prefab at its place around pos.</summary>
+    public void SpawnLocation(ZoneLocation location, int seed, Vector3 pos, Quaternion rot, SpawnMode mode, List<GameObject> spawnedGhostObjects, bool cheated)
+    {
+        if (location.m_prefab.m_asset == null) return;
+        foreach (ZNetView part in location.m_prefab.m_asset.GetComponentsInChildren<ZNetView>(true))
+            UnityEngine.Object.Instantiate(part.gameObject, pos + rot * part.transform.localPosition, rot * part.transform.rotation);
+    }
 
-    public void PlaceVegetation(Vector2s zoneID, Vector3 zoneCenterPos, Transform parent, Heightmap hmap, List<ClearArea> clearAreas, SpawnMode mode, List<GameObject> spawnedObjects) { }
+    /// <summary>Ten of each vegetation entry at spots in the zone rolled from the zone id, on the ground, outside the clear areas.</summary>
+    public void PlaceVegetation(Vector2s zoneID, Vector3 zoneCenterPos, Transform parent, Heightmap hmap, List<ClearArea> clearAreas, SpawnMode mode, List<GameObject> spawnedObjects)
+    {
+        System.Random roll = new System.Random(zoneID.GetHashCode());
+        foreach (ZoneVegetation entry in m_vegetation)
+            for (int i = 0; i < 10; i++)
+            {
+                Vector3 spot = zoneCenterPos + new Vector3((float)roll.NextDouble() * c_ZoneSize - c_ZoneSize / 2f, 0f, (float)roll.NextDouble() * c_ZoneSize - c_ZoneSize / 2f);
+                spot.y = hmap.GetHeight(spot);
+                if (!entry.m_enable || entry.m_prefab == null || clearAreas.Exists(area => Utils.DistanceXZ(area.m_center, spot) < area.m_radius)) continue;
+                GameObject made = UnityEngine.Object.Instantiate(entry.m_prefab, spot, Quaternion.identity);
+                made.transform.SetParent(parent);
+                spawnedObjects.Add(made);
+            }
+    }
 
     public void SendLocationIcons(long peer) { }
 
@@ -112,9 +132,17 @@ public class ZoneSystem : MonoBehaviour
 
     public void SetGlobalKey(GlobalKeys key) => RPC_SetGlobalKey(0L, key.ToString().ToLowerInvariant());
 
-    public void SetGlobalKey(GlobalKeys key, float value) => RPC_SetGlobalKey(0L, key.ToString().ToLowerInvariant() + " " + value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+    public void SetGlobalKey(GlobalKeys key, float value)
+    {
+        RPC_SetGlobalKey(0L, key.ToString().ToLowerInvariant() + " " + value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        if (key == GlobalKeys.NoRandomEvents) Game.m_eventRate = value;
+    }
 
-    public void RemoveGlobalKey(GlobalKeys key) => m_globalKeys.Remove(key.ToString().ToLowerInvariant());
+    public void RemoveGlobalKey(GlobalKeys key)
+    {
+        m_globalKeys.Remove(key.ToString().ToLowerInvariant());
+        if (key == GlobalKeys.NoRandomEvents) Game.m_eventRate = 1f;
+    }
 
     private void RPC_SetGlobalKey(long sender, string name)
     {
@@ -160,7 +188,10 @@ public class Heightmap : MonoBehaviour
     public TerrainComp GetAndCreateTerrainCompiler()
     {
         if (m_terrainCompiler != null) return m_terrainCompiler;
-        TerrainComp compiler = gameObject.AddComponent<TerrainComp>();
+        GameObject holder = new GameObject("_TerrainCompiler");
+        holder.transform.position = transform.position;
+        holder.AddComponent<ZNetView>();
+        TerrainComp compiler = holder.AddComponent<TerrainComp>();
         int count = (m_width + 1) * (m_width + 1);
         compiler.m_hmap = this;
         compiler.m_size = m_width * m_scale;
@@ -353,7 +384,7 @@ public class MessageHud : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null) { }
+    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null) => Console.WriteLine(text);
 }
 
 public class Minimap : MonoBehaviour
@@ -372,8 +403,8 @@ public class Minimap : MonoBehaviour
     }
 
     public static Minimap instance;
-    public Material m_mapSmallShader;
-    public Material m_mapLargeShader;
+    public Material m_mapSmallShader = new Material();
+    public Material m_mapLargeShader = new Material();
     public GameObject m_smallRoot;
     public Texture2D m_fogTexture;
     public int m_textureSize = 256;
@@ -390,7 +421,11 @@ public class Minimap : MonoBehaviour
         m_fogTexture = new Texture2D(m_textureSize, m_textureSize);
     }
 
-    public void Start() { }
+    public void Start()
+    {
+        m_mapSmallShader.SetTexture(Shader.PropertyToID("_FogTex"), m_fogTexture);
+        m_mapLargeShader.SetTexture(Shader.PropertyToID("_FogTex"), m_fogTexture);
+    }
 
     public void OnDestroy()
     {
@@ -464,7 +499,7 @@ public class RandEventSystem : MonoBehaviour
 {
     public static RandEventSystem instance;
     public List<RandomEvent> m_events = new List<RandomEvent>();
-    private RandomEvent m_forcedEvent;
+    public RandomEvent m_forcedEvent;
 
     private void Awake() => instance = this;
 
@@ -519,7 +554,13 @@ public class DungeonGenerator : MonoBehaviour
 
     private void Awake() => m_nview = GetComponent<ZNetView>();
 
-    public void PlaceRoom(DungeonDB.RoomData room, Vector3 pos, Quaternion rot, Transform fromConnection, ZoneSystem.SpawnMode mode) { }
+    /// <summary>Makes each networked part of the room's prefab at its place around pos.</summary>
+    public void PlaceRoom(DungeonDB.RoomData room, Vector3 pos, Quaternion rot, Transform fromConnection, ZoneSystem.SpawnMode mode)
+    {
+        if (room.m_prefab.m_asset == null) return;
+        foreach (ZNetView part in room.m_prefab.m_asset.GetComponentsInChildren<ZNetView>(true))
+            UnityEngine.Object.Instantiate(part.gameObject, pos + rot * part.transform.localPosition, rot * part.transform.rotation);
+    }
 }
 
 public class Location : MonoBehaviour
@@ -559,8 +600,9 @@ public class WorldGenerator
 public class Localization
 {
     public static Localization instance = new Localization();
+    public readonly Dictionary<string, string> m_words = new Dictionary<string, string>();
 
-    public string Localize(string text) => text;
+    public string Localize(string text) => text != null && m_words.TryGetValue(text, out string word) ? word : text;
 }
 
 public static class PlayerProfile

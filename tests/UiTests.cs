@@ -6,6 +6,15 @@ namespace CyriBex.Tests
     public class UiTests
     {
         [Fact]
+        public void ButtonsFitTheirLabelButAreNeverNarrowerThanTall()
+        {
+            Assert.True(ButtonMath.Height(ButtonSize.Small) < ButtonMath.Height(ButtonSize.Normal));
+            Assert.Equal(ButtonMath.Height(ButtonSize.Normal), ButtonMath.Width(0, ButtonSize.Normal));
+            // 10 characters at 16 px: ceil(10 * 16 * 0.55) = 88, plus 24 padding.
+            Assert.Equal(112f, ButtonMath.Width(10, ButtonSize.Normal));
+        }
+
+        [Fact]
         public void StepperValuesStayInRange()
         {
             Assert.Equal(5, StepperMath.Clamp(5, 1, 10));

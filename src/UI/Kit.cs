@@ -23,7 +23,7 @@ public static class ButtonMath
 
     /// <summary>
     /// Estimated label width (0.55 em a character) plus 12 px padding each side, never narrower
-    /// than the button is tall, so a one-glyph button stays square.
+    /// than the button is tall.
     /// </summary>
     public static float Width(int characters, ButtonSize size) =>
         Math.Max(Height(size), (float)Math.Ceiling(Math.Max(0, characters) * Font(size) * 0.55f) + 24f);

@@ -28,6 +28,7 @@ namespace CyriBex.Cheats
             MapReveal.Init(page);
             PlayerHelpers.Init(page);
             SafeStamina.Init(page);
+            Unmarked.Init();
             VeinMining.Init(page);
             WorldCheats.Init(page);
             Keys.Register(WindowKey, "F6", CheatsWindow.Open, KeyScope.Game);

@@ -81,7 +81,7 @@ namespace CyriBex.Example
                 scene.m_prefabs.Add(creature);
             }
             GameObject wall = Prefab(holder, "wood_wall");
-            wall.AddComponent<Piece>();
+            wall.AddComponent<Piece>().m_resources = new[] { new Piece.Requirement { m_resItem = scene.GetPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 2 } };
             wall.AddComponent<WearNTear>();
             scene.m_prefabs.Add(wall);
 
@@ -108,6 +108,9 @@ namespace CyriBex.Example
             player.AddComponent<ZNetView>();
             Player.m_localPlayer = player.AddComponent<Player>();
             Player.m_localPlayer.m_name = "Ann";
+            GameObject camera = new GameObject("Camera");
+            camera.transform.SetParent(player.transform);
+            camera.AddComponent<GameCamera>();
 
             ZNetPeer bob = new ZNetPeer { m_uid = 2L, m_playerName = "Bob", m_refPos = new Vector3(40f, 30f, -40f) };
             ZDO bobZdo = ZDOMan.instance.CreateNewZDO(bob.m_refPos, 0);
@@ -131,6 +134,7 @@ namespace CyriBex.Example
             GameObject prefab = new GameObject(name);
             prefab.transform.SetParent(holder.transform);
             prefab.AddComponent<ZNetView>();
+            prefab.AddComponent<Collider>();
             return prefab;
         }
 
@@ -205,7 +209,8 @@ namespace CyriBex.Example
             {
                 string pad = new string(' ', depth * 2);
                 Selectable control = node.GetComponent<Selectable>();
-                if (control is Button) Console.WriteLine(pad + "[" + Label(control) + "]" + (control.interactable ? "" : " (off)"));
+                if (control is Button) Console.WriteLine(pad + "[" + Label(control) + "]" + (control.interactable ? "" : " (off)")
+                    + string.Concat(System.Linq.Enumerable.Select(System.Linq.Enumerable.Skip(control.GetComponentsInChildren<TMP_Text>(), 1), sub => sub.text.Length > 0 ? " " + sub.text : "")));
                 else if (control is Toggle toggle) Console.WriteLine(pad + (toggle.isOn ? "[x] " : "[ ] ") + Label(control) + (control.interactable ? "" : " (off)"));
                 else if (control is TMP_InputField field) Console.WriteLine(pad + "<" + field.text + ">");
                 else if (node.GetComponent<TMP_Text>() is TMP_Text text && node.GetComponentInParent<Selectable>() == null && text.text.Length > 0)

@@ -258,6 +258,9 @@ internal sealed class CheatsWindow : MonoBehaviour
             bool picked = false;
             foreach (Core.AdminCommand command in commands)
             {
+                // Tracks whether the picked command was among all commands, not only the visible
+                // ones, so a search that hides it does not unpick it.
+                picked |= command == _adminPicked;
                 // A query keeps commands whose name or group contains it, ignoring case; an empty
                 // query keeps all.
                 if (query.Length != 0 && command.Name.IndexOf(query, StringComparison.OrdinalIgnoreCase) < 0
@@ -269,9 +272,6 @@ internal sealed class CheatsWindow : MonoBehaviour
                 // Picking a command clears the values, since arguments typed for the previous
                 // command would not fit its usage.
                 row.OnClick = () => { _adminPicked = chosen; _adminValues.Value = ""; FillAdmin(); };
-                // Tracks whether the picked command was among all commands, not only the visible
-                // ones, so a search that hides it does not unpick it.
-                picked |= command == _adminPicked;
             }
             if (!picked) _adminPicked = null; // The picked command left the list with its mod.
         }

@@ -280,6 +280,8 @@ public class ZNet : MonoBehaviour
     public static ZNet instance;
     public static World World;
     public bool m_dedicated;
+    /// <summary>False makes this peer a client of another host.</summary>
+    public bool m_server = true;
     public readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
     public readonly List<string> m_adminList = new List<string>();
     public double m_netTime;
@@ -293,7 +295,7 @@ public class ZNet : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    public bool IsServer() => true;
+    public bool IsServer() => m_server;
     public bool IsDedicated() => m_dedicated;
     public List<ZNetPeer> GetPeers() => new List<ZNetPeer>(m_peers);
     public ZNetPeer GetPeer(long uid) => m_peers.Find(p => p.m_uid == uid);

@@ -31,6 +31,8 @@ public class ItemDrop : MonoBehaviour
             public float m_durabilityPerLevel = 50f;
             public bool m_questItem;
             public Skills.SkillType m_skillType = Skills.SkillType.None;
+            public HitData.DamageTypes m_damages;
+            public int m_toolTier;
         }
 
         public SharedData m_shared = new SharedData();

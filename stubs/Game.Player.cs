@@ -220,7 +220,32 @@ public class Attack
     public bool Start() => true;
     public void Update(float dt) { }
     public void OnAttackTrigger() { }
-    public void DoMeleeAttack() { }
+    public float m_attackRange = 1.5f;
+
+    public void DoMeleeAttack()
+    {
+        Transform from = m_character.transform;
+        RaycastHit[] hits = new RaycastHit[16];
+        int count = Physics.RaycastNonAlloc(from.position, from.forward, hits, m_attackRange, ~0);
+        for (int i = 0; i < count; i++)
+        {
+            Collider collider = hits[i].collider;
+            if (collider.GetComponentInParent<Character>() == m_character) continue;
+            HitData hit = new HitData
+            {
+                m_damage = m_weapon.m_shared.m_damages, m_toolTier = m_weapon.m_shared.m_toolTier, m_skill = m_weapon.m_shared.m_skillType,
+                m_hitType = m_character.IsPlayer() ? HitData.HitType.PlayerHit : HitData.HitType.Undefined,
+                m_attacker = m_character.GetZDOID(), m_hitCollider = collider, m_point = hits[i].point,
+            };
+            ModifyDamage(hit);
+            MineRock5 deposit = collider.GetComponentInParent<MineRock5>();
+            MineRock rock = collider.GetComponentInParent<MineRock>();
+            Destructible solid = collider.GetComponentInParent<Destructible>();
+            if (deposit != null) deposit.Damage(hit);
+            else if (rock != null) rock.Damage(hit);
+            else if (solid != null) solid.Damage(hit);
+        }
+    }
     public void ModifyDamage(HitData hitData, float damageFactor = 1f) { }
 }
 

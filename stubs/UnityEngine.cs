@@ -674,13 +674,13 @@ namespace UnityEngine
         public bool blocksRaycasts = true;
     }
 
-    /// <summary>There is no physics engine: colliders keep their flags and casts hit nothing.</summary>
+    /// <summary>There is no physics engine: a collider is a box of its scale (a metre unscaled) around its position, and casts test these boxes.</summary>
     public class Collider : Component
     {
         public bool enabled = true;
         public bool isTrigger;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
     public class Rigidbody : Component
@@ -697,8 +697,47 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask) => 0;
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int layerMask) => 0;
+        /// <summary>The enabled colliders whose box the ray enters within maxDistance, in no set order.</summary>
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask)
+        {
+            int count = 0;
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            {
+                if (count == results.Length || !collider.enabled) continue;
+                Bounds box = collider.bounds;
+                float near = 0f, far = maxDistance;
+                for (int axis = 0; axis < 3; axis++)
+                {
+                    float low = box.center[axis] - box.extents[axis], high = box.center[axis] + box.extents[axis];
+                    if (Math.Abs(direction[axis]) < 1e-6f)
+                    {
+                        if (origin[axis] < low || origin[axis] > high) far = -1f;
+                        continue;
+                    }
+                    float t1 = (low - origin[axis]) / direction[axis], t2 = (high - origin[axis]) / direction[axis];
+                    near = Math.Max(near, Math.Min(t1, t2));
+                    far = Math.Min(far, Math.Max(t1, t2));
+                }
+                if (near <= far) results[count++] = new RaycastHit { collider = collider, point = origin + direction * near, distance = near };
+            }
+            return count;
+        }
+
+        /// <summary>The enabled colliders whose box meets the box (turned by nothing).</summary>
+        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int layerMask)
+        {
+            int count = 0;
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            {
+                Bounds box = collider.bounds;
+                if (count < results.Length && collider.enabled &&
+                    Math.Abs(box.center.x - center.x) <= box.extents.x + halfExtents.x &&
+                    Math.Abs(box.center.y - center.y) <= box.extents.y + halfExtents.y &&
+                    Math.Abs(box.center.z - center.z) <= box.extents.z + halfExtents.z)
+                    results[count++] = collider;
+            }
+            return count;
+        }
     }
 
     public enum TextureFormat { RGBA32 }

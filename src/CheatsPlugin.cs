@@ -13,9 +13,20 @@ namespace CyriBex.Cheats
     {
         private const string WindowKey = "cheats.window";
 
+        private bool _again;
+
         private void Awake()
         {
             Settings.Bind(Config);
+            Begin();
+            // The action switches are bound by SafeStamina.Init, so the move runs after it.
+            SafeStamina.MoveActionDefaults(Config);
+        }
+
+        // Every module's Init; the ledger undoes them when the world goes away, and they run again
+        // in the next world.
+        private void Begin()
+        {
             SettingsPage page = Settings.Page("cheats", "Cheats");
             AdminTable.Init();
             CheatsWindow.Init();
@@ -33,13 +44,13 @@ namespace CyriBex.Cheats
             WorldCheats.Init(page);
             Keys.Register(WindowKey, "F6", CheatsWindow.Open, KeyScope.Game);
             page.Key("window_key", WindowKey, "Open the cheats window", false);
-            // The action switches are bound by SafeStamina.Init, so the move runs after it.
-            SafeStamina.MoveActionDefaults(Config);
+            Ledger.Add("cheats start", () => _again = true);
         }
 
-        // The network calls are registered once a world's network exists.
+        // The network calls are registered once a world's network exists, and the modules start again in a new world.
         private void Update()
         {
+            if (_again && ZNet.instance != null) { _again = false; Begin(); }
             NearbyCheats.Attach();
             CheatWorld.Attach();
             BuildCheats.Tick();

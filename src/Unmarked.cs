@@ -23,7 +23,7 @@ namespace CyriBex.Cheats
             _carried = _page.Toggle("carried", "Clear marks on carried items", false, SettingPolicy.Host);
             _world = _page.Toggle("world", "Clear marks on world objects", false, SettingPolicy.Host);
             _reportOnly = _page.Toggle("report_only", "Only count marks", false, SettingPolicy.Host, true);
-            foreach (Setting setting in _page.Rows) setting.Changed += Pass;
+            foreach (Setting setting in _page.Rows) { setting.Changed -= Pass; setting.Changed += Pass; }
         }
 
         internal static void PrepareSpawned(ItemDrop.ItemData item)

@@ -194,7 +194,18 @@ public class Player : Humanoid
     public bool NoCarryWeightCheat() => m_noCarryWeight;
     public bool NoDurabilityCheat() => m_noDurability;
     public void SetPlacementGhostValid(bool valid) { }
-    public void UpdatePlacementGhost(bool flashGuardStone) { }
+    public void UpdatePlacementGhost(bool flashGuardStone)
+    {
+        if (m_placementGhost == null) return;
+        Vector3 point = m_placementGhost.transform.position;
+        if (Location.s_allLocations.Exists(location => Vector3.Distance(location.transform.position, point) < location.m_exteriorRadius))
+            m_placementStatus = PlacementStatus.NoBuildZone;
+        else if (Array.Exists(FindObjectsOfType<Piece>(), piece => piece.gameObject != m_placementGhost && Vector3.Distance(piece.transform.position, point) < 1f))
+            m_placementStatus = PlacementStatus.MoreSpace;
+        else
+            m_placementStatus = PlacementStatus.Valid;
+        SetPlacementGhostValid(m_placementStatus == PlacementStatus.Valid);
+    }
     public void CheckRun(Vector3 moveDir, float dt) { if (moveDir.sqrMagnitude > 0f && HaveStamina()) UseStamina(m_runStaminaDrain * dt); }
     public void OnJump() { }
     public void UpdateCrouch(float dt) { }

@@ -63,6 +63,8 @@ namespace CyriBex.Tests
             Assert.Equal(11, ran);
             Ledger.Reset();
             Assert.Equal(11, ran);
+            // The reset also ended the example host's modules, if it runs; its next frame starts them again.
+            Host.Run("");
         }
 
         [Theory]

@@ -65,6 +65,33 @@ namespace CyriBex.Tests
         }
 
         [Fact]
+        public void BuildAnywhereAndNoBuildLimitsLiftTheirStatuses()
+        {
+            Player ann = Ann;
+            var temple = new GameObject("temple");
+            temple.AddComponent<Location>();
+            ann.m_placementGhost = new GameObject("ghost");
+            try
+            {
+                ann.UpdatePlacementGhost(false);
+                Assert.Equal(Player.PlacementStatus.NoBuildZone, ann.m_placementStatus);
+                Set("build_anywhere", true);
+                ann.m_placementStatus = Player.PlacementStatus.Valid;
+                ann.UpdatePlacementGhost(false);
+                Assert.Equal(Player.PlacementStatus.Valid, ann.m_placementStatus);
+                UnityEngine.Object.Destroy(temple);
+                var wall = new GameObject("wall").AddComponent<Piece>();
+                ann.UpdatePlacementGhost(false);
+                Assert.Equal(Player.PlacementStatus.MoreSpace, ann.m_placementStatus);
+                Set("no_build_limits", true);
+                ann.UpdatePlacementGhost(false);
+                Assert.Equal(Player.PlacementStatus.Valid, ann.m_placementStatus);
+                UnityEngine.Object.Destroy(wall.gameObject);
+            }
+            finally { Set("build_anywhere", false); Set("no_build_limits", false); UnityEngine.Object.Destroy(ann.m_placementGhost); }
+        }
+
+        [Fact]
         public void BoatWindBlowsFromBehindTheSteeredShip()
         {
             Player ann = Ann;

@@ -41,6 +41,7 @@ namespace CyriBex.Tests
             Set("cheats.creature_controls", true);
             int before = Character.GetAllCharacters().Count;
             string shown = Host.Run("key F6", "click Creatures", "click Boar", "click +", "click + #2", "click Tame", "click Spawn", "screen", "click Close");
+            Set("cheats.creature_controls", false);
             Assert.Contains("Spawned: 2.", shown);
             var boars = Character.GetAllCharacters().Skip(before).ToList();
             Assert.Equal(2, boars.Count);

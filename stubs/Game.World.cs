@@ -268,9 +268,12 @@ public class EnvMan : MonoBehaviour
         if (instance == this) instance = null;
     }
 
+    public float m_smoothDayFraction;
+
     public void FixedUpdate()
     {
         m_skipTime = false;
+        m_smoothDayFraction = GetDayFraction();
         string name = GetEnvironmentOverride();
         if (!string.IsNullOrEmpty(name)) m_currentEnv = GetEnv(name) ?? m_currentEnv;
     }

@@ -92,6 +92,21 @@ namespace CyriBex.Tests
         }
 
         [Fact]
+        public void WorldControlsFixTheHourFromTheWindow()
+        {
+            Set("world_controls", true);
+            try
+            {
+                string applied = Host.Run("key F6", "click World", "click Apply now", "click Close");
+                Assert.Contains("World change applied.", applied);
+                Assert.Equal(0.5f, EnvMan.instance.m_smoothDayFraction, 3);
+                Host.Run("key F6", "click World", "click Back to natural", "click Close");
+                Assert.Equal(ZNet.instance.GetTimeSeconds() % 1200 / 1200, EnvMan.instance.m_smoothDayFraction, 2);
+            }
+            finally { Set("world_controls", false); }
+        }
+
+        [Fact]
         public void BoatWindBlowsFromBehindTheSteeredShip()
         {
             Player ann = Ann;

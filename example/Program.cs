@@ -5,6 +5,7 @@
 // (click TEXT #N clicks the Nth one; click <TEXT> focuses the text field showing TEXT, or its hint while empty; type goes to the focused field, else the first.)
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CyriBex.Cheats;
 using TMPro;
 using UnityEngine;
@@ -210,7 +211,7 @@ namespace CyriBex.Example
                 string pad = new string(' ', depth * 2);
                 Selectable control = node.GetComponent<Selectable>();
                 if (control is Button) Console.WriteLine(pad + "[" + Label(control) + "]" + (control.interactable ? "" : " (off)")
-                    + string.Concat(System.Linq.Enumerable.Select(System.Linq.Enumerable.Skip(control.GetComponentsInChildren<TMP_Text>(), 1), sub => sub.text.Length > 0 ? " " + sub.text : "")));
+                    + string.Concat(control.GetComponentsInChildren<TMP_Text>().Skip(1).Select(sub => sub.text.Length > 0 ? " " + sub.text : "")));
                 else if (control is Toggle toggle) Console.WriteLine(pad + (toggle.isOn ? "[x] " : "[ ] ") + Label(control) + (control.interactable ? "" : " (off)"));
                 else if (control is TMP_InputField field) Console.WriteLine(pad + "<" + field.text + ">");
                 else if (node.GetComponent<TMP_Text>() is TMP_Text text && node.GetComponentInParent<Selectable>() == null && text.text.Length > 0)

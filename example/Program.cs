@@ -78,7 +78,7 @@ namespace CyriBex.Example
                 creature.AddComponent<Humanoid>().m_name = "$enemy_" + name.ToLowerInvariant();
                 Localization.instance.m_words["$enemy_" + name.ToLowerInvariant()] = name;
                 if (name == "Boar") { creature.AddComponent<MonsterAI>(); creature.AddComponent<Tameable>(); }
-                else creature.AddComponent<MonsterAI>();
+                else { creature.AddComponent<MonsterAI>(); creature.AddComponent<VisEquipment>(); }
                 scene.m_prefabs.Add(creature);
             }
             GameObject wall = Prefab(holder, "wood_wall");

@@ -497,11 +497,13 @@ public class VisEquipment : MonoBehaviour
     private int m_chestItem, m_helmetItem, m_legItem, m_shoulderItem, m_shoulderVariant, m_utilityItem;
     private int m_leftItem, m_leftVariant, m_leftQuality, m_rightItem, m_rightQuality;
 
-    public void SetChestItem(int hash) => m_chestItem = hash;
-    public void SetHelmetItem(int hash) => m_helmetItem = hash;
-    public void SetLegItem(int hash) => m_legItem = hash;
-    public void SetShoulderItem(int hash, int variant) { m_shoulderItem = hash; m_shoulderVariant = variant; }
-    public void SetUtilityItem(int hash) => m_utilityItem = hash;
-    public void SetLeftItem(int hash, int variant, int quality) { m_leftItem = hash; m_leftVariant = variant; m_leftQuality = quality; }
-    public void SetRightItem(int hash, int quality) { m_rightItem = hash; m_rightQuality = quality; }
+    public void SetChestItem(int hash) => Save("ChestItem", m_chestItem = hash);
+    public void SetHelmetItem(int hash) => Save("HelmetItem", m_helmetItem = hash);
+    public void SetLegItem(int hash) => Save("LegItem", m_legItem = hash);
+    public void SetShoulderItem(int hash, int variant) { Save("ShoulderItem", m_shoulderItem = hash); Save("ShoulderItemVariant", m_shoulderVariant = variant); }
+    public void SetUtilityItem(int hash) => Save("UtilityItem", m_utilityItem = hash);
+    public void SetLeftItem(int hash, int variant, int quality) { Save("LeftItem", m_leftItem = hash); Save("LeftItemVariant", m_leftVariant = variant); m_leftQuality = quality; }
+    public void SetRightItem(int hash, int quality) { Save("RightItem", m_rightItem = hash); m_rightQuality = quality; }
+
+    private void Save(string key, int value) => GetComponent<ZNetView>()?.GetZDO()?.Set(key, value);
 }

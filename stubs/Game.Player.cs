@@ -19,6 +19,7 @@ public class Character : MonoBehaviour
     protected virtual void Awake()
     {
         s_characters.Add(this);
+        m_seman = new SEMan();
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null) return;
         ZDO zdo = m_nview.GetZDO();

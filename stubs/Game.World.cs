@@ -90,7 +90,15 @@ public class ZoneSystem : MonoBehaviour
 
     public bool IsZoneGenerated(Vector2s zoneID) => m_generatedZones.Contains(zoneID);
 
-    public bool IsBlocked(Vector3 p) => false;
+    /// <summary>Whether a piece stands in the column over or under the point.</summary>
+    public bool IsBlocked(Vector3 p)
+    {
+        RaycastHit[] hits = new RaycastHit[64];
+        int count = Physics.RaycastNonAlloc(new Vector3(p.x, p.y + 2000f, p.z), new Vector3(0f, -1f, 0f), hits, 4000f, ~0);
+        for (int i = 0; i < count; i++)
+            if (hits[i].collider.GetComponentInParent<Piece>() != null) return true;
+        return false;
+    }
 
     public bool GetGroundHeight(Vector3 p, out float height)
     {

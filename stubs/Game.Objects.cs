@@ -55,7 +55,21 @@ public class ItemDrop : MonoBehaviour
 
         public float GetMaxDurability() => m_shared.m_maxDurability + Mathf.Max(0, m_quality - 1) * m_shared.m_durabilityPerLevel;
 
-        public static ValueTuple<int, ItemData> Load(ZPackage pkg, Version.Item version) => new ValueTuple<int, ItemData>(0, new ItemData());
+        /// <summary>Reads a saved item: prefab hash, stack, durability, quality, variant, crafter, then a flags byte whose bit 0 is the cheat mark.</summary>
+        public static ValueTuple<int, ItemData> Load(ZPackage pkg, Version.Item version)
+        {
+            int prefab = pkg.ReadInt();
+            GameObject source = ObjectDB.instance?.GetItemPrefab(prefab);
+            ItemData item = source != null ? source.GetComponent<ItemDrop>().m_itemData.Clone() : new ItemData();
+            item.m_dropPrefab = source;
+            item.m_stack = pkg.ReadInt();
+            item.m_durability = pkg.ReadSingle();
+            item.m_quality = pkg.ReadInt();
+            item.m_variant = pkg.ReadInt();
+            item.m_crafterName = pkg.ReadString();
+            item.m_cheated = (pkg.ReadByte() & 1) != 0;
+            return new ValueTuple<int, ItemData>(prefab, item);
+        }
     }
 
     protected virtual void Awake()

@@ -58,7 +58,8 @@ namespace CyriBex.Cheats
                 player != null && player.NoCostCheat(),
                 Terminal.m_cheat, SafeStamina.Enabled, SafeStamina.Actions,
                 SafeStamina.Encumbered, LootMultiplier.Enabled, LootMultiplier.Amount,
-                PlayerModes.NoCarry, PlayerModes.NoDurability, DestroyTools.DeleteActive);
+                PlayerModes.NoCarry, PlayerModes.NoDurability, DestroyTools.DeleteActive,
+                SafeStamina.UnlimitedAmmo?.Value == true);
         }
 
         private static void Remove()

@@ -214,11 +214,12 @@ namespace CyriBex.Tests
         public void FlagsTabShowsActiveCheats()
         {
             Host.Run();
-            Set("flags_tab", true); Set("loot", true);
+            Set("flags_tab", true); Set("loot", true); Set("unlimited_ammo", true);
             string screen;
             try { screen = Host.Run("", "screen"); }
-            finally { Set("flags_tab", false); Set("loot", false); }
+            finally { Set("flags_tab", false); Set("loot", false); Set("unlimited_ammo", false); }
             Assert.Contains("Loot x2", screen);
+            Assert.Contains("Unlimited ammo", screen);
             Assert.DoesNotContain("CyriBex.FlagsTab", Host.Run("screen"));
         }
 

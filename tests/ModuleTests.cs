@@ -190,20 +190,23 @@ namespace CyriBex.Tests
         }
 
         [Fact]
-        public void UnlimitedEitrAndAmmo()
+        public void UnlimitedStaminaEitrAndAmmo()
         {
             Player ann = Ann;
             ann.m_maxEitr = ann.m_eitr = 30f;
+            ann.m_stamina = ann.m_maxStamina;
             var arrows = new ItemDrop.ItemData { m_stack = 5 };
             ann.GetInventory().AddItem(arrows);
             var shot = new Attack { m_character = ann, m_ammoItem = arrows };
-            Set("unlimited_eitr", true); Set("unlimited_ammo", true);
+            Set("unlimited_stamina", true); Set("unlimited_eitr", true); Set("unlimited_ammo", true);
             try
             {
+                ann.UseStamina(10f);
+                Assert.Equal(ann.m_maxStamina, ann.m_stamina);
                 ann.UseEitr(10f);
                 Assert.True(shot.UseAmmo(out ItemDrop.ItemData used) && used == arrows);
             }
-            finally { Set("unlimited_eitr", false); Set("unlimited_ammo", false); }
+            finally { Set("unlimited_stamina", false); Set("unlimited_eitr", false); Set("unlimited_ammo", false); }
             Assert.Equal((30f, 5), (ann.m_eitr, arrows.m_stack));
             shot.UseAmmo(out _);
             Assert.Equal(4, arrows.m_stack);

@@ -64,6 +64,19 @@ namespace CyriBex.Tests
         }
 
         [Fact]
+        public void PlayerPageSetsASkill()
+        {
+            Set("cheats.skill_editing", true);
+            try
+            {
+                string shown = Host.Run("key F6", "click Player", "click Max", "click Set skill", "screen", "click Close");
+                Assert.Contains("Swords set to 100.", shown);
+                Assert.Equal(100f, Player.m_localPlayer.GetSkills().GetSkillLevel(Skills.SkillType.Swords));
+            }
+            finally { Set("cheats.skill_editing", false); }
+        }
+
+        [Fact]
         public void AdminPageRunsAChosenCommandWithAnOptionAndShowsTheResult()
         {
             int drops = ItemDrop.s_instances.Count;

@@ -82,6 +82,7 @@ namespace CyriBex.Example
                 scene.m_prefabs.Add(creature);
             }
             GameObject wall = Prefab(holder, "wood_wall");
+            wall.GetComponent<ZNetView>().m_syncInitialScale = true;
             wall.AddComponent<Piece>().m_resources = new[] { new Piece.Requirement { m_resItem = scene.GetPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 2 } };
             wall.AddComponent<WearNTear>();
             scene.m_prefabs.Add(wall);

@@ -58,7 +58,7 @@ namespace CyriBex.Tests
             At(4200f, 0f);
             Host.Run("spawn_object Boar tame=on", "spawn_object wood_wall pos=0,3");
             string shown = Host.Run("object stars=2 wild sleep move=1,0,0 radius=5 id=Boar",
-                "object fuel=3 creator=7 ammo=2 ammoType=arrow radius=5 id=wood_wall",
+                "object fuel=3 creator=7 ammo=2 ammoType=arrow scale=2 radius=5 id=wood_wall",
                 "object rotate=90,0,0 radius=5 type=creature", "object info radius=5", "data print radius=5");
             Assert.Contains("Objects: 1. Changed: 1.", shown);
             Assert.Contains("Boar: x 4200, z 3, y 0", shown);
@@ -69,6 +69,7 @@ namespace CyriBex.Tests
             Assert.Contains("long creator = 7", shown);
             Assert.Contains("int ammo = 2", shown);
             Assert.Contains("string ammoType = arrow", shown);
+            Assert.Contains("vec3 scaleHash = x 2, z 2, y 2", shown);
             // The prefab swap carries the saved values over to the new object.
             shown = Host.Run("object prefab=Greydwarf radius=5 id=Boar", "data print radius=5 id=Greydwarf");
             Assert.Contains("Greydwarf:\n", shown);

@@ -86,6 +86,12 @@ namespace CyriBex.Example
             wall.AddComponent<Piece>().m_resources = new[] { new Piece.Requirement { m_resItem = scene.GetPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 2 } };
             wall.AddComponent<WearNTear>();
             scene.m_prefabs.Add(wall);
+            GameObject stand = Prefab(holder, "itemstand");
+            stand.AddComponent<ItemStand>();
+            scene.m_prefabs.Add(stand);
+            GameObject bush = Prefab(holder, "RaspberryBush");
+            bush.AddComponent<Pickable>().m_picked = true;
+            scene.m_prefabs.Add(bush);
 
             GameObject zone = new GameObject("Zone");
             Heightmap map = zone.AddComponent<Heightmap>();

@@ -97,6 +97,17 @@ namespace CyriBex.Tests
         }
 
         [Fact]
+        public void VisualOnAStandAndRespawnOfABush()
+        {
+            At(4700f, 0f);
+            string shown = Host.Run("spawn_object itemstand", "object visual=Wood,1 radius=3", "data print radius=3");
+            Assert.Contains("int item = " + "Wood".GetStableHashCode() + "\n  int variant = 1", shown);
+            Host.Run("object remove radius=3", "spawn_object RaspberryBush", "object respawn radius=3");
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<Pickable>(), bush => !bush.m_picked);
+            Host.Run("object remove radius=3");
+        }
+
+        [Fact]
         public void ConnectGrowsThroughTouchingPiecesAndRepairMendsThem()
         {
             At(4300f, 0f);

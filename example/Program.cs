@@ -107,10 +107,10 @@ namespace CyriBex.Example
             hall.transform.SetParent(holder.transform);
             UnityEngine.Object.Instantiate(wall, hall.transform);
             game.AddComponent<DungeonDB>().m_rooms.Add(new DungeonDB.RoomData { m_prefab = new AssetReference<Room>(hall.AddComponent<Room>()) });
-            GameObject dungeon = new GameObject("Dungeon");
-            dungeon.transform.position = new Vector3(0f, 0f, 1000f);
-            dungeon.AddComponent<ZNetView>().GetZDO().Set(ZDOVars.s_roomData, new byte[4]);
+            GameObject dungeon = Prefab(holder, "Dungeon");
             dungeon.AddComponent<DungeonGenerator>();
+            scene.m_prefabs.Add(dungeon);
+            UnityEngine.Object.Instantiate(dungeon, new Vector3(0f, 0f, 1000f), Quaternion.identity).GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_roomData, new byte[4]);
 
             GameObject player = new GameObject("Player");
             player.AddComponent<ZNetView>();

@@ -168,6 +168,8 @@ namespace CyriBex.Tests
             Assert.Contains("Undone: objects 1 of 1", Host.Run("undo"));
             Assert.Contains("No such location: Castle", Host.Run("spawn_location Castle"));
             Assert.Contains("Added room Hall: 1 objects.", Host.Run("spawn_room Hall from=0,1000"));
+            Assert.Contains("Undone: objects 2 of 2", Host.Run("undo"));
+            Assert.Contains("Added room Hall: 1 objects.", Host.Run("spawn_room Hall from=0,1000"));
             Assert.Contains("Objects: 1. Changed: 1.", Host.Run("object remove radius=1 from=0,1000"));
             Assert.Contains("No dungeon is loaded", Host.Run("spawn_room Hall"));
             string shown = Host.Run("spawn_vegetation radius=40", "undo");

@@ -162,12 +162,11 @@ namespace CyriBex.Example
                 foreach (var below in Walk(child, depth + 1)) yield return below;
         }
 
-        private static string Label(Component control)
-        {
-            foreach (TMP_Text text in control.GetComponentsInChildren<TMP_Text>())
-                if (text.GetComponentInParent<Selectable>() == control) return text.text;
-            return "";
-        }
+        /// <summary>The control's own texts, those of controls inside it left out: its label first.</summary>
+        private static IEnumerable<string> Texts(Component control)
+            => control.GetComponentsInChildren<TMP_Text>().Where(text => text.GetComponentInParent<Selectable>() == control).Select(text => text.text);
+
+        private static string Label(Component control) => Texts(control).FirstOrDefault() ?? "";
 
         /// <summary>The text field last clicked as &lt;TEXT&gt;: its text, or its hint while empty.</summary>
         private static TMP_InputField _focused;
@@ -218,7 +217,7 @@ namespace CyriBex.Example
                 string pad = new string(' ', depth * 2);
                 Selectable control = node.GetComponent<Selectable>();
                 if (control is Button) Console.WriteLine(pad + "[" + Label(control) + "]" + (control.interactable ? "" : " (off)")
-                    + string.Concat(control.GetComponentsInChildren<TMP_Text>().Skip(1).Select(sub => sub.text.Length > 0 ? " " + sub.text : "")));
+                    + string.Concat(Texts(control).Skip(1).Where(sub => sub.Length > 0).Select(sub => " " + sub)));
                 else if (control is Toggle toggle) Console.WriteLine(pad + (toggle.isOn ? "[x] " : "[ ] ") + Label(control) + (control.interactable ? "" : " (off)"));
                 else if (control is TMP_InputField field) Console.WriteLine(pad + "<" + field.text + ">");
                 else if (node.GetComponent<TMP_Text>() is TMP_Text text && node.GetComponentInParent<Selectable>() == null && text.text.Length > 0)

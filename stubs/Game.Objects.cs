@@ -10,6 +10,12 @@ public interface Hoverable
     float GetHoverOffset();
 }
 
+/// <summary>What the use key acts on: the player's frame hands the aimed object's one to the player.</summary>
+public interface Interactable
+{
+    bool Interact(Humanoid user, bool hold, bool alt);
+}
+
 public class ItemDrop : MonoBehaviour
 {
     public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();

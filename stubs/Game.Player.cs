@@ -143,6 +143,37 @@ public class Player : Humanoid
         s_players.Remove(this);
     }
 
+    // The local player's frame, as the game's player controller drives it from the keys the host presses
+    // (the README lists them): movement and attacks, then placement, then the use key, then the stats.
+    private void Update()
+    {
+        if (this != m_localPlayer || !TakeInput()) return;
+        float dt = Time.deltaTime;
+        UpdateMotion(dt);
+        UpdatePlacement(true, dt);
+        if (Input.GetKeyDown(KeyCode.E) && GetHoverObject() is GameObject hover) hover.GetComponentInParent<Interactable>()?.Interact(this, false, false);
+        UpdateStats(dt);
+    }
+
+    // Run (LeftShift), jump (Space), crouch (LeftControl), attack (Mouse0), the hotbar (Alpha1 to Alpha8).
+    private void UpdateMotion(float dt) { }
+
+    /// <summary>The nearest object the eye looks at within reach.</summary>
+    public GameObject GetHoverObject()
+    {
+        RaycastHit[] hits = new RaycastHit[16];
+        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, m_maxInteractDistance, m_interactMask);
+        GameObject nearest = null;
+        float distance = float.MaxValue;
+        for (int i = 0; i < count; i++)
+            if (hits[i].collider.GetComponentInParent<Player>() != this && hits[i].distance < distance)
+            {
+                distance = hits[i].distance;
+                nearest = hits[i].collider.gameObject;
+            }
+        return nearest;
+    }
+
     public override bool IsPlayer() => true;
     public string GetPlayerName() => m_name;
     public long GetPlayerID() => m_playerID;

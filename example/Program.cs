@@ -1,7 +1,7 @@
 // The example host: does what the mod loader and the game do, and no more. It sets up a small
 // stand-in world (a local player who hosts, item, creature and piece prefabs), creates the plug-in
 // on a GameObject, then runs one frame for each line of standard input:
-//   a game console line | key NAME | click TEXT | type TEXT | screen
+//   a game console line | key NAME | click TEXT | type TEXT | screen | build [PIECE]
 // (click TEXT #N clicks the Nth one; click <TEXT> focuses the text field showing TEXT, or its hint while empty; type goes to the focused field, else the first.)
 using System;
 using System.Collections.Generic;
@@ -38,6 +38,7 @@ namespace CyriBex.Example
             else if (line.StartsWith("click ")) Click(line.Substring(6));
             else if (line.StartsWith("type ")) Type(line.Substring(5));
             else if (line == "screen") Print();
+            else if (line == "build" || line.StartsWith("build ")) Build(line.Substring(5).Trim());
             else if (line.Length > 0) Terminal.TryRunCommand(line);
             UnityHost.Frame();
         }
@@ -57,6 +58,11 @@ namespace CyriBex.Example
             game.AddComponent<MessageHud>();
             game.AddComponent<Hud>();
             game.AddComponent<Minimap>();
+            GameObject inventory = new GameObject("InventoryGui");
+            inventory.AddComponent<Canvas>();
+            InventoryGui gui = inventory.AddComponent<InventoryGui>();
+            gui.m_player = Panel(inventory, "Player", new Vector2(0f, 140f), new Vector2(700f, 300f));
+            gui.m_container = Panel(inventory, "Container", new Vector2(0f, -200f), new Vector2(700f, 300f));
 
             GameObject holder = new GameObject("Prefabs");
             holder.SetActive(false);
@@ -86,6 +92,31 @@ namespace CyriBex.Example
             wall.AddComponent<Piece>().m_resources = new[] { new Piece.Requirement { m_resItem = scene.GetPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 2 } };
             wall.AddComponent<WearNTear>();
             scene.m_prefabs.Add(wall);
+            // Bob's ward with his chest inside (a stack in it given through a cheat), and a bed outside the ward.
+            GameObject ward = Prefab(holder, "guard_stone");
+            ward.AddComponent<Piece>();
+            ward.AddComponent<PrivateArea>();
+            GameObject chest = Prefab(holder, "piece_chest_wood");
+            chest.AddComponent<Piece>();
+            chest.AddComponent<Container>();
+            GameObject bed = Prefab(holder, "bed");
+            bed.AddComponent<Piece>();
+            bed.AddComponent<Bed>();
+            scene.m_prefabs.AddRange(new[] { ward, chest, bed });
+            UnityEngine.Object.Instantiate(ward, new Vector3(20f, 0f, -20f), Quaternion.identity).GetComponent<Piece>().SetCreator(2L);
+            Container box = UnityEngine.Object.Instantiate(chest, new Vector3(20f, 0f, -17f), Quaternion.identity).GetComponent<Container>();
+            box.GetComponent<Piece>().SetCreator(2L);
+            ItemDrop.ItemData coins = db.GetItemPrefab("Coins").GetComponent<ItemDrop>().m_itemData.Clone();
+            coins.m_dropPrefab = db.GetItemPrefab("Coins");
+            coins.m_stack = 20;
+            coins.m_cheated = true;
+            box.GetInventory().AddItem(coins);
+            box.Save();
+            UnityEngine.Object.Instantiate(bed, new Vector3(8f, 0f, -20f), Quaternion.identity);
+            // A ruin placed in the loaded zone: its root marks the location's area, where nothing is built.
+            GameObject placedRuin = new GameObject("Ruin");
+            placedRuin.transform.position = new Vector3(-26f, 0f, 26f);
+            placedRuin.AddComponent<Location>().m_exteriorRadius = 6f;
             GameObject stand = Prefab(holder, "itemstand");
             stand.AddComponent<ItemStand>();
             scene.m_prefabs.Add(stand);
@@ -135,6 +166,23 @@ namespace CyriBex.Example
                 m_location = new ZoneSystem.ZoneLocation { m_prefabName = "StartTemple", m_prefab = new AssetReference<GameObject>(Prefab(holder, "StartTemple")) },
                 m_placed = true,
             };
+        }
+
+        /// <summary>Placement mode with the named piece, or out of it with no name.</summary>
+        private static void Build(string piece)
+        {
+            Player.m_localPlayer.m_buildPiece = piece.Length == 0 ? null : ZNetScene.instance.GetPrefab(piece)?.GetComponent<Piece>();
+            if (piece.Length > 0 && Player.m_localPlayer.m_buildPiece == null) Console.WriteLine("no piece: " + piece);
+        }
+
+        /// <summary>A panel of the inventory window, placed from the screen centre.</summary>
+        private static RectTransform Panel(GameObject window, string name, Vector2 at, Vector2 size)
+        {
+            RectTransform panel = new GameObject(name).AddComponent<RectTransform>();
+            panel.SetParent(window.transform, false);
+            panel.anchoredPosition = at;
+            panel.sizeDelta = size;
+            return panel;
         }
 
         private static GameObject Prefab(GameObject holder, string name)

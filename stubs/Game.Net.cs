@@ -204,6 +204,8 @@ public class ZPackage
 
     public void Write(int v) => _writer.Write(v);
     public void Write(uint v) => _writer.Write(v);
+    public void Write(ushort v) => _writer.Write(v);
+    public void Write(byte v) => _writer.Write(v);
     public void Write(float v) => _writer.Write(v);
     public void Write(long v) => _writer.Write(v);
     public void Write(bool v) => _writer.Write(v);

@@ -16,7 +16,7 @@ public interface Interactable
     bool Interact(Humanoid user, bool hold, bool alt);
 }
 
-public class ItemDrop : MonoBehaviour
+public class ItemDrop : MonoBehaviour, Interactable
 {
     public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
     public ItemData m_itemData = new ItemData();
@@ -76,6 +76,17 @@ public class ItemDrop : MonoBehaviour
             item.m_cheated = (pkg.ReadByte() & 1) != 0;
             return new ValueTuple<int, ItemData>(prefab, item);
         }
+
+        public void Save(ZPackage pkg)
+        {
+            pkg.Write(m_dropPrefab != null ? m_dropPrefab.name.GetStableHashCode() : 0);
+            pkg.Write(m_stack);
+            pkg.Write(m_durability);
+            pkg.Write(m_quality);
+            pkg.Write(m_variant);
+            pkg.Write(m_crafterName);
+            pkg.Write((byte)(m_cheated ? 1 : 0));
+        }
     }
 
     protected virtual void Awake()
@@ -88,6 +99,9 @@ public class ItemDrop : MonoBehaviour
     protected virtual void OnDestroy() => s_instances.Remove(this);
 
     public bool IsPiece() => false;
+
+    /// <summary>The use key picks the item up.</summary>
+    public bool Interact(Humanoid character, bool repeat, bool alt) => !repeat && character.Pickup(gameObject);
 
     public void Save()
     {
@@ -125,19 +139,44 @@ public class ItemDrop : MonoBehaviour
 public class Inventory
 {
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
+    public int m_width = 8;
+    public int m_height = 4;
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
-    public bool CanAddItem(ItemDrop.ItemData item, int stack = -1) => true;
-    public bool CanAddItem(GameObject prefab, int stack = -1) => prefab != null && prefab.GetComponent<ItemDrop>() != null;
 
-    public bool AddItem(ItemDrop.ItemData item)
+    /// <summary>Whether stack units fit: the room left on stacks of the same item, plus a full stack for each empty slot.</summary>
+    public bool CanAddItem(ItemDrop.ItemData item, int stack = -1)
     {
         if (item == null) return false;
-        m_inventory.Add(item);
+        int max = Math.Max(1, item.m_shared.m_maxStackSize), room = (m_width * m_height - m_inventory.Count) * max;
+        foreach (ItemDrop.ItemData held in m_inventory)
+            if (Stacks(held, item)) room += Math.Max(0, max - held.m_stack);
+        return room >= (stack < 0 ? item.m_stack : stack);
+    }
+
+    public bool CanAddItem(GameObject prefab, int stack = -1) => prefab != null && prefab.GetComponent<ItemDrop>() is ItemDrop drop && CanAddItem(drop.m_itemData, stack);
+
+    /// <summary>Tops up the stacks of the same item, then takes the rest into an empty slot; all or nothing.</summary>
+    public bool AddItem(ItemDrop.ItemData item)
+    {
+        if (!CanAddItem(item)) return false;
+        int max = Math.Max(1, item.m_shared.m_maxStackSize);
+        foreach (ItemDrop.ItemData held in m_inventory)
+        {
+            int moved = Stacks(held, item) ? Math.Min(item.m_stack, max - held.m_stack) : 0;
+            if (moved <= 0) continue;
+            held.m_stack += moved;
+            item.m_stack -= moved;
+        }
+        if (item.m_stack > 0) m_inventory.Add(item);
         Changed(false, false);
         return true;
     }
+
+    /// <summary>Stacks of one item and quality, both cheat-marked or both not, share a slot.</summary>
+    private static bool Stacks(ItemDrop.ItemData held, ItemDrop.ItemData item)
+        => held != item && held.m_shared.m_name == item.m_shared.m_name && held.m_quality == item.m_quality && held.m_cheated == item.m_cheated && !held.m_equipped;
 
     public bool AddItem(GameObject prefab, int amount)
     {
@@ -188,6 +227,23 @@ public class Inventory
     }
 
     public void Changed(bool updateWeight, bool updateCraft) { }
+
+    /// <summary>A saved inventory: a version, the item count, then each item as ItemData.Load reads it.</summary>
+    public void Load(ZPackage pkg)
+    {
+        int version = pkg.ReadInt();
+        int count = pkg.ReadUShort();
+        m_inventory.Clear();
+        for (int i = 0; i < count; i++) m_inventory.Add(ItemDrop.ItemData.Load(pkg, (Version.Item)version).Item2);
+        Changed(false, false);
+    }
+
+    public void Save(ZPackage pkg)
+    {
+        pkg.Write(110);
+        pkg.Write((ushort)m_inventory.Count);
+        foreach (ItemDrop.ItemData item in m_inventory) item.Save(pkg);
+    }
 }
 
 public class InventoryGui : MonoBehaviour
@@ -203,6 +259,14 @@ public class InventoryGui : MonoBehaviour
     protected virtual void OnDestroy() { if (instance == this) instance = null; }
 
     public static bool IsVisible() => instance != null && instance.m_visible;
+
+    /// <summary>The inventory key (Tab) shows the player's inventory, or hides the window.</summary>
+    private void Update()
+    {
+        if (!Input.GetKeyDown(KeyCode.Tab)) return;
+        if (m_visible) Hide();
+        else Show(null);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Show(Container container, int activeGroup = 1)
@@ -399,15 +463,74 @@ public class WearNTear : MonoBehaviour
     }
 }
 
-public class Container : MonoBehaviour
+public class Container : MonoBehaviour, Interactable
 {
     private readonly Inventory m_inventory = new Inventory();
     public uint m_lastRevision;
+    private ZNetView m_nview;
+
+    protected virtual void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        Load();
+    }
 
     public Inventory GetInventory() => m_inventory;
-    public void Load() { }
+
+    /// <summary>Reads the saved items again once the saved data has changed since the last load or save.</summary>
+    public void Load()
+    {
+        ZDO zdo = m_nview != null && m_nview.IsValid() ? m_nview.GetZDO() : null;
+        if (zdo == null || zdo.DataRevision == m_lastRevision) return;
+        byte[] items = zdo.GetByteArray(ZDOVars.s_items);
+        if (items != null) m_inventory.Load(new ZPackage(items));
+        m_lastRevision = zdo.DataRevision;
+    }
+
+    public void Save()
+    {
+        ZDO zdo = m_nview != null && m_nview.IsValid() ? m_nview.GetZDO() : null;
+        if (zdo == null) return;
+        ZPackage pkg = new ZPackage();
+        m_inventory.Save(pkg);
+        zdo.Set(ZDOVars.s_items, pkg.GetArray());
+        m_lastRevision = zdo.DataRevision;
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool CheckAccess(long playerID) => GetComponent<Piece>() is not Piece piece || piece.m_creator == playerID;
+
+    /// <summary>The use key opens the chest in the inventory window, past the wards around it and the chest's own access.</summary>
+    public bool Interact(Humanoid character, bool hold, bool alt)
+    {
+        if (hold || character is not Player player) return false;
+        if (!PrivateArea.CheckAccess(transform.position)) return true;
+        if (!CheckAccess(player.GetPlayerID()))
+        {
+            player.Message(MessageHud.MessageType.Center, "$msg_cantopen");
+            return true;
+        }
+        Load();
+        InventoryGui.instance?.Show(this);
+        return true;
+    }
+}
+
+/// <summary>A bed: the use key puts the player to sleep while sleeping is allowed.</summary>
+public class Bed : MonoBehaviour, Interactable
+{
+    public bool Interact(Humanoid human, bool repeat, bool alt)
+    {
+        if (repeat || human is not Player player) return false;
+        if (EnvMan.instance == null || !EnvMan.instance.CalculateCanSleep())
+        {
+            player.Message(MessageHud.MessageType.Center, "$msg_cantsleep");
+            return false;
+        }
+        player.m_sleeping = true;
+        player.Message(MessageHud.MessageType.Center, "$msg_sleeping");
+        return true;
+    }
 }
 
 public class ObjectDB : MonoBehaviour
@@ -477,7 +600,23 @@ public class Ship : MonoBehaviour
 
 public class PrivateArea : MonoBehaviour
 {
-    public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false) => true;
+    public static readonly List<PrivateArea> m_allAreas = new List<PrivateArea>();
+    public float m_radius = 10f;
+
+    protected virtual void Awake() => m_allAreas.Add(this);
+    protected virtual void OnDestroy() => m_allAreas.Remove(this);
+
+    /// <summary>Whether the local player may act at the point: every ward whose area reaches it must grant access.</summary>
+    public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false)
+    {
+        foreach (PrivateArea area in m_allAreas)
+            if (Vector3.Distance(area.transform.position, point) < area.m_radius + radius && !area.HaveLocalAccess())
+            {
+                if (flash) Player.m_localPlayer?.Message(MessageHud.MessageType.Center, "$piece_noaccess");
+                return false;
+            }
+        return true;
+    }
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool HaveLocalAccess() => Player.m_localPlayer != null && GetComponent<Piece>()?.m_creator == Player.m_localPlayer.GetPlayerID();
 }

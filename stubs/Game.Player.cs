@@ -86,11 +86,21 @@ public class Humanoid : Character
         if (m_leftItem == item) m_leftItem = null;
     }
 
+    /// <summary>Takes the whole stack into the inventory, or nothing while it does not fit.</summary>
     public bool Pickup(GameObject go, bool autoequip = true, bool autoPickupDelay = true)
     {
         ItemDrop drop = go.GetComponent<ItemDrop>();
-        if (drop == null || !m_inventory.AddItem(drop.m_itemData)) return false;
+        if (drop == null) return false;
+        drop.Load();
+        ItemDrop.ItemData item = drop.m_itemData;
+        int stack = item.m_stack;
+        if (!m_inventory.AddItem(item))
+        {
+            (this as Player)?.Message(MessageHud.MessageType.Center, "$inventory_full");
+            return false;
+        }
         ZNetScene.instance.Destroy(go);
+        (this as Player)?.Message(MessageHud.MessageType.TopLeft, "$msg_added " + Localization.instance.Localize(item.m_shared.m_name) + " x" + stack);
         return true;
     }
 }
@@ -126,6 +136,10 @@ public class Player : Humanoid
     public bool m_onGround = true;
     public bool m_inInterior;
     public bool m_teleporting;
+    public bool m_sleeping;
+    /// <summary>The piece placement mode builds (the host's `build NAME`); null outside placement mode.</summary>
+    public Piece m_buildPiece;
+    public float m_placeStamina = 5f;
     public long m_playerID = 1;
     public Ship m_controlledShip;
     private readonly Skills m_skills = new Skills();
@@ -226,23 +240,95 @@ public class Player : Humanoid
     public bool NoCarryWeightCheat() => m_noCarryWeight;
     public bool NoDurabilityCheat() => m_noDurability;
     public void SetPlacementGhostValid(bool valid) { }
+
+    /// <summary>Puts the ghost at the aim and decides whether it may be placed there.</summary>
     public void UpdatePlacementGhost(bool flashGuardStone)
     {
         if (m_placementGhost == null) return;
-        Vector3 point = m_placementGhost.transform.position;
+        bool aimed = PieceRayTest(out Vector3 point);
+        m_placementGhost.SetActive(aimed);
+        m_placementStatus = PlacementStatus.Valid;
+        if (!aimed)
+        {
+            m_placementStatus = PlacementStatus.Invalid;
+            return;
+        }
+        m_placementGhost.transform.position = point;
         if (Location.s_allLocations.Exists(location => Vector3.Distance(location.transform.position, point) < location.m_exteriorRadius))
             m_placementStatus = PlacementStatus.NoBuildZone;
-        else if (Array.Exists(FindObjectsOfType<Piece>(), piece => piece.gameObject != m_placementGhost && Vector3.Distance(piece.transform.position, point) < 1f))
+        if (m_placementStatus == PlacementStatus.Valid && !PrivateArea.CheckAccess(point, 0f, flashGuardStone))
+            m_placementStatus = PlacementStatus.PrivateZone;
+        if (m_placementStatus == PlacementStatus.Valid && Array.Exists(FindObjectsOfType<Piece>(), piece => piece.gameObject != m_placementGhost && Vector3.Distance(piece.transform.position, point) < 1f))
             m_placementStatus = PlacementStatus.MoreSpace;
-        else
-            m_placementStatus = PlacementStatus.Valid;
         SetPlacementGhostValid(m_placementStatus == PlacementStatus.Valid);
+    }
+
+    /// <summary>The aim within reach: the nearest thing the eye looks at, else the ground at the end of reach where the zone is loaded.</summary>
+    private bool PieceRayTest(out Vector3 point)
+    {
+        RaycastHit[] hits = new RaycastHit[16];
+        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, m_maxPlaceDistance, m_removeRayMask);
+        float nearest = float.MaxValue;
+        point = m_eye.position + m_eye.forward * m_maxPlaceDistance;
+        for (int i = 0; i < count; i++)
+            if (hits[i].collider.GetComponentInParent<Player>() != this && hits[i].distance < nearest)
+            {
+                nearest = hits[i].distance;
+                point = hits[i].point;
+            }
+        if (nearest < float.MaxValue) return true;
+        if (ZoneSystem.instance == null || !ZoneSystem.instance.GetGroundHeight(point, out float ground)) return false;
+        point.y = ground;
+        return true;
     }
     public void CheckRun(Vector3 moveDir, float dt) { if (moveDir.sqrMagnitude > 0f && HaveStamina()) UseStamina(m_runStaminaDrain * dt); }
     public void OnJump() { }
     public void UpdateCrouch(float dt) { }
     public void OnSneaking() { }
-    public void UpdatePlacement(bool takeInput, float dt) { }
+    /// <summary>Placement mode: the ghost of the chosen piece follows the aim, and the attack key (Mouse0) places it.</summary>
+    public void UpdatePlacement(bool takeInput, float dt)
+    {
+        if (m_placementGhost != null && (m_buildPiece == null || Utils.GetPrefabName(m_placementGhost) != m_buildPiece.name))
+        {
+            Destroy(m_placementGhost);
+            m_placementGhost = null;
+        }
+        if (m_buildPiece == null) return;
+        if (m_placementGhost == null)
+        {
+            ZNetView.m_forceDisableInit = true;
+            m_placementGhost = Instantiate(m_buildPiece.gameObject);
+            ZNetView.m_forceDisableInit = false;
+            foreach (Collider collider in m_placementGhost.GetComponentsInChildren<Collider>()) collider.enabled = false;
+        }
+        UpdatePlacementGhost(false);
+        if (takeInput && Input.GetKeyDown(KeyCode.Mouse0)) PlacePiece(m_buildPiece);
+    }
+
+    /// <summary>Places a valid ghost: the costs leave the inventory unless placing costs nothing, the piece is credited to the player, and placing takes stamina.</summary>
+    private bool PlacePiece(Piece piece)
+    {
+        if (m_placementStatus != PlacementStatus.Valid)
+        {
+            Message(MessageHud.MessageType.Center, m_placementStatus == PlacementStatus.Invalid && !m_placementGhost.activeSelf ? "$msg_outofreach" : "$msg_invalidplacement " + m_placementStatus);
+            return false;
+        }
+        if (!NoCostCheat())
+        {
+            foreach (Piece.Requirement need in piece.m_resources)
+                if (GetInventory().CountItems(need.m_resItem.m_itemData.m_shared.m_name) < need.m_amount)
+                {
+                    Message(MessageHud.MessageType.Center, "$msg_missingrequirement " + Localization.instance.Localize(need.m_resItem.m_itemData.m_shared.m_name));
+                    return false;
+                }
+            foreach (Piece.Requirement need in piece.m_resources) GetInventory().RemoveItem(need.m_resItem.m_itemData.m_shared.m_name, need.m_amount);
+        }
+        GameObject placed = Instantiate(piece.gameObject, m_placementGhost.transform.position, m_placementGhost.transform.rotation);
+        placed.GetComponent<Piece>().SetCreator(GetPlayerID());
+        UseStamina(m_placeStamina);
+        Message(MessageHud.MessageType.TopLeft, "$msg_placed " + piece.name);
+        return true;
+    }
     public void Repair(ItemDrop.ItemData toolItem, Piece repairPiece) { }
 }
 

@@ -150,6 +150,7 @@ public class ZoneSystem : MonoBehaviour
     {
         m_globalKeys.Remove(key.ToString().ToLowerInvariant());
         if (key == GlobalKeys.NoRandomEvents) Game.m_eventRate = 1f;
+        Game.instance?.UpdateNoMap();
     }
 
     private void RPC_SetGlobalKey(long sender, string name)
@@ -157,6 +158,7 @@ public class ZoneSystem : MonoBehaviour
         int split = name.IndexOf(' ');
         if (split < 0) m_globalKeys[name] = "";
         else m_globalKeys[name.Substring(0, split)] = name.Substring(split + 1);
+        Game.instance?.UpdateNoMap();
     }
 }
 
@@ -349,13 +351,21 @@ public class Game : MonoBehaviour
         if (instance == this) instance = null;
     }
 
+    private void Update()
+    {
+        if (ZNet.instance != null && ZNet.instance.IsServer()) UpdateSleeping();
+    }
+
     public void UpdateNoMap() => m_noMap = ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoMap);
 
+    /// <summary>On the host: once every player sleeps and sleeping is allowed, the night is skipped and the sleepers wake.</summary>
     public void UpdateSleeping()
     {
         EnvMan env = EnvMan.instance;
         if (env == null || env.IsTimeSkipping() || !(EnvMan.IsAfternoon() || EnvMan.IsNight())) return;
+        if (Player.s_players.Count == 0 || Player.s_players.Exists(player => !player.m_sleeping)) return;
         env.SkipToMorning();
+        foreach (Player player in Player.s_players) player.m_sleeping = false;
     }
 
     public void IncrementPlayerStat(PlayerStatType stat, float amount = 1f) { }
@@ -401,6 +411,7 @@ public class MessageHud : MonoBehaviour
 public class Minimap : MonoBehaviour
 {
     public enum PinType { Icon0, Icon1, Icon2, Icon3 }
+    public enum MapMode { None, Small, Large }
 
     public class PinData
     {
@@ -418,6 +429,7 @@ public class Minimap : MonoBehaviour
     public Material m_mapLargeShader = new Material();
     public GameObject m_smallRoot;
     public Texture2D m_fogTexture;
+    public MapMode m_mode = MapMode.Small;
     public int m_textureSize = 256;
     public float m_pixelSize = 64f;
     public bool[] m_explored;
@@ -443,7 +455,16 @@ public class Minimap : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    public static bool IsOpen() => false;
+    /// <summary>The map key (M) opens and closes the large map; while the world has no map, neither map shows.</summary>
+    private void Update()
+    {
+        if (Game.m_noMap) m_mode = MapMode.None;
+        else if (Input.GetKeyDown(KeyCode.M)) m_mode = m_mode == MapMode.Large ? MapMode.Small : MapMode.Large;
+        else if (m_mode == MapMode.None) m_mode = MapMode.Small;
+        if (m_smallRoot != null) m_smallRoot.SetActive(m_mode == MapMode.Small);
+    }
+
+    public static bool IsOpen() => instance != null && instance.m_mode == MapMode.Large;
 
     public void WorldToPixel(Vector3 p, out int px, out int py)
     {

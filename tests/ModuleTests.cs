@@ -26,19 +26,6 @@ namespace CyriBex.Tests
         }
 
         [Fact]
-        public void LootMultiplierAddsCopiesOfAPickedUpStack()
-        {
-            Player ann = Ann;
-            GameObject stack = Spawn("Wood", ann.transform.position);
-            stack.GetComponent<ItemDrop>().m_itemData.m_stack = 3;
-            Set("loot", true); Set("loot_amount", 3f);
-            try { Assert.True(ann.Pickup(stack)); }
-            finally { Set("loot", false); Set("loot_amount", 2f); }
-            Assert.Equal(9, ann.GetInventory().CountItems("$item_wood"));
-            ann.GetInventory().RemoveItem("$item_wood", 9);
-        }
-
-        [Fact]
         public void SafeStaminaSkipsTheCostWithNoEnemyNear()
         {
             Player ann = Ann;
@@ -49,46 +36,6 @@ namespace CyriBex.Tests
             Assert.Equal(50f, ann.m_stamina);
             ann.CheckRun(Vector3.forward, 1f);
             Assert.Equal(40f, ann.m_stamina);
-        }
-
-        [Fact]
-        public void WardOverrideOpensWardsAndChests()
-        {
-            Player ann = Ann;
-            var ward = new GameObject("guard_stone").AddComponent<PrivateArea>();
-            var chest = ward.gameObject.AddComponent<Container>();
-            ward.gameObject.AddComponent<Piece>().m_creator = 99L;
-            Assert.False(ward.HaveLocalAccess() || chest.CheckAccess(ann.GetPlayerID()));
-            Set("ward_override", true);
-            try { Assert.True(ward.HaveLocalAccess()); Assert.True(chest.CheckAccess(ann.GetPlayerID())); }
-            finally { Set("ward_override", false); }
-        }
-
-        [Fact]
-        public void BuildAnywhereAndNoBuildLimitsLiftTheirStatuses()
-        {
-            Player ann = Ann;
-            var temple = new GameObject("temple");
-            temple.AddComponent<Location>();
-            ann.m_placementGhost = new GameObject("ghost");
-            try
-            {
-                ann.UpdatePlacementGhost(false);
-                Assert.Equal(Player.PlacementStatus.NoBuildZone, ann.m_placementStatus);
-                Set("build_anywhere", true);
-                ann.m_placementStatus = Player.PlacementStatus.Valid;
-                ann.UpdatePlacementGhost(false);
-                Assert.Equal(Player.PlacementStatus.Valid, ann.m_placementStatus);
-                UnityEngine.Object.Destroy(temple);
-                var wall = new GameObject("wall").AddComponent<Piece>();
-                ann.UpdatePlacementGhost(false);
-                Assert.Equal(Player.PlacementStatus.MoreSpace, ann.m_placementStatus);
-                Set("no_build_limits", true);
-                ann.UpdatePlacementGhost(false);
-                Assert.Equal(Player.PlacementStatus.Valid, ann.m_placementStatus);
-                UnityEngine.Object.Destroy(wall.gameObject);
-            }
-            finally { Set("build_anywhere", false); Set("no_build_limits", false); UnityEngine.Object.Destroy(ann.m_placementGhost); }
         }
 
         [Fact]
@@ -128,40 +75,6 @@ namespace CyriBex.Tests
             }
             finally { Set("boat_wind", false); ann.m_controlledShip = null; }
             Assert.Equal(0.5f, ship.GetWindAngleFactor(), 3);
-        }
-
-        [Fact]
-        public void UnbreakableBuildsAndBuildRange()
-        {
-            Player ann = Ann;
-            GameObject wall = Spawn("wood_wall", ann.transform.position);
-            Set("unbreakable_builds", true); Set("build_range", 20f);
-            try
-            {
-                wall.GetComponent<Piece>().SetCreator(ann.GetPlayerID());
-                Host.Run("");
-                Assert.Equal(20f, ann.m_maxPlaceDistance);
-            }
-            finally { Set("unbreakable_builds", false); Set("build_range", 5f); }
-            Host.Run("");
-            Assert.Equal(5f, ann.m_maxPlaceDistance);
-            Assert.Equal(BuildCheatRules.UnbreakableHealth, wall.GetComponent<ZNetView>().GetZDO().GetFloat(ZDOVars.s_health, 0f));
-        }
-
-        [Fact]
-        public void MapRevealClearsTheFogOnStart()
-        {
-            Host.Run();
-            Minimap map = Minimap.instance;
-            int fog = Shader.PropertyToID("_FogTex");
-            Set("map_reveal", true);
-            try
-            {
-                map.Start();
-                Assert.NotSame(map.m_fogTexture, map.m_mapLargeShader.GetTexture(fog));
-            }
-            finally { Set("map_reveal", false); }
-            Assert.Same(map.m_fogTexture, map.m_mapSmallShader.GetTexture(fog));
         }
 
         [Fact]

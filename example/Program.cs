@@ -58,11 +58,11 @@ namespace CyriBex.Example
             game.AddComponent<MessageHud>();
             game.AddComponent<Hud>();
             game.AddComponent<Minimap>();
-            GameObject inventory = new GameObject("InventoryGui");
+            GameObject inventory = new GameObject("InventoryGui", typeof(RectTransform));
             inventory.AddComponent<Canvas>();
             InventoryGui gui = inventory.AddComponent<InventoryGui>();
-            gui.m_player = Panel(inventory, "Player", new Vector2(0f, 140f), new Vector2(700f, 300f));
-            gui.m_container = Panel(inventory, "Container", new Vector2(0f, -200f), new Vector2(700f, 300f));
+            gui.m_player = Panel(inventory, "Player", new Vector2(0f, 330f), new Vector2(900f, 380f));
+            gui.m_container = Panel(inventory, "Container", new Vector2(0f, -60f), new Vector2(900f, 300f));
 
             GameObject holder = new GameObject("Prefabs");
             holder.SetActive(false);

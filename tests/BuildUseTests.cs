@@ -11,6 +11,7 @@ namespace CyriBex.Tests
 
         private static void Set<T>(string id, T value)
         {
+            Host.Run();
             var setting = (Setting<T>)Settings.Find(id);
             Assert.True(setting.TrySetLocal(value, out string reason), reason);
         }
@@ -115,6 +116,23 @@ namespace CyriBex.Tests
                 Assert.False(Ann.m_sleeping);
             }
             finally { Set("cheats.world_controls", false); }
+        }
+
+        [Fact]
+        public void TheFlagsStripMovesWithTheInventory()
+        {
+            Set("cheats.loot", true); Set("cheats.flags_tab", true);
+            float Top() => ((RectTransform)System.Array.Find(Object.FindObjectsOfType<Transform>(), t => t.name == "CyriBex.FlagsTab")).anchoredPosition.y;
+            try
+            {
+                Host.Run("", "");
+                float alone = Top();
+                Host.Run("key Tab", "");
+                Assert.True(Top() < alone - 300f);
+                Host.Run("key Tab", "");
+                Assert.Equal(alone, Top());
+            }
+            finally { Set("cheats.flags_tab", false); Set("cheats.loot", false); }
         }
 
         [Fact]

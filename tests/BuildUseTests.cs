@@ -28,6 +28,7 @@ namespace CyriBex.Tests
         public void PlacementIsRefusedAtALocationAndAgainstAPieceUntilTheSettingsLiftIt()
         {
             At(-26f, 16f);
+            int before = Ann.GetInventory().CountItems("$item_wood");
             Ann.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("Wood"), 10);
             try
             {
@@ -38,7 +39,7 @@ namespace CyriBex.Tests
                 Assert.Contains("$msg_invalidplacement MoreSpace", Host.Run("spawn_object wood_wall pos=3", "key Mouse0"));
                 Set("cheats.no_build_limits", true);
                 Assert.Contains("Objects: 2.", Host.Run("key Mouse0", "object info radius=8"));
-                Assert.Equal(6, Ann.GetInventory().CountItems("$item_wood"));
+                Assert.Equal(before + 6, Ann.GetInventory().CountItems("$item_wood"));
             }
             finally { Set("cheats.build_anywhere", false); Set("cheats.no_build_limits", false); Host.Run("build", "object remove radius=8"); }
             Ann.GetInventory().RemoveItem("$item_wood", 6);
@@ -71,6 +72,17 @@ namespace CyriBex.Tests
             finally { Set("cheats.loot", false); Set("cheats.loot_amount", 2f); }
             Assert.Equal(before + 4, Ann.GetInventory().CountItems("$item_wood"));
             Ann.GetInventory().RemoveItem("$item_wood", 4);
+        }
+
+        [Fact]
+        public void GiveDropsWhatAFullInventoryRefuses()
+        {
+            int drops = ItemDrop.s_instances.Count;
+            string shown = Host.Run("key F6", "type Wo", "click Wood", "click <1>", "type 1000", "click Give", "click Give", "screen", "click Close");
+            Assert.Matches(@"Given: \d+\. Dropped: [1-9]\d*\.", shown);
+            Assert.True(ItemDrop.s_instances.Count > drops);
+            foreach (ItemDrop drop in ItemDrop.s_instances.GetRange(drops, ItemDrop.s_instances.Count - drops)) ZNetScene.instance.Destroy(drop.gameObject);
+            Ann.GetInventory().RemoveItem("$item_wood", Ann.GetInventory().CountItems("$item_wood"));
         }
 
         [Fact]

@@ -115,6 +115,7 @@ public class Player : Humanoid
     public Transform m_eye;
     public int m_interactMask = ~0;
     public int m_removeRayMask = ~0;
+    public int m_placeRayMask = ~0;
     public float m_maxInteractDistance = 5f;
     public float m_maxPlaceDistance = 5f;
     public float m_stamina = 100f;
@@ -267,7 +268,7 @@ public class Player : Humanoid
     private bool PieceRayTest(out Vector3 point)
     {
         RaycastHit[] hits = new RaycastHit[16];
-        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, m_maxPlaceDistance, m_removeRayMask);
+        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, m_maxPlaceDistance, m_placeRayMask);
         float nearest = float.MaxValue;
         point = m_eye.position + m_eye.forward * m_maxPlaceDistance;
         for (int i = 0; i < count; i++)

@@ -112,6 +112,17 @@ namespace CyriBex.Example
             scene.m_prefabs.Add(dungeon);
             UnityEngine.Object.Instantiate(dungeon, new Vector3(0f, 0f, 1000f), Quaternion.identity).GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_roomData, new byte[4]);
 
+            // A boat on the water (height 30) out at sea; its helm, a unit above, is what the use key takes.
+            GameObject boat = new GameObject("Boat");
+            boat.transform.position = new Vector3(0f, 30f, 3003f);
+            boat.AddComponent<ZNetView>();
+            GameObject helm = new GameObject("Helm");
+            helm.transform.SetParent(boat.transform, false);
+            helm.transform.localPosition = Vector3.up;
+            helm.AddComponent<Collider>();
+            helm.AddComponent<ShipControlls>();
+            boat.AddComponent<Ship>();
+
             GameObject player = new GameObject("Player");
             player.AddComponent<ZNetView>();
             Player.m_localPlayer = player.AddComponent<Player>();
@@ -120,7 +131,7 @@ namespace CyriBex.Example
             camera.transform.SetParent(player.transform);
             camera.AddComponent<GameCamera>();
 
-            ZNetPeer bob = new ZNetPeer { m_uid = 2L, m_playerName = "Bob", m_refPos = new Vector3(40f, 30f, -40f) };
+            ZNetPeer bob = new ZNetPeer { m_uid = 2L, m_socket = new ZSocket("192.168.0.2"), m_playerName = "Bob", m_refPos = new Vector3(40f, 30f, -40f) };
             ZDO bobZdo = ZDOMan.instance.CreateNewZDO(bob.m_refPos, 0);
             bobZdo.SetOwner(bob.m_uid);
             bob.m_characterID = bobZdo.m_uid;
@@ -128,6 +139,7 @@ namespace CyriBex.Example
             ZNet.World = new World { m_name = "Example", m_seedName = "ExampleSeed" };
             db.m_StatusEffects.Add(new StatusEffect { m_nameHash = "Rested".GetStableHashCode(), m_ttl = 300f });
             EnvMan.instance.m_environments.Add(EnvMan.instance.m_currentEnv = new EnvSetup { m_name = "Clear" });
+            EnvMan.instance.m_environments.Add(new EnvSetup { m_name = "Rain" });
             game.AddComponent<RandEventSystem>().m_events.Add(new RandomEvent { m_name = "army_boars" });
             Game.instance.m_StartLocation = "StartTemple";
             ZoneSystem.instance.m_locationInstances[ZoneSystem.GetZone(Vector3.zero)] = new ZoneSystem.LocationInstance
@@ -219,7 +231,7 @@ namespace CyriBex.Example
                 if (control is Button) Console.WriteLine(pad + "[" + Label(control) + "]" + (control.interactable ? "" : " (off)")
                     + string.Concat(Texts(control).Skip(1).Where(sub => sub.Length > 0).Select(sub => " " + sub)));
                 else if (control is Toggle toggle) Console.WriteLine(pad + (toggle.isOn ? "[x] " : "[ ] ") + Label(control) + (control.interactable ? "" : " (off)"));
-                else if (control is TMP_InputField field) Console.WriteLine(pad + "<" + field.text + ">");
+                else if (control is TMP_InputField field) Console.WriteLine(pad + "<" + field.text + ">" + (control.interactable ? "" : " (off)"));
                 else if (node.GetComponent<TMP_Text>() is TMP_Text text && node.GetComponentInParent<Selectable>() == null && text.text.Length > 0)
                     Console.WriteLine(pad + text.text);
             }

@@ -246,6 +246,14 @@ public interface ISocket
     string GetHostName();
 }
 
+/// <summary>A peer's connection; here it holds only the host id it answers with.</summary>
+public class ZSocket : ISocket
+{
+    private readonly string m_hostName;
+    public ZSocket(string hostName) { m_hostName = hostName; }
+    public string GetHostName() => m_hostName;
+}
+
 public class ZNetPeer
 {
     public long m_uid;
@@ -358,6 +366,12 @@ public class ZNetView : MonoBehaviour
             if (m_syncInitialScale) m_zdo.Set(ZDOVars.s_scaleHash, transform.localScale);
         }
         ZNetScene.instance?.AddInstance(m_zdo, this);
+    }
+
+    /// <summary>The owner writes the object's moved position into its saved data each frame.</summary>
+    private void Update()
+    {
+        if (m_zdo != null && m_zdo.IsOwner() && m_zdo.GetPosition() != transform.position) m_zdo.SetPosition(transform.position);
     }
 
     private void OnDestroy()

@@ -423,10 +423,21 @@ public class ObjectDB : MonoBehaviour
     public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.Find(status => status.m_nameHash == nameHash);
 }
 
-public class ShipControlls : MonoBehaviour
+public class ShipControlls : MonoBehaviour, Interactable
 {
     private long m_user;
     public long GetUser() => m_user;
+
+    /// <summary>The use key takes the helm of the ship, or gives it up when this player holds it.</summary>
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        if (hold || user is not Player player) return false;
+        Ship ship = GetComponentInParent<Ship>();
+        bool release = player.m_controlledShip == ship;
+        m_user = release ? 0L : player.GetPlayerID();
+        player.m_controlledShip = release ? null : ship;
+        return true;
+    }
 }
 
 public class Ship : MonoBehaviour
@@ -435,6 +446,7 @@ public class Ship : MonoBehaviour
     public ZNetView m_nview;
     public float m_sailForce;
     public float m_windAngle;
+    public float m_sailSize = 10f;
 
     protected virtual void Awake()
     {
@@ -443,6 +455,18 @@ public class Ship : MonoBehaviour
     }
 
     public bool IsOwner() => m_nview != null && m_nview.IsValid() && m_nview.IsOwner();
+
+    // The owner's frame while someone steers: the sail fills, the wind indicator turns, and the sail's force moves
+    // the ship, with the local player along when they steer it.
+    private void FixedUpdate()
+    {
+        if (m_shipControlls == null || m_shipControlls.GetUser() == 0L || !IsOwner()) return;
+        UpdateSail();
+        GetWindAngle();
+        Vector3 move = GetSailForce(m_sailSize, Time.deltaTime) * Time.deltaTime;
+        transform.position += move;
+        if (Player.m_localPlayer != null && Player.m_localPlayer.GetControlledShip() == this) Player.m_localPlayer.transform.position += move;
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Vector3 GetSailForce(float sailSize, float dt)

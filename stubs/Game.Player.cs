@@ -30,7 +30,7 @@ public class Character : MonoBehaviour
             m_level = zdo.GetInt(ZDOVars.s_level, m_level);
             m_tamed = zdo.GetBool(ZDOVars.s_tamed, m_tamed);
         }
-        m_nview.Register<HitData>("RPC_Damage", (sender, hit) => { SetHealth(m_health - hit.GetTotalDamage()); CheckDeath(); });
+        m_nview.Register<HitData>("RPC_Damage", (sender, hit) => { GetBaseAI()?.SetAggravated(true, BaseAI.AggravatedReason.Damage); SetHealth(m_health - hit.GetTotalDamage()); CheckDeath(); });
         m_nview.Register<float, bool>("RPC_Heal", (sender, amount, showText) => Heal(amount, showText));
     }
 
@@ -357,9 +357,21 @@ public class BaseAI : MonoBehaviour
     private bool m_aggravated;
     private bool m_alerted;
     private bool m_huntPlayer;
+    private bool m_playerNear;
+    public float m_viewRange = 50f;
 
     protected virtual void Awake() => s_instances.Add(this);
     protected virtual void OnDestroy() => s_instances.Remove(this);
+
+    // An enemy player coming within view range alerts the creature.
+    private void Update()
+    {
+        Character self = GetComponent<Character>();
+        Player player = Player.GetClosestPlayer(transform.position, m_viewRange);
+        bool near = player != null && (self == null || IsEnemy(self, player));
+        if (near && !m_playerNear) SetAlerted(true);
+        m_playerNear = near;
+    }
 
     public static List<BaseAI> GetAllInstances() => s_instances;
     public static bool IsEnemy(Character a, Character b) => a.IsPlayer() != b.IsPlayer() && !a.IsTamed() && !b.IsTamed();
@@ -367,7 +379,9 @@ public class BaseAI : MonoBehaviour
     public void SetAggravated(bool aggro, AggravatedReason reason) => m_aggravated = aggro;
     public bool IsAlerted() => m_alerted;
     public void SetAlerted(bool alert) => m_alerted = alert;
-    public void SetHuntPlayer(bool hunt) => m_huntPlayer = hunt;
+    /// <summary>A hunting creature is aggravated.</summary>
+    public void SetHuntPlayer(bool hunt) { m_huntPlayer = hunt; m_aggravated |= hunt; }
+    public bool HuntPlayer() => m_huntPlayer;
 }
 
 public class AnimalAI : BaseAI

@@ -267,6 +267,9 @@ public class EnvMan : MonoBehaviour
     public long m_dayLengthSec = 1200L;
     public Vector3 m_windDir = Vector3.forward;
     public float m_windIntensity = 0.5f;
+    /// <summary>Degrees a second the wind turns, and the change of its strength a second (it turns back at 0.1 and 1).</summary>
+    public float m_windTurn = 6f;
+    public float m_windGust = 0.1f;
     private bool m_skipTime;
 
     private void Awake() => instance = this;
@@ -282,8 +285,18 @@ public class EnvMan : MonoBehaviour
     {
         m_skipTime = false;
         m_smoothDayFraction = GetDayFraction();
+        SwitchEnvironment();
+        float dt = Time.deltaTime;
+        m_windDir = Quaternion.Euler(0f, m_windTurn * dt, 0f) * m_windDir;
+        if (m_windIntensity + m_windGust * dt is > 1f or < 0.1f) m_windGust = -m_windGust;
+        m_windIntensity += m_windGust * dt;
+    }
+
+    /// <summary>The forced environment, else the natural one: here the first of the list.</summary>
+    private void SwitchEnvironment()
+    {
         string name = GetEnvironmentOverride();
-        if (!string.IsNullOrEmpty(name)) m_currentEnv = GetEnv(name) ?? m_currentEnv;
+        m_currentEnv = string.IsNullOrEmpty(name) ? m_environments.Find(env => env != null) ?? m_currentEnv : GetEnv(name) ?? m_currentEnv;
     }
 
     public EnvSetup GetEnv(string name) => m_environments.Find(env => env != null && env.m_name == name);
@@ -292,11 +305,7 @@ public class EnvMan : MonoBehaviour
 
     public string GetEnvironmentOverride() => string.IsNullOrEmpty(m_forceEnv) ? null : m_forceEnv;
 
-    public void ForceInstantEnvironmentSwitch()
-    {
-        string name = GetEnvironmentOverride();
-        if (!string.IsNullOrEmpty(name)) m_currentEnv = GetEnv(name) ?? m_currentEnv;
-    }
+    public void ForceInstantEnvironmentSwitch() => SwitchEnvironment();
 
     public float RescaleDayFraction(float fraction) => fraction;
 

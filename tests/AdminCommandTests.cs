@@ -26,7 +26,7 @@ namespace CyriBex.Tests
         public void PlayerListAndPositions()
         {
             string shown = Host.Run("tp Ann 10,20,5", "playerlist", "pos", "pos b*");
-            Assert.Contains("Ann / host (x 10, z 20, y 5)\nBob /  (x 40, z -40, y 30)", shown);
+            Assert.Contains("Ann / host (x 10, z 20, y 5)\nBob / 192.168.0.2 (x 40, z -40, y 30)", shown);
             Assert.Contains("\nx 10, z 20, y 5\n", shown);
             Assert.Contains("Bob: x 40, z -40, y 30", shown);
         }
@@ -184,6 +184,7 @@ namespace CyriBex.Tests
         public void EnvWindAndSeedAreReported()
         {
             EnvMan.instance.m_windDir = new Vector3(-1f, 0f, 0f);
+            EnvMan.instance.m_windIntensity = 0.5f;
             string shown = Host.Run("env", "wind", "seed");
             Assert.Contains("Weather: Clear\nWind: -90 degrees, strength 0.50.\nWorld seed: ExampleSeed", shown);
             EnvMan.instance.m_windDir = Vector3.forward;

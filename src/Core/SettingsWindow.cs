@@ -52,8 +52,10 @@ namespace CyriBex.Core
                 }
                 else
                 {
-                    KitTextField field = Kit.TextField(row.Lead, Shown(setting), text => Report(row, Set(setting, text, out string reason), reason));
-                    refresh = () => field.Value = Shown(setting);
+                    KitTextField field = null;
+                    // A refused value gives way to what the setting holds.
+                    field = Kit.TextField(row.Lead, Shown(setting), text => { Report(row, Set(setting, text, out string reason), reason); field.Value = Shown(setting); });
+                    refresh = () => { field.Value = Shown(setting); field.Input.interactable = setting.Editable; };
                 }
                 refresh();
                 setting.Changed += refresh;

@@ -162,7 +162,7 @@ namespace CyriBex.Example
             camera.transform.SetParent(player.transform);
             camera.AddComponent<GameCamera>();
 
-            ZNetPeer bob = new ZNetPeer { m_uid = 2L, m_socket = new ZSocket("192.168.0.2"), m_playerName = "Bob", m_refPos = new Vector3(40f, 30f, -40f) };
+            ZNetPeer bob = new ZNetPeer { m_uid = 2L, m_socket = new ZSocket("76561190000000002"), m_playerName = "Bob", m_refPos = new Vector3(40f, 30f, -40f) };
             ZDO bobZdo = ZDOMan.instance.CreateNewZDO(bob.m_refPos, 0);
             bobZdo.SetOwner(bob.m_uid);
             bob.m_characterID = bobZdo.m_uid;

@@ -26,7 +26,7 @@ namespace CyriBex.Tests
         public void PlayerListAndPositions()
         {
             string shown = Host.Run("tp Ann 10,20,5", "playerlist", "pos", "pos b*");
-            Assert.Contains("Ann / host (x 10, z 20, y 5)\nBob / 192.168.0.2 (x 40, z -40, y 30)", shown);
+            Assert.Contains("Ann / host (x 10, z 20, y 5)\nBob / 76561190000000002 (x 40, z -40, y 30)", shown);
             Assert.Contains("\nx 10, z 20, y 5\n", shown);
             Assert.Contains("Bob: x 40, z -40, y 30", shown);
         }

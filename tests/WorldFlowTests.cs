@@ -56,8 +56,8 @@ namespace CyriBex.Tests
         [Fact]
         public void BobIsNamedByHisHostId()
         {
-            string shown = Host.Run("playerlist", "pos 192.168.0.2", "message Ann, hi", "dmg 192.168.0.2 5", "tp 192.168.0.2 40,-40,30");
-            Assert.Contains("Bob / 192.168.0.2 (x 40, z -40, y 30)", shown);
+            string shown = Host.Run("playerlist", "pos 76561190000000002", "message Ann, hi", "dmg 76561190000000002 5", "tp 76561190000000002 40,-40,30");
+            Assert.Contains("Bob / 76561190000000002 (x 40, z -40, y 30)", shown);
             Assert.Contains("Bob: x 40, z -40, y 30", shown);
             Assert.Contains("Message sent to 1.", shown);
             Assert.Contains("Damaged 1 players.", shown);

@@ -60,7 +60,7 @@ namespace CyriBex.Example
 
             GameObject holder = new GameObject("Prefabs");
             holder.SetActive(false);
-            foreach (string name in new[] { "Wood", "Stone", "Coins" })
+            foreach (string name in new[] { "Wood", "Stone", "Coins", "Pickaxe", "Bow", "Arrow", "Staff" })
             {
                 GameObject item = Prefab(holder, name);
                 ItemDrop drop = item.AddComponent<ItemDrop>();
@@ -72,6 +72,24 @@ namespace CyriBex.Example
                 scene.m_prefabs.Add(item);
                 db.m_items.Add(item);
             }
+            // The tools and weapons, one to a slot, with the attack each starts: the pickaxe's costs stamina and
+            // hits, the bow's takes an arrow, the staff's eitr.
+            ItemDrop.ItemData.SharedData Tool(string name, ItemDrop.ItemData.ItemType type, Attack attack)
+            {
+                ItemDrop.ItemData.SharedData shared = scene.GetPrefab(name).GetComponent<ItemDrop>().m_itemData.m_shared;
+                shared.m_itemType = type;
+                shared.m_maxStackSize = 1;
+                shared.m_attack = attack;
+                return shared;
+            }
+            ItemDrop.ItemData.SharedData pickaxe = Tool("Pickaxe", ItemDrop.ItemData.ItemType.TwoHandedWeapon, new Attack { m_attackStamina = 10f });
+            pickaxe.m_skillType = Skills.SkillType.Pickaxes;
+            pickaxe.m_damages = new HitData.DamageTypes { m_damage = 10f, m_pickaxe = 30f };
+            Tool("Bow", ItemDrop.ItemData.ItemType.Bow, new Attack { m_attackStamina = 5f, m_attackType = Attack.AttackType.Projectile }).m_ammoType = "$ammo_arrows";
+            Tool("Staff", ItemDrop.ItemData.ItemType.TwoHandedWeapon, new Attack { m_attackEitr = 10f, m_attackType = Attack.AttackType.Projectile });
+            ItemDrop.ItemData.SharedData arrow = scene.GetPrefab("Arrow").GetComponent<ItemDrop>().m_itemData.m_shared;
+            arrow.m_itemType = ItemDrop.ItemData.ItemType.Ammo;
+            arrow.m_ammoType = "$ammo_arrows";
             foreach (string name in new[] { "Boar", "Greydwarf" })
             {
                 GameObject creature = Prefab(holder, name);
@@ -81,6 +99,30 @@ namespace CyriBex.Example
                 else { creature.AddComponent<MonsterAI>(); creature.AddComponent<VisEquipment>(); }
                 scene.m_prefabs.Add(creature);
             }
+            // An ore vein of three parts beside a single rock; a broken part leaves a stone.
+            GameObject vein = Prefab(holder, "CopperVein");
+            foreach (Vector3 offset in new[] { new Vector3(1f, 0f, 0f), new Vector3(0f, 1f, 0f) })
+            {
+                GameObject part = new GameObject("part");
+                part.transform.SetParent(vein.transform);
+                part.transform.localPosition = offset;
+                part.AddComponent<Collider>();
+            }
+            MineRock5 deposit = vein.AddComponent<MineRock5>();
+            deposit.m_health = 40f;
+            deposit.m_damageModifiers.m_chop = HitData.DamageModifier.Immune;
+            deposit.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = scene.GetPrefab("Stone") });
+            GameObject tin = Prefab(holder, "TinRock");
+            MineRock rock = tin.AddComponent<MineRock>();
+            rock.m_health = 40f;
+            rock.m_damageModifiers.m_chop = HitData.DamageModifier.Immune;
+            rock.m_dropItems = deposit.m_dropItems;
+            scene.m_prefabs.Add(vein);
+            scene.m_prefabs.Add(tin);
+            UnityEngine.Object.Instantiate(vein, new Vector3(-20f, 0f, 21.5f), Quaternion.identity);
+            UnityEngine.Object.Instantiate(tin, new Vector3(-17f, 0f, 21.5f), Quaternion.identity);
+            // A greydwarf by them, near enough there to count as hostile, and far enough from the start not to.
+            UnityEngine.Object.Instantiate(scene.GetPrefab("Greydwarf"), new Vector3(-25f, 0f, 25f), Quaternion.identity);
             GameObject wall = Prefab(holder, "wood_wall");
             wall.GetComponent<ZNetView>().m_syncInitialScale = true;
             wall.AddComponent<Piece>().m_resources = new[] { new Piece.Requirement { m_resItem = scene.GetPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 2 } };
@@ -116,6 +158,7 @@ namespace CyriBex.Example
             player.AddComponent<ZNetView>();
             Player.m_localPlayer = player.AddComponent<Player>();
             Player.m_localPlayer.m_name = "Ann";
+            Player.m_localPlayer.m_maxEitr = Player.m_localPlayer.m_eitr = 40f;
             GameObject camera = new GameObject("Camera");
             camera.transform.SetParent(player.transform);
             camera.AddComponent<GameCamera>();

@@ -23,7 +23,7 @@ public class ItemDrop : MonoBehaviour
 
     public class ItemData
     {
-        public enum ItemType { None, Material, Customization, Trophy }
+        public enum ItemType { None, Material, Customization, Trophy, TwoHandedWeapon, Bow, Ammo }
 
         public class SharedData
         {
@@ -39,6 +39,9 @@ public class ItemDrop : MonoBehaviour
             public Skills.SkillType m_skillType = Skills.SkillType.None;
             public HitData.DamageTypes m_damages;
             public int m_toolTier;
+            public float m_weight = 1f;
+            public Attack m_attack;
+            public string m_ammoType = "";
         }
 
         public SharedData m_shared = new SharedData();
@@ -58,6 +61,8 @@ public class ItemDrop : MonoBehaviour
             copy.m_customData = new Dictionary<string, string>(m_customData);
             return copy;
         }
+
+        public bool IsEquipable() => m_shared.m_itemType is ItemType.TwoHandedWeapon or ItemType.Bow;
 
         public float GetMaxDurability() => m_shared.m_maxDurability + Mathf.Max(0, m_quality - 1) * m_shared.m_durabilityPerLevel;
 
@@ -179,6 +184,15 @@ public class Inventory
         Changed(false, false);
     }
 
+    public ItemDrop.ItemData GetAmmoItem(string ammoName) => m_inventory.Find(item => item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Ammo && item.m_shared.m_ammoType == ammoName);
+
+    public float GetTotalWeight()
+    {
+        float weight = 0f;
+        foreach (ItemDrop.ItemData item in m_inventory) weight += item.m_shared.m_weight * item.m_stack;
+        return weight;
+    }
+
     public int CountItems(string name, int quality = -1, bool matchWorldLevel = true)
     {
         int count = 0;
@@ -223,9 +237,14 @@ public enum DestructibleType { None, Default, Tree, Character, Everything }
 
 public class DropTable
 {
-    public class DropData { }
+    public class DropData
+    {
+        public GameObject m_item;
+    }
 
     public List<DropData> m_drops = new List<DropData>();
+
+    public List<GameObject> GetDropList() => m_drops.ConvertAll(drop => drop.m_item);
 }
 
 public class DropOnDestroyed : MonoBehaviour
@@ -245,6 +264,9 @@ public class Destructible : MonoBehaviour
     public bool m_destroyed;
 
     protected virtual void Awake() => m_nview = GetComponent<ZNetView>();
+
+    // Hits count from the object's second frame on.
+    private void Update() => m_firstFrame = false;
 
     public DestructibleType GetDestructibleType() => m_destructibleType;
 
@@ -294,7 +316,11 @@ public class MineRock : MonoBehaviour
         float health = m_nview.GetZDO().GetFloat(key, m_health) - hit.GetTotalDamage();
         m_nview.GetZDO().Set(key, health);
         m_hitEffect.Create(hit.m_point, Quaternion.identity);
-        if (health <= 0f) m_destroyedEffect.Create(hit.m_point, Quaternion.identity);
+        if (health > 0f) return;
+        m_destroyedEffect.Create(hit.m_point, Quaternion.identity);
+        Collider area = GetHitArea(hitAreaIndex);
+        area.enabled = false;
+        foreach (GameObject item in m_dropItems.GetDropList()) Instantiate(item, area.bounds.center, Quaternion.identity);
     }
 }
 
@@ -341,7 +367,10 @@ public class MineRock5 : MonoBehaviour
         if (area == null || area.m_health <= 0f) return false;
         area.m_health -= hit.GetTotalDamage();
         m_hitEffect.Create(hit.m_point, Quaternion.identity);
-        if (area.m_health <= 0f) m_destroyedEffect.Create(hit.m_point, Quaternion.identity);
+        if (area.m_health > 0f) return true;
+        m_destroyedEffect.Create(hit.m_point, Quaternion.identity);
+        area.m_collider.enabled = false;
+        foreach (GameObject item in m_dropItems.GetDropList()) Instantiate(item, area.m_collider.bounds.center, Quaternion.identity);
         return true;
     }
 }

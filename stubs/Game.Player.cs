@@ -9,6 +9,7 @@ public class Character : MonoBehaviour
     public string m_name = "";
     public bool m_boss;
     public float m_health = 100f;
+    public float m_jumpStaminaUsage = 10f;
     public ZNetView m_nview;
     public SEMan m_seman = new SEMan();
     protected bool m_dead;
@@ -58,7 +59,19 @@ public class Character : MonoBehaviour
     public void SetMaxHealth(float health) { m_maxHealth = health; m_nview?.GetZDO()?.Set(ZDOVars.s_maxHealth, health); }
     public void SetLevel(int level) { m_level = level; m_nview?.GetZDO()?.Set(ZDOVars.s_level, level); }
     public void Heal(float hp, bool showText = true) => SetHealth(m_health + hp);
-    public void Jump(bool force = false) { }
+    public void Damage(HitData hit) => m_nview?.InvokeRPC("RPC_Damage", hit);
+    public virtual bool HaveStamina(float amount = 0f) => true;
+    public virtual void UseStamina(float v) { }
+    public virtual bool HaveEitr(float amount = 0f) => true;
+    public virtual void UseEitr(float v) { }
+
+    /// <summary>A jump takes place with the stamina for it (or forced), and OnJump pays for it.</summary>
+    public void Jump(bool force = false)
+    {
+        if (force || HaveStamina(m_jumpStaminaUsage)) OnJump();
+    }
+
+    public virtual void OnJump() { }
 
     public void CheckDeath()
     {
@@ -73,10 +86,40 @@ public class Humanoid : Character
     private readonly Inventory m_inventory = new Inventory();
     public ItemDrop.ItemData m_rightItem;
     public ItemDrop.ItemData m_leftItem;
+    public Attack m_currentAttack;
 
     public Inventory GetInventory() => m_inventory;
     public ItemDrop.ItemData GetRightItem() => m_rightItem;
     public ItemDrop.ItemData GetLeftItem() => m_leftItem;
+    public ItemDrop.ItemData GetCurrentWeapon() => m_rightItem ?? m_leftItem;
+    public bool InAttack() => m_currentAttack != null;
+
+    /// <summary>Starts a copy of the current weapon's attack, unless one runs or the attack's Start refuses.</summary>
+    public bool StartAttack(Character target, bool secondaryAttack)
+    {
+        ItemDrop.ItemData weapon = GetCurrentWeapon();
+        if (InAttack() || weapon?.m_shared.m_attack == null) return false;
+        Attack attack = weapon.m_shared.m_attack.Clone();
+        if (!attack.Start(this, weapon)) return false;
+        m_currentAttack = attack;
+        return true;
+    }
+
+    protected void UpdateAttack(float dt)
+    {
+        if (m_currentAttack == null) return;
+        m_currentAttack.Update(dt);
+        if (m_currentAttack.IsDone()) m_currentAttack = null;
+    }
+
+    public bool EquipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
+    {
+        if (!item.IsEquipable()) return false;
+        UnequipItem(m_rightItem);
+        m_rightItem = item;
+        item.m_equipped = true;
+        return true;
+    }
 
     public void UnequipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
     {
@@ -111,10 +154,18 @@ public class Player : Humanoid
     public float m_maxStamina = 100f;
     public float m_eitr;
     public float m_maxEitr;
+    public float m_runSpeed = 7f;
     public float m_runStaminaDrain = 10f;
+    public float m_sneakStaminaDrain = 5f;
     public float m_staminaRegen = 5f;
+    public float m_staminaRegenDelay = 1f;
     public float m_staminaRegenTimeMultiplier = 1f;
     public float m_staminaRegenTimer;
+    public float m_eitrRegen = 2f;
+    public float m_eitrRegenDelay = 1f;
+    public float m_eitrRegenTimer;
+    public float m_maxCarryWeight = 300f;
+    public bool m_crouchToggled;
     public bool m_wallRunning;
     public bool m_godMode;
     public bool m_ghostMode;
@@ -156,7 +207,32 @@ public class Player : Humanoid
     }
 
     // Run (LeftShift), jump (Space), crouch (LeftControl), attack (Mouse0), the hotbar (Alpha1 to Alpha8).
-    private void UpdateMotion(float dt) { }
+    // In placement mode the attack key belongs to placement.
+    private void UpdateMotion(float dt)
+    {
+        for (int slot = 1; slot <= 8; slot++)
+            if (Input.GetKeyDown(KeyCode.Alpha0 + slot)) UseHotbarItem(slot);
+        if (Input.GetKey(KeyCode.LeftShift))
+        {
+            transform.position += m_eye.forward * (m_runSpeed * GetRunSpeedFactor() * dt);
+            CheckRun(m_eye.forward, dt);
+        }
+        if (Input.GetKeyDown(KeyCode.Space)) Jump();
+        m_crouchToggled = Input.GetKey(KeyCode.LeftControl);
+        UpdateCrouch(dt);
+        if (Input.GetKeyDown(KeyCode.Mouse0) && m_placementGhost == null) StartAttack(null, false);
+        UpdateAttack(dt);
+    }
+
+    /// <summary>The hotbar slot (1 to 8) is that inventory slot: its weapon or tool is equipped, or put away when it is.</summary>
+    public void UseHotbarItem(int index)
+    {
+        List<ItemDrop.ItemData> items = GetInventory().GetAllItems();
+        if (index > items.Count) return;
+        ItemDrop.ItemData item = items[index - 1];
+        if (item.m_equipped) UnequipItem(item);
+        else EquipItem(item);
+    }
 
     /// <summary>The nearest object the eye looks at within reach.</summary>
     public GameObject GetHoverObject()
@@ -204,15 +280,34 @@ public class Player : Humanoid
     public float GetMaxEitr() => m_maxEitr;
     public void AddStamina(float v) => m_stamina = Mathf.Min(m_maxStamina, m_stamina + v);
     public void AddEitr(float v) => m_eitr = Mathf.Min(m_maxEitr, m_eitr + v);
-    public void UseEitr(float v) => m_eitr = Mathf.Max(0f, m_eitr - v);
-    public void UseStamina(float v) => m_stamina = Mathf.Max(0f, m_stamina - v);
-    public bool HaveStamina(float amount = 0f) => m_stamina > amount;
-    public void UpdateStats(float dt) { }
-    public bool InAttack() => false;
+    public override void UseEitr(float v)
+    {
+        m_eitr = Mathf.Max(0f, m_eitr - v);
+        m_eitrRegenTimer = m_eitrRegenDelay;
+    }
+    public override bool HaveEitr(float amount = 0f) => m_eitr > amount;
+    public override void UseStamina(float v)
+    {
+        m_stamina = Mathf.Max(0f, m_stamina - v);
+        m_staminaRegenTimer = m_staminaRegenDelay;
+    }
+    public override bool HaveStamina(float amount = 0f) => m_stamina > amount;
+
+    /// <summary>Stamina and eitr come back once their delay since the last use has run out; stamina not
+    /// while swimming, attacking, dodging, wall running or encumbered.</summary>
+    public void UpdateStats(float dt)
+    {
+        if (m_staminaRegenTimer > 0f) m_staminaRegenTimer -= dt;
+        else if (!(IsSwimming() && !IsOnGround()) && !InAttack() && !InDodge() && !m_wallRunning && !IsEncumbered())
+            m_stamina = Mathf.Min(m_maxStamina, m_stamina + (m_staminaRegen + (1f - m_stamina / m_maxStamina) * m_staminaRegen * m_staminaRegenTimeMultiplier) * dt * Game.m_staminaRegenRate);
+        m_nview.GetZDO()?.Set(ZDOVars.s_stamina, m_stamina);
+        if (m_eitrRegenTimer > 0f) m_eitrRegenTimer -= dt;
+        else m_eitr = Mathf.Min(m_maxEitr, m_eitr + m_eitrRegen * dt);
+    }
     public bool InDodge() => false;
     public bool InIntro() => false;
     public bool IsBlocking() => false;
-    public bool IsEncumbered() => false;
+    public bool IsEncumbered() => GetInventory().GetTotalWeight() > m_maxCarryWeight;
     public bool IsSwimming() => m_swimming;
     public bool IsOnGround() => m_onGround;
     public bool InInterior() => m_inInterior;
@@ -239,9 +334,9 @@ public class Player : Humanoid
         SetPlacementGhostValid(m_placementStatus == PlacementStatus.Valid);
     }
     public void CheckRun(Vector3 moveDir, float dt) { if (moveDir.sqrMagnitude > 0f && HaveStamina()) UseStamina(m_runStaminaDrain * dt); }
-    public void OnJump() { }
-    public void UpdateCrouch(float dt) { }
-    public void OnSneaking() { }
+    public override void OnJump() => UseStamina(m_jumpStaminaUsage);
+    public void UpdateCrouch(float dt) { if (m_crouchToggled && HaveStamina()) OnSneaking(); }
+    public void OnSneaking() => UseStamina(m_sneakStaminaDrain * Time.deltaTime);
     public void UpdatePlacement(bool takeInput, float dt) { }
     public void Repair(ItemDrop.ItemData toolItem, Piece repairPiece) { }
 }
@@ -252,6 +347,14 @@ public class Attack
     public ItemDrop.ItemData m_weapon;
     public ItemDrop.ItemData GetWeapon() => m_weapon;
     public ItemDrop.ItemData m_ammoItem;
+    public enum AttackType { Horizontal, Projectile }
+    public AttackType m_attackType;
+    public float m_attackStamina;
+    public float m_attackEitr;
+    public float m_attackDuration = 0.1f;
+    private float m_time;
+
+    public Attack Clone() => (Attack)MemberwiseClone();
 
     public bool UseAmmo(out ItemDrop.ItemData ammoItem)
     {
@@ -260,9 +363,31 @@ public class Attack
         m_character.GetInventory().RemoveItem(ammoItem, 1);
         return true;
     }
-    public bool Start() => true;
-    public void Update(float dt) { }
-    public void OnAttackTrigger() { }
+
+    /// <summary>Refused without the stamina, eitr or (for a weapon with an ammo type) the inventory's ammo; then uses them.</summary>
+    public bool Start(Humanoid character, ItemDrop.ItemData weapon)
+    {
+        m_character = character;
+        m_weapon = weapon;
+        if ((m_attackStamina > 0f && !character.HaveStamina(m_attackStamina)) || (m_attackEitr > 0f && !character.HaveEitr(m_attackEitr))) return false;
+        if (weapon.m_shared.m_ammoType.Length > 0)
+        {
+            m_ammoItem = character.GetInventory().GetAmmoItem(weapon.m_shared.m_ammoType);
+            if (!UseAmmo(out m_ammoItem)) return false;
+        }
+        if (m_attackStamina > 0f) character.UseStamina(m_attackStamina);
+        if (m_attackEitr > 0f) character.UseEitr(m_attackEitr);
+        return true;
+    }
+
+    /// <summary>The hit comes on the attack's first frame; the attack runs for its duration.</summary>
+    public void Update(float dt)
+    {
+        if (m_time == 0f) OnAttackTrigger();
+        m_time += dt;
+    }
+    public bool IsDone() => m_time >= m_attackDuration;
+    public void OnAttackTrigger() { if (m_attackType == AttackType.Horizontal) DoMeleeAttack(); }
     public float m_attackRange = 1.5f;
 
     public void DoMeleeAttack()
@@ -284,9 +409,11 @@ public class Attack
             MineRock5 deposit = collider.GetComponentInParent<MineRock5>();
             MineRock rock = collider.GetComponentInParent<MineRock>();
             Destructible solid = collider.GetComponentInParent<Destructible>();
+            Character target = collider.GetComponentInParent<Character>();
             if (deposit != null) deposit.Damage(hit);
             else if (rock != null) rock.Damage(hit);
             else if (solid != null) solid.Damage(hit);
+            else if (target != null) target.Damage(hit);
         }
     }
     public void ModifyDamage(HitData hitData, float damageFactor = 1f) { }

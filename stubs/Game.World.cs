@@ -1,6 +1,7 @@
 // Stand-in for the game's world types (global namespace): zones, environment, map; only the members the mod calls.
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 
 public struct Vector2s : IEquatable<Vector2s>
@@ -366,11 +367,22 @@ public class Hud : MonoBehaviour
     public static Hud instance;
     public bool m_userHidden;
     public GameObject m_rootObject;
+    private TMP_Text m_stats;
 
     private void Awake()
     {
         instance = this;
         if (m_rootObject == null) m_rootObject = gameObject;
+        m_stats = new GameObject("Stats", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+        m_stats.transform.SetParent(m_rootObject.transform);
+    }
+
+    // The local player's health, stamina and eitr as the frame left them.
+    private void LateUpdate()
+    {
+        Player player = Player.m_localPlayer;
+        m_stats.text = player == null ? "" : string.Format(System.Globalization.CultureInfo.InvariantCulture,
+            "Health {0:0.#}  Stamina {1:0.#}  Eitr {2:0.#}", player.GetHealth(), player.m_stamina, player.m_eitr);
     }
 
     private void OnDestroy()

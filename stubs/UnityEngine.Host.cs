@@ -6,7 +6,7 @@ namespace UnityEngine
     /// <summary>
     /// Not part of Unity. UnityHost.Press(key) holds a key down for the next frame only (Input.GetKey and
     /// GetKeyDown read true during it). UnityHost.Frame() runs one frame: Time advances by one fixed step,
-    /// then every active and enabled MonoBehaviour gets Start (once), FixedUpdate, Update, then the
+    /// then every active and enabled MonoBehaviour gets Start (once), FixedUpdate, Update, LateUpdate, then the
     /// coroutines step and Canvas.willRenderCanvases is raised.
     /// </summary>
     public static class UnityHost
@@ -38,7 +38,7 @@ namespace UnityEngine
                     m.Started = true;
                     Messages.Send(m, "Start");
                 }
-            foreach (string message in new[] { "FixedUpdate", "Update" })
+            foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate" })
                 foreach (MonoBehaviour m in live)
                     if (m.isActiveAndEnabled) Messages.Send(m, message);
             foreach (Coroutine c in Messages.Routines.ToArray())

@@ -193,7 +193,7 @@ namespace CyriBex.Tests
         public void SearchIdListsOrLogs()
         {
             Assert.Contains("Wood, wood_wall\nFound: 2.", Host.Run("search_id wo*"));
-            Assert.Contains("Wrote 9 ids to the log.", Host.Run("search_id * log"));
+            Assert.Contains("Wrote 15 ids to the log.", Host.Run("search_id * log"));
         }
 
         [Fact]

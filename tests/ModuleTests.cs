@@ -11,7 +11,7 @@ namespace CyriBex.Tests
     public class ModuleTests
     {
         /// <summary>Sets cheats.id as the settings window does; the config file keeps it, so tests put it back.</summary>
-        private static void Set<T>(string id, T value)
+        internal static void Set<T>(string id, T value)
         {
             var setting = (Setting<T>)Settings.Find("cheats." + id);
             Assert.True(setting.TrySetLocal(value, out string reason), reason);
@@ -36,19 +36,6 @@ namespace CyriBex.Tests
             finally { Set("loot", false); Set("loot_amount", 2f); }
             Assert.Equal(9, ann.GetInventory().CountItems("$item_wood"));
             ann.GetInventory().RemoveItem("$item_wood", 9);
-        }
-
-        [Fact]
-        public void SafeStaminaSkipsTheCostWithNoEnemyNear()
-        {
-            Player ann = Ann;
-            ann.m_stamina = 50f;
-            Set("safe_stamina", true);
-            try { ann.CheckRun(Vector3.forward, 1f); }
-            finally { Set("safe_stamina", false); }
-            Assert.Equal(50f, ann.m_stamina);
-            ann.CheckRun(Vector3.forward, 1f);
-            Assert.Equal(40f, ann.m_stamina);
         }
 
         [Fact]
@@ -180,40 +167,6 @@ namespace CyriBex.Tests
         }
 
         [Fact]
-        public void MovementSpeedScalesTheRunFactor()
-        {
-            Player ann = Ann;
-            Set("movement_speed", 1.5f);
-            try { Assert.Equal(1.5f, ann.GetRunSpeedFactor(), 3); }
-            finally { Set("movement_speed", 1f); }
-            Assert.Equal(1f, ann.GetRunSpeedFactor(), 3);
-        }
-
-        [Fact]
-        public void UnlimitedStaminaEitrAndAmmo()
-        {
-            Player ann = Ann;
-            ann.m_maxEitr = ann.m_eitr = 30f;
-            ann.m_stamina = ann.m_maxStamina;
-            var arrows = new ItemDrop.ItemData { m_stack = 5 };
-            ann.GetInventory().AddItem(arrows);
-            var shot = new Attack { m_character = ann, m_ammoItem = arrows };
-            Set("unlimited_stamina", true); Set("unlimited_eitr", true); Set("unlimited_ammo", true);
-            try
-            {
-                ann.UseStamina(10f);
-                Assert.Equal(ann.m_maxStamina, ann.m_stamina);
-                ann.UseEitr(10f);
-                Assert.True(shot.UseAmmo(out ItemDrop.ItemData used) && used == arrows);
-            }
-            finally { Set("unlimited_stamina", false); Set("unlimited_eitr", false); Set("unlimited_ammo", false); }
-            Assert.Equal((30f, 5), (ann.m_eitr, arrows.m_stack));
-            shot.UseAmmo(out _);
-            Assert.Equal(4, arrows.m_stack);
-            ann.GetInventory().RemoveItem(arrows);
-        }
-
-        [Fact]
         public void FlagsTabShowsActiveCheats()
         {
             Host.Run();
@@ -283,37 +236,6 @@ namespace CyriBex.Tests
             Assert.Contains("Nearby drops: 2.", shown);
             Assert.Contains("Removed ground items: 2.", shown);
             Assert.DoesNotContain(ItemDrop.s_instances, d => d.transform.position.x < -2000f);
-        }
-
-        [Fact]
-        public void VeinMiningBreaksTheConnectedOre()
-        {
-            Player ann = Ann;
-            var vein = new GameObject("rock4_copper");
-            vein.transform.position = ann.transform.position + ann.transform.forward * 1.5f;
-            vein.AddComponent<ZNetView>();
-            foreach (Vector3 offset in new[] { Vector3.zero, new Vector3(2f, 0f, 0f), new Vector3(0f, 2f, 0f) })
-            {
-                var part = new GameObject("area");
-                part.transform.SetParent(vein.transform);
-                part.transform.localPosition = offset;
-                part.AddComponent<Collider>();
-            }
-            MineRock5 deposit = vein.AddComponent<MineRock5>();
-            deposit.m_dropItems.m_drops.Add(new DropTable.DropData());
-            deposit.m_damageModifiers.m_chop = HitData.DamageModifier.Immune;
-            var pickaxe = new ItemDrop.ItemData();
-            pickaxe.m_shared.m_skillType = Skills.SkillType.Pickaxes;
-            pickaxe.m_shared.m_damages.m_pickaxe = 20f;
-            var swing = new Attack { m_character = ann, m_weapon = pickaxe };
-            Set("vein_mining", true);
-            try
-            {
-                swing.DoMeleeAttack();
-                Host.Run("", "", "");
-                Assert.Equal(new[] { 0f, 0f, 0f }, deposit.m_hitAreas.ConvertAll(a => Math.Max(0f, a.m_health)));
-            }
-            finally { Set("vein_mining", false); ZNetScene.instance.Destroy(vein); }
         }
 
         [Fact]

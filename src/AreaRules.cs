@@ -103,11 +103,11 @@ namespace CyriBex.Cheats
 
             double angle = area.AngleDegrees * Math.PI / 180.0;
 
-            // Distance along the rectangle's first axis.
-            double along = Math.Abs((dx * Math.Cos(angle)) - (dz * Math.Sin(angle)));
+            // Distance along the rectangle's first axis, rounded: quarter turns are not exact.
+            double along = Math.Round(Math.Abs((dx * Math.Cos(angle)) - (dz * Math.Sin(angle))), 4);
 
             // Distance along its second axis.
-            double across = Math.Abs((dx * Math.Sin(angle)) + (dz * Math.Cos(angle)));
+            double across = Math.Round(Math.Abs((dx * Math.Sin(angle)) + (dz * Math.Cos(angle))), 4);
             if (along > area.MaxX || across > area.MaxZ) { return false; }
             // With a hole, a point counts when either axis reaches its inner half-size. With inner
             // halves 2 and 2, offsets of 1 and 1 fall in the hole, while 3 and 1 are inside.

@@ -239,6 +239,19 @@ namespace CyriBex.Tests
         }
 
         [Fact]
+        public void TurnedRectKeepsItsBorderPoints()
+        {
+            int Count(float angle)
+            {
+                var area = new Area { Given = true, Rect = true, MaxX = 4f, MaxZ = 1f, AngleDegrees = angle, Height = 1f };
+                int n = 0;
+                for (int x = -5; x <= 5; x++) for (int z = -5; z <= 5; z++) if (AreaRules.Inside(area, x, z, 0f)) n++;
+                return n;
+            }
+            Assert.Equal((27, 27, 27, 27), (Count(0f), Count(90f), Count(180f), Count(270f)));
+        }
+
+        [Fact]
         public void RouteRulesFollowArcsCurvesAndEnds()
         {
             var marks = new List<RoutePoint> { new RoutePoint(0f, 0f, 0f), new RoutePoint(0f, 4f, 2f), new RoutePoint(2f, 6f, 4f) };

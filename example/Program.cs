@@ -85,9 +85,11 @@ namespace CyriBex.Example
             wall.GetComponent<ZNetView>().m_syncInitialScale = true;
             wall.AddComponent<Piece>().m_resources = new[] { new Piece.Requirement { m_resItem = scene.GetPrefab("Wood").GetComponent<ItemDrop>(), m_amount = 2 } };
             wall.AddComponent<WearNTear>();
+            wall.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 0.5f)) };
             scene.m_prefabs.Add(wall);
             GameObject stand = Prefab(holder, "itemstand");
             stand.AddComponent<ItemStand>();
+            stand.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one) };
             scene.m_prefabs.Add(stand);
             GameObject bush = Prefab(holder, "RaspberryBush");
             bush.AddComponent<Pickable>().m_picked = true;

@@ -190,9 +190,10 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        // Active from the object asked down, so a prefab under the example's inactive holder reads as one outside the scene.
         private void Collect<T>(List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!includeInactive && (!activeSelf || Dead)) return;
             found.AddRange(GetComponents<T>());
             foreach (Transform child in transform) child.gameObject.Collect(found, includeInactive);
         }

@@ -239,6 +239,21 @@ namespace CyriBex.Tests
         }
 
         [Fact]
+        public void PasteToAutoSpacesCopiesBySize()
+        {
+            At(4800f, 0f);
+            Host.Run("spawn_object wood_wall", "copy", "paste amount=3 to=0,auto");
+            string shown = Host.Run("object info radius=6");
+            Host.Run("object remove radius=6", "spawn_object itemstand", "copy", "paste amount=3 to=auto");
+            shown += Host.Run("object info radius=6");
+            Host.Run("object remove radius=6");
+            Assert.Contains("wood_wall: x 4802, z 2", shown);
+            Assert.Contains("wood_wall: x 4804, z 2", shown);
+            Assert.Contains("itemstand: x 4800, z 3", shown);
+            Assert.Contains("itemstand: x 4800, z 4", shown);
+        }
+
+        [Fact]
         public void TurnedRectKeepsItsBorderPoints()
         {
             int Count(float angle)

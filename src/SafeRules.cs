@@ -29,15 +29,6 @@ namespace CyriBex.Cheats
         public static bool MoveActionDefaults(bool done, bool[] values)
             => !done && values != null && Array.TrueForAll(values, value => !value);
 
-        /// <summary>Prefab names split at commas, semicolons and white space; case is ignored.</summary>
-        public static HashSet<string> ParseIgnored(string text)
-        {
-            var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string name in (text ?? "").Split(new[] { ',', ';', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-                names.Add(name);
-            return names;
-        }
-
         public static bool IsIgnored(string name, HashSet<string> ignored)
             => name != null && ignored != null && ignored.Contains(name);
 

@@ -190,7 +190,7 @@ namespace CyriBex.Cheats
             if (!string.Equals(text, _ignoredText, StringComparison.Ordinal))
             {
                 _ignoredText = text;
-                _ignoredSet = SafeRules.ParseIgnored(text);
+                _ignoredSet = PrefabListRules.Parse(text);
             }
             return _ignoredSet;
         }

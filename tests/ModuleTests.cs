@@ -379,7 +379,6 @@ namespace CyriBex.Tests
             Assert.False(SafeRules.Covers(SafeAction.Sprint, SafeAction.Sprint, true, false, false));
             Assert.False(SafeRules.Covers(SafeAction.Sprint, SafeAction.Sprint, false, false, true));
             Assert.True(SafeRules.Within(25f, 5f));
-            Assert.True(SafeRules.IsIgnored("boar", SafeRules.ParseIgnored("Boar; Neck")));
             Assert.True(SafeRules.MoveActionDefaults(false, new[] { false, false }));
             Assert.False(SafeRules.MoveActionDefaults(false, new[] { false, true }));
             Assert.False(SafeRules.RegenCovered(SafeAction.Sprint, false, true, false, false));

@@ -1,38 +1,18 @@
 /*
- * Localized texts and the modules' data folders. Lang reads "key=text" lines from the file of the
- * player's language in the "lang" data folder once; a key it lacks shows its fallback.
+ * Localized texts and the modules' data folders. No language file ships, so a key shows its
+ * fallback.
  */
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 
 namespace CyriBex.Core
 {
     public static class Lang
     {
-        private static Dictionary<string, string> _texts;
-
-        /// <summary>The loaded text for key, else fallback; with args, formatted with them.</summary>
+        /// <summary>The fallback; with args, formatted with them.</summary>
         public static string T(string key, string fallback, params object[] args)
-        {
-            _texts ??= Load(Path.Combine(BulkTables.Folder("lang"), CultureInfo.CurrentUICulture.TwoLetterISOLanguageName + ".txt"));
-            string text = _texts.TryGetValue(key, out string found) ? found : fallback;
-            return args == null || args.Length == 0 ? text : string.Format(text, args);
-        }
-
-        /// <summary>"key=text" lines; a line without "=" is skipped, "\n" in a text is a line break.</summary>
-        public static Dictionary<string, string> Load(string path)
-        {
-            Dictionary<string, string> texts = new Dictionary<string, string>();
-            if (!File.Exists(path)) return texts;
-            foreach (string line in File.ReadAllLines(path))
-            {
-                int split = line.IndexOf('=');
-                if (split > 0) texts[line.Substring(0, split).Trim()] = line.Substring(split + 1).Replace("\\n", "\n");
-            }
-            return texts;
-        }
+            => args == null || args.Length == 0 ? fallback : string.Format(fallback, args);
     }
 
     public static class BulkTables

@@ -12,8 +12,8 @@ namespace CyriBex.UI;
 
 public static class Theme
 {
-    /// <summary>Raised when the colours change, so drawn parts can be rebuilt.</summary>
-    public static event Action Changed;
+    /// <summary>The colours are fixed, so this is never raised and keeps no subscriber.</summary>
+    public static event Action Changed { add { } remove { } }
 
     public static readonly Color Panel = new(0.11f, 0.11f, 0.13f, 0.96f);
     public static readonly Color PanelHud = new(0.08f, 0.08f, 0.1f, 0.8f);

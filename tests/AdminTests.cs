@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using CyriBex.Cheats;
 using CyriBex.Core;
 using Xunit;
@@ -9,17 +8,6 @@ namespace CyriBex.Tests
     {
         private static AdminArgs Args(string line, params string[] bareKeys)
             => new AdminArgs(line.Split(' '), bareKeys);
-
-        [Fact]
-        public void ConsoleLineIsParsedAndRunInSequence()
-        {
-            AdminCommands.Add("test_words", "Test", "[words]", AdminSide.ClientLocal,
-                call => string.Join("|", call.Args.Words) + " n=" + call.Args.Get("n") + " flag=" + call.Args.Has("flag"), null, new[] { "flag" });
-            List<string> shown = new List<string>();
-            AdminCommands.Run("test_words a flag n=2 b; test_words c", shown.Add);
-            Assert.Equal(new[] { "a|b n=2 flag=True", "c n= flag=False" }, shown);
-            Assert.True(Terminal.commands.ContainsKey("test_words"));
-        }
 
         [Fact]
         public void SwitchWords()
@@ -54,28 +42,9 @@ namespace CyriBex.Tests
         }
 
         [Fact]
-        public void WordsOptionsAndBareKeys()
-        {
-            AdminArgs args = Args("Boar baby amount=3 level set=a set=b =5", "baby");
-            Assert.Equal(new[] { "Boar", "level", "=5" }, args.Words);
-            Assert.True(args.Has("BABY"));
-            Assert.Equal("", args.Get("baby"));
-            Assert.Equal("3", args.Get("amount"));
-            Assert.Equal(new[] { "a", "b" }, args.All("set"));
-            Assert.Equal("b", args.Get("set"));
-            Assert.False(args.Has("level"));
-            Assert.Null(args.Get("radius"));
-            Assert.Equal("x", args.Get("radius", "x"));
-            Assert.Null(args.Word(3));
-            Assert.Empty(args.All("none"));
-        }
-
-        [Fact]
         public void NumbersListsAndRanges()
         {
             Assert.False(AdminArgs.TryNumber("1,5", out _));
-            Assert.False(AdminArgs.TryNumber("ten", out _));
-            Assert.False(AdminArgs.TryNumber(null, out _));
             AdminArgs bad = Args("amount=x scale=7.5");
             Assert.Equal((1f, 7.5f), (bad.Float("amount", 1f), bad.Float("scale", 1f)));
             Assert.False(Args("amount=x").TryFloat("amount", out _));

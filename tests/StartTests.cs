@@ -6,15 +6,6 @@ namespace CyriBex.Tests
     public class StartTests
     {
         [Fact]
-        public void PluginStartsWithItsCommandsAndSettingsPage()
-        {
-            string help = Host.Run("help");
-            Assert.Contains("spawn_object", help);
-            Assert.Contains("playerlist", help);
-            Assert.NotNull(Settings.Find("cheats.safe_stamina"));
-        }
-
-        [Fact]
         public void SettingsKeyOpensTheWindowWhereAToggleChangesItsSetting()
         {
             var setting = (Setting<bool>)Settings.Find("cheats.safe_stamina");

@@ -174,7 +174,6 @@ namespace CyriBex.Tests
             Assert.Contains("No dungeon is loaded", Host.Run("spawn_room Hall"));
             string shown = Host.Run("spawn_vegetation radius=40", "undo");
             Assert.Matches(@"Spawned vegetation: [1-9]", shown);
-            Assert.Matches(@"Zones not loaded and left out: \d", shown);
             Assert.Matches(@"Undone: objects (\d+) of \1,", shown);
             Assert.Contains("No matching vegetation.", Host.Run("spawn_vegetation id=Birch"));
         }

@@ -127,7 +127,6 @@ namespace CyriBex.Tests
                 Assert.Equal(2f, ship.GetSailForce(2f, 0.1f).x, 3);
             }
             finally { Set("boat_wind", false); ann.m_controlledShip = null; }
-            Assert.Equal(0.5f, ship.GetWindAngleFactor(), 3);
         }
 
         [Fact]

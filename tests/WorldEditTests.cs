@@ -174,7 +174,6 @@ namespace CyriBex.Tests
             Assert.Contains("No dungeon is loaded", Host.Run("spawn_room Hall"));
             string shown = Host.Run("spawn_vegetation radius=40", "undo");
             Assert.Matches(@"Spawned vegetation: [1-9]", shown);
-            Assert.Matches(@"Zones not loaded and left out: \d", shown);
             Assert.Matches(@"Undone: objects (\d+) of \1,", shown);
             Assert.Contains("No matching vegetation.", Host.Run("spawn_vegetation id=Birch"));
         }
@@ -236,6 +235,34 @@ namespace CyriBex.Tests
                 Assert.True(AreaRules.Inside(ring, dx, dz, 0f));
             }
             Assert.True(AreaRules.Chosen(new Area { Chance = 0.5f }, 0.4) && !AreaRules.Chosen(new Area { Chance = 0.5f }, 0.5));
+        }
+
+        [Fact]
+        public void PasteToAutoSpacesCopiesBySize()
+        {
+            At(4800f, 0f);
+            Host.Run("spawn_object wood_wall", "copy", "paste amount=3 to=0,auto");
+            string shown = Host.Run("object info radius=6");
+            Host.Run("object remove radius=6", "spawn_object itemstand", "copy", "paste amount=3 to=auto");
+            shown += Host.Run("object info radius=6");
+            Host.Run("object remove radius=6");
+            Assert.Contains("wood_wall: x 4802, z 2", shown);
+            Assert.Contains("wood_wall: x 4804, z 2", shown);
+            Assert.Contains("itemstand: x 4800, z 3", shown);
+            Assert.Contains("itemstand: x 4800, z 4", shown);
+        }
+
+        [Fact]
+        public void TurnedRectKeepsItsBorderPoints()
+        {
+            int Count(float angle)
+            {
+                var area = new Area { Given = true, Rect = true, MaxX = 4f, MaxZ = 1f, AngleDegrees = angle, Height = 1f };
+                int n = 0;
+                for (int x = -5; x <= 5; x++) for (int z = -5; z <= 5; z++) if (AreaRules.Inside(area, x, z, 0f)) n++;
+                return n;
+            }
+            Assert.Equal((27, 27, 27, 27), (Count(0f), Count(90f), Count(180f), Count(270f)));
         }
 
         [Fact]

@@ -12,8 +12,8 @@ namespace CyriBex.UI;
 
 public static class Theme
 {
-    /// <summary>Raised when the colours change, so drawn parts can be rebuilt.</summary>
-    public static event Action Changed;
+    /// <summary>The colours are fixed, so this is never raised and keeps no subscriber.</summary>
+    public static event Action Changed { add { } remove { } }
 
     public static readonly Color Panel = new(0.11f, 0.11f, 0.13f, 0.96f);
     public static readonly Color PanelHud = new(0.08f, 0.08f, 0.1f, 0.8f);
@@ -188,6 +188,7 @@ public static class HudGlyphs
         ["ghost"] = 0b01110_10101_11111_11111_10101,
         ["fly"] = 0b00100_01110_10101_00100_00100,
         ["nocost"] = 0b01110_10011_10101_11001_01110,
+        ["arrow"] = 0b00111_00011_00101_01000_10000,
         ["warn"] = 0b00100_00100_00100_00000_00100,
         ["dev"] = 0b00100_01010_10001_01010_00100,
     };

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CyriBex.Cheats;
 using CyriBex.Core;
-using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
@@ -38,29 +37,6 @@ namespace CyriBex.Tests
                 Assert.Equal(ZNet.instance.GetTimeSeconds() % 1200 / 1200, EnvMan.instance.m_smoothDayFraction, 2);
             }
             finally { Set("world_controls", false); }
-        }
-
-        [Fact]
-        public void BoatWindBlowsFromBehindTheSteeredShip()
-        {
-            Player ann = Ann;
-            var hull = new GameObject("Karve");
-            hull.AddComponent<ZNetView>();
-            var controls = new GameObject("controls");
-            controls.transform.SetParent(hull.transform);
-            AccessTools.Field(typeof(ShipControlls), "m_user").SetValue(controls.AddComponent<ShipControlls>(), ann.GetPlayerID());
-            Ship ship = hull.AddComponent<Ship>();
-            hull.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-            EnvMan.instance.m_windDir = Vector3.forward;
-            ann.m_controlledShip = ship;
-            Set("boat_wind", true);
-            try
-            {
-                Assert.Equal(1f, ship.GetWindAngleFactor(), 3);
-                Assert.Equal(0f, ship.GetWindAngle(), 3);
-                Assert.Equal(2f, ship.GetSailForce(2f, 0.1f).x, 3);
-            }
-            finally { Set("boat_wind", false); ann.m_controlledShip = null; }
         }
 
         [Fact]

@@ -250,19 +250,22 @@ public class Player : Humanoid
     }
 
     /// <summary>The nearest object the eye looks at within reach.</summary>
-    public GameObject GetHoverObject()
+    public GameObject GetHoverObject() => EyeRay(m_maxInteractDistance, m_interactMask, out RaycastHit hit) ? hit.collider.gameObject : null;
+
+    /// <summary>The nearest hit of the eye's ray within range, the player's own colliders left out.</summary>
+    private bool EyeRay(float range, int mask, out RaycastHit nearest)
     {
         RaycastHit[] hits = new RaycastHit[16];
-        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, m_maxInteractDistance, m_interactMask);
-        GameObject nearest = null;
-        float distance = float.MaxValue;
+        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, range, mask);
+        nearest = default;
+        bool found = false;
         for (int i = 0; i < count; i++)
-            if (hits[i].collider.GetComponentInParent<Player>() != this && hits[i].distance < distance)
+            if (hits[i].collider.GetComponentInParent<Player>() != this && (!found || hits[i].distance < nearest.distance))
             {
-                distance = hits[i].distance;
-                nearest = hits[i].collider.gameObject;
+                nearest = hits[i];
+                found = true;
             }
-        return nearest;
+        return found;
     }
 
     public override bool IsPlayer() => true;
@@ -362,17 +365,12 @@ public class Player : Humanoid
     /// <summary>The aim within reach: the nearest thing the eye looks at, else the ground at the end of reach where the zone is loaded.</summary>
     private bool PieceRayTest(out Vector3 point)
     {
-        RaycastHit[] hits = new RaycastHit[16];
-        int count = Physics.RaycastNonAlloc(m_eye.position, m_eye.forward, hits, m_maxPlaceDistance, m_placeRayMask);
-        float nearest = float.MaxValue;
+        if (EyeRay(m_maxPlaceDistance, m_placeRayMask, out RaycastHit hit))
+        {
+            point = hit.point;
+            return true;
+        }
         point = m_eye.position + m_eye.forward * m_maxPlaceDistance;
-        for (int i = 0; i < count; i++)
-            if (hits[i].collider.GetComponentInParent<Player>() != this && hits[i].distance < nearest)
-            {
-                nearest = hits[i].distance;
-                point = hits[i].point;
-            }
-        if (nearest < float.MaxValue) return true;
         if (ZoneSystem.instance == null || !ZoneSystem.instance.GetGroundHeight(point, out float ground)) return false;
         point.y = ground;
         return true;

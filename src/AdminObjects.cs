@@ -775,7 +775,7 @@ namespace CyriBex.Cheats
                 {
                     // stars adds one and the result is at least 1. For example, stars=2 gives
                     // level 3, and level=0 gives level 1.
-                    character.SetLevel(Mathf.Max(1, Mathf.RoundToInt(level) + (args.Has("stars") ? 1 : 0)));
+                    character.SetLevel(Mathf.Max(1, Mathf.RoundToInt(level) + (args.Has("level") ? 0 : 1)));
                     placed = true;
                 }
 

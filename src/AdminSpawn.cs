@@ -171,7 +171,7 @@ namespace CyriBex.Cheats
         // used.
         string band = args.Get("level") ?? args.Get("stars");
         if (character != null && band != null && Rolled(band, 1f, out float stars))
-          character.SetLevel(SpawnRules.Level(args.Has("stars"), stars));
+          character.SetLevel(SpawnRules.Level(!args.Has("level"), stars));
         // Both maximum and current health are set, so the creature starts full; zero or negative
         // values are ignored.
         if (character != null && args.Has("health") && Rolled(args.Get("health"), 0f, out float hp) && hp > 0f)

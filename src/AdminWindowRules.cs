@@ -21,7 +21,7 @@ namespace CyriBex.Cheats
       foreach (string answer in answers)
         foreach (string source in (answer ?? "").Split('\n'))
         {
-          if (source.Length == 0) continue;
+          if (string.IsNullOrWhiteSpace(source)) continue;
           lines.Add(source.Length > MaxLineChars ? source.Substring(0, MaxLineChars - 1) + "…" : source);
         }
       // The oldest lines are removed, so the newest 12 stay on screen; for example, 15 lines lose

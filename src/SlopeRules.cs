@@ -88,8 +88,9 @@ namespace CyriBex.Cheats
             // bearing. With angle 0, a size of 10 and forward 1, this gives dz 10.
             dx = (float)(along * Math.Sin(radians) + across * Math.Cos(radians));
             dz = (float)(along * Math.Cos(radians) - across * Math.Sin(radians));
-            // With slopeHeight 4, forward 1 and up 0, dy is 2.
-            dy = slopeHeight * (forward * 0.5f + up);
+            // A full step forward rises one slope height, so the next slope starts where this one
+            // ends: with slopeHeight 4, forward 1 and up 0, dy is 4.
+            dy = slopeHeight * (forward + up);
         }
     }
 }

@@ -297,7 +297,7 @@ namespace CyriBex.Tests
             Area between = SlopeRules.Between(new Area { MinX = 9f, MaxX = 10f }, 6f, 0f);
             Assert.Equal((90f, 3f, 3f), (between.AngleDegrees, between.MaxX, between.MinX));
             SlopeRules.Step(box, 1f, 0f, 0f, 4f, out float dx, out float dz, out float dy);
-            Assert.Equal((0f, 10f, 2f), (dx, dz, dy));
+            Assert.Equal((0f, 10f, 4f), (dx, dz, dy));
             SlopeRules.Step(new Area { Rect = true, MaxX = 2f, MaxZ = 5f, AngleDegrees = 90f }, 0f, 1f, 0f, 0f, out dx, out dz, out _);
             Assert.Equal((0f, -4f), (R(dx), R(dz)));
         }

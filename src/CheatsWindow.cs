@@ -412,11 +412,11 @@ internal sealed class CheatsWindow : MonoBehaviour
         _creatureSelectedRow = null;
         // Pages hold 40 rows and round up, with at least one: 81 matches give (81 + 39) / 40 = 3
         // pages, and 0 matches give 1.
-        int pages = Math.Max(1, (_creatureMatches.Count + 39) / 40);
+        int pages = Math.Max(1, (_creatureMatches.Count + CheatsWindowRules.PageSize - 1) / CheatsWindowRules.PageSize);
         // Clamps to 0 through pages - 1, so Previous from page 0 or Next from the last page does
         // not leave the range.
         _creaturePage = Math.Max(0, Math.Min(_creaturePage, pages - 1));
-        foreach (GameObject prefab in _creatureMatches.Skip(_creaturePage * 40).Take(40))
+        foreach (GameObject prefab in _creatureMatches.Skip(_creaturePage * CheatsWindowRules.PageSize).Take(CheatsWindowRules.PageSize))
         {
             KitRow row = _creatureList.AddRow(_creatureLabels[prefab]);
             row.Selected = prefab == _creatureSelected;
@@ -755,11 +755,11 @@ internal sealed class CheatsWindow : MonoBehaviour
         _list.Clear();
         _selectedRow = null;
         // Same paging as the creature list: 40 rows a page, rounded up, at least one.
-        int pages = Math.Max(1, (_matches.Count + 39) / 40);
+        int pages = Math.Max(1, (_matches.Count + CheatsWindowRules.PageSize - 1) / CheatsWindowRules.PageSize);
         _page = Math.Max(0, Math.Min(_page, pages - 1));
         // Tiers of one item share a name, so the catalog id only appears to tell those rows apart.
         HashSet<string> shared = CheatsWindowRules.SharedNames(_matches.Select(Name));
-        foreach (GameObject prefab in _matches.Skip(_page * 40).Take(40))
+        foreach (GameObject prefab in _matches.Skip(_page * CheatsWindowRules.PageSize).Take(CheatsWindowRules.PageSize))
         {
             string name = Name(prefab);
             KitRow row = _list.AddRow(name);
@@ -1248,7 +1248,7 @@ internal sealed class CheatsWindow : MonoBehaviour
         RectTransform time = TipParts.Stack(_worldActions, "Time", true);
         Kit.Label(time, "Label", Core.Lang.T("cheats.hour", "Hour of day"));
         // The hour starts at the current set hour, or at 12 when the hour is negative.
-        KitStepper hour = Kit.Stepper(time, WorldCheats.Hour < 0 ? 12 : WorldCheats.Hour, 0, 23, _ => { });
+        KitStepper hour = Kit.Stepper(time, WorldCheats.Hour < 0 ? 12 : WorldCheats.Hour, 0, WorldCheatRules.MaxHour, _ => { });
         Kit.Button(time, Core.Lang.T("cheats.apply_now", "Apply now"),
             () => WorldCheats.Request("time " + hour.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         // Back to natural sends hour -1.

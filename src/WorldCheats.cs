@@ -25,7 +25,7 @@ internal static class WorldCheats
     /// <summary>
     /// -1 means natural time, and 0 through 23 fixes the clock at that hour.
     /// </summary>
-    private static int _hour = -1;
+    private static int _hour = WorldCheatRules.NaturalTime;
     /// <summary>
     /// Empty means no override. Otherwise it is "native:" or "world:" followed by a weather name.
     /// </summary>

@@ -41,7 +41,7 @@ internal static class VeinMining {
         if (miner == null || view == null || !view.IsValid() || !view.GetZDO().HasOwner()) return null;
         if (!VeinMiningRules.NearSwing((miner.transform.position - hit.m_point).sqrMagnitude)) return null;
         return new Run { Miner = miner, View = view, Owner = view.GetZDO().GetOwner(), Scene = ZNetScene.instance, Network = ZNet.instance,
-            Hit = hit.Clone(), Deadline = Time.unscaledTime + 3f };
+            Hit = hit.Clone(), Deadline = Time.unscaledTime + VeinMiningRules.ReceiptSeconds };
     }
     private static bool WardAccess(Vector3 origin, Vector3 hitPoint) => PrivateArea.CheckAccess(hitPoint, 0f, false, false) && PrivateArea.CheckAccess(origin, 0f, false, false);
     private static bool Eligible(Run run, int tier, HitData.DamageModifiers modifiers) {
@@ -115,7 +115,7 @@ internal static class VeinMining {
     private static IEnumerator Process(Work work) {
         try {
             while (work.Runs.Count > 0) {
-                yield return null; if (_work != work || work.World != Game.instance) yield break; var budget = 8;
+                yield return null; if (_work != work || work.World != Game.instance) yield break; var budget = VeinMiningRules.PiecesPerFrame;
                 for (var i = 0; i < work.Runs.Count;) if (Advance(work.Runs[i], ref budget)) work.Runs.RemoveAt(i); else i++;
             }
         } finally { if (_work == work) _work = null; }
@@ -135,7 +135,7 @@ internal static class VeinMining {
             if (!VeinMiningRules.CanSend(PrivateArea.CheckAccess(point, 0f, false, false), health)) continue;
             Send(run, collider, point, health); allowed--; budget--; if (!local) run.InFlight.Add(index);
         }
-        if (run.InFlight.Count > 0) run.Deadline = now + 3f;
+        if (run.InFlight.Count > 0) run.Deadline = now + VeinMiningRules.ReceiptSeconds;
         return run.Next == run.Pieces.Count && run.InFlight.Count == 0;
     }
     private static List<int> Collect(Run run) {

@@ -417,7 +417,7 @@ namespace CyriBex.Cheats
             NoLimits = page.Toggle("no_build_limits", "No build limits", false, SettingPolicy.Admin, true);
             // The slider runs from 5 to 50 in steps of 1, which matches BuildCheatRules' native
             // and maximum reach.
-            Range = page.Slider("build_range", "Build range", 5f, 5f, 50f, 1f, SettingPolicy.Admin, true);
+            Range = page.Slider("build_range", "Build range", BuildCheatRules.NativeReach, BuildCheatRules.NativeReach, BuildCheatRules.MaxReach, 1f, SettingPolicy.Admin, true);
             Unbreakable = page.Toggle("unbreakable_builds", "Unbreakable builds", false, SettingPolicy.Admin, true);
 
             var harmony = new Harmony("miteren.cyribex.cheats.build-controls");

@@ -337,7 +337,7 @@ namespace CyriBex.Cheats
                     // Top-left pivots make Place's x/y offsets the tags' top-left corners. Every
                     // chip is 26 px tall.
                     _tags[i].pivot = _tags[i].anchorMax = _tags[i].anchorMin = new Vector2(0f, 1f);
-                    _tags[i].sizeDelta = new Vector2(_widths[i], 26f);
+                    _tags[i].sizeDelta = new Vector2(_widths[i], TagMath.ChipHeight);
                 }
                 return root;
             }

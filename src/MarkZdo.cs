@@ -138,7 +138,7 @@ namespace CyriBex.Cheats
             }
 
             MwLog.WarnOnce("cheats round item size", "unmarked: an item blob above "
-                + 262144 + " bytes is left to the world load sweep");
+                + RoundRules.MaxRoundBytes + " bytes is left to the world load sweep");
 
             return true;
         }
@@ -643,7 +643,7 @@ namespace CyriBex.Cheats
             }
 
             // A byte limit is passed only for bounded passes.
-            int maxBytes = pass.Bounded ? 262144 : 0;
+            int maxBytes = pass.Bounded ? RoundRules.MaxRoundBytes : 0;
             if (!pass.Clear && !pass.Take)
             {
                 foreach (OverflowRules.Record record in InventoryPersistence.ContainerCustody(zdo, maxBytes))

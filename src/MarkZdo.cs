@@ -507,7 +507,7 @@ namespace CyriBex.Cheats
                 }
 
                 if (pass.Take && pass.Unwanted is not null && item.m_dropPrefab != null
-                    && pass.Unwanted.Contains(((Object)item.m_dropPrefab).name.GetStableHashCode()))
+                    && pass.Unwanted.Contains(item.m_dropPrefab.name.GetStableHashCode()))
                 {
                     Doomed.Add(item);
                 }
@@ -519,7 +519,7 @@ namespace CyriBex.Cheats
             bool took = Doomed.Count > 0 || changed;
             for (int index = 0; index < Doomed.Count; index += 1)
             {
-                Took(((Object)Doomed[index].m_dropPrefab).name, Doomed[index].m_stack);
+                Took(Doomed[index].m_dropPrefab.name, Doomed[index].m_stack);
             }
 
             // Items are collected first and removed after the loop, so nothing is removed while
@@ -768,7 +768,7 @@ namespace CyriBex.Cheats
             if (Alive(drop) && drop.m_itemData is not null && drop.m_itemData.m_shared is not null)
             {
                 cached.Found = true;
-                cached.Name = ((Object)prefab).name;
+                cached.Name = prefab.name;
                 cached.MaxStack = drop.m_itemData.m_shared.m_maxStackSize;
                 cached.MaxQuality = drop.m_itemData.m_shared.m_maxQuality;
             }

@@ -116,14 +116,14 @@ namespace CyriBex.Cheats
       // or as nothing.
       GameObject target = view != null ? view.gameObject : hit;
       string path = target != null ? Utils.GetPath(target.transform) : "";
-      var allowed = DestroyRules.Aim(view != null && view.IsValid(), Has<Player>(target), Has<TombStone>(target),
+      var aim = DestroyRules.Aim(view != null && view.IsValid(), Has<Player>(target), Has<TombStone>(target),
         // Altars, boss stones, the world guide stones and guardian stands are kept.
         Has<OfferingBowl>(target) || Has<BossStone>(target) || Has<Vegvisir>(target) || GuardianStand(target) || path.Contains("BossStone") || path.Contains("StartTemple"),
         // Locations, dungeons and other world roots are kept.
         Has<LocationProxy>(target) || Has<Location>(target) || Has<DungeonGenerator>(target) ||
         Has<Room>(target) || Has<Valkyrie>(target) || Has<Game>(target));
       // A Delete result whose Remove call fails ends in the cannot-be-deleted message.
-      if (allowed == DeleteAim.Delete)
+      if (aim == DeleteAim.Delete)
       {
         string name = Name(target);
         if (Remove(view)) { player.Message(MessageHud.MessageType.TopLeft, Lang.T("cheats.deleted", "Deleted: {0}.", name)); return; }

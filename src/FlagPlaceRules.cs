@@ -131,17 +131,17 @@ namespace CyriBex.Cheats
                 {
                     return;
                 }
-                float dx = float.PositiveInfinity;
+                float columnTop = float.PositiveInfinity;
                 for (int i = 0; i < count; i++)
                 {
                     if (boxes[i * 4] < minLeft + w && boxes[i * 4 + 2] > minLeft)
                     {
-                        dx = Math.Min(dx, boxes[i * 4 + 1]);
+                        columnTop = Math.Min(columnTop, boxes[i * 4 + 1]);
                     }
                 }
                 // Aligns the flag with the leftmost box and stands it Gap above the highest box
                 // top in that column. A top of 100 with h 30 gives 62.
-                float dy = dx - Gap - h;
+                float dy = columnTop - Gap - h;
                 if (minLeft >= 0f && dy >= 0f && minLeft + w <= limit && Free(minLeft, dy, w, h, boxes, count))
                 {
                     ox = minLeft;

@@ -198,9 +198,9 @@ namespace CyriBex.Cheats
                     CanvasGroup group = hud.GetComponent<CanvasGroup>();
                     if (group != null && group.alpha <= 0f) return;
                     bool any = false;
-                    float left = 0f, top2 = 0f, right = 0f, bottom = 0f;
-                    Take(hud, parent, ref any, ref left, ref top2, ref right, ref bottom);
-                    boxes = Box(boxes, any, left, top2, right, bottom);
+                    float left = 0f, boxTop = 0f, right = 0f, bottom = 0f;
+                    Take(hud, parent, ref any, ref left, ref boxTop, ref right, ref bottom);
+                    boxes = Box(boxes, any, left, boxTop, right, bottom);
                 }
                 InventoryGui gui = InventoryGui.instance;
                 // Each box takes 4 floats: three inventory boxes, one per screen window and four
@@ -212,15 +212,15 @@ namespace CyriBex.Cheats
                 if (InventoryGui.IsVisible() && gui != null && gui.m_player != null)
                 {
                     bool any = false;
-                    float left = 0f, top2 = 0f, right = 0f, bottom = 0f;
+                    float left = 0f, boxTop = 0f, right = 0f, bottom = 0f;
                     if (!ScreenWindows.HasSurface(gui.m_player))
-                        Take(gui.m_player, parent, ref any, ref left, ref top2, ref right, ref bottom);
-                    boxes = Box(boxes, any, left, top2, right, bottom);
+                        Take(gui.m_player, parent, ref any, ref left, ref boxTop, ref right, ref bottom);
+                    boxes = Box(boxes, any, left, boxTop, right, bottom);
 
                     any = false;
                     if (gui.m_currentContainer != null && !ScreenWindows.HasSurface(gui.m_container))
-                        Take(gui.m_container, parent, ref any, ref left, ref top2, ref right, ref bottom);
-                    boxes = Box(boxes, any, left, top2, right, bottom);
+                        Take(gui.m_container, parent, ref any, ref left, ref boxTop, ref right, ref bottom);
+                    boxes = Box(boxes, any, left, boxTop, right, bottom);
 
                     any = false;
                     // A folded side column adds no box. When a KitHostStrip is present, only it is
@@ -229,18 +229,18 @@ namespace CyriBex.Cheats
                     {
                         KitHostStrip strip = gui.m_crafting.GetComponentInChildren<KitHostStrip>();
                         Take(strip != null ? (RectTransform)strip.transform : gui.m_crafting,
-                            parent, ref any, ref left, ref top2, ref right, ref bottom);
+                            parent, ref any, ref left, ref boxTop, ref right, ref bottom);
                     }
-                    boxes = Box(boxes, any, left, top2, right, bottom);
+                    boxes = Box(boxes, any, left, boxTop, right, bottom);
                 }
                 for (int i = 0; i < ScreenWindows.Count; i++)
                 {
                     RectTransform row = ScreenWindows.Shown(i);
                     if (row == null) continue;
                     bool any = false;
-                    float left = 0f, top2 = 0f, right = 0f, bottom = 0f;
-                    Take(row, parent, ref any, ref left, ref top2, ref right, ref bottom);
-                    boxes = Box(boxes, any, left, top2, right, bottom);
+                    float left = 0f, boxTop = 0f, right = 0f, bottom = 0f;
+                    Take(row, parent, ref any, ref left, ref boxTop, ref right, ref bottom);
+                    boxes = Box(boxes, any, left, boxTop, right, bottom);
                 }
                 HudBox(compass);
                 HotkeyBar bar = Hud.instance.m_rootObject.GetComponentInChildren<HotkeyBar>();

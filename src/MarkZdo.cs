@@ -169,7 +169,7 @@ namespace CyriBex.Cheats
             };
 
             // Nothing is counted yet. The running total stays in _slotFound and comes back as the
-            // start of r when the object resumes.
+            // start of total when the object resumes.
             return default(Tally);
         }
 
@@ -236,7 +236,7 @@ namespace CyriBex.Cheats
         public static Tally Process(ZDO zdo, MarkPass pass, List<string> notes)
         {
             // The public status is reset on every call, so it always describes the last object.
-            Tally r = default(Tally);
+            Tally total = default(Tally);
             Unfinished = false;
             Deferred = false;
             Retry = false;
@@ -245,7 +245,7 @@ namespace CyriBex.Cheats
 
             if (zdo is null)
             {
-                return r;
+                return total;
             }
 
             // Resume only when this is the very object the slot pass paused on, its data is
@@ -265,8 +265,8 @@ namespace CyriBex.Cheats
 
             if (resume)
             {
-                r = _slotFound;
-                _carried = r;
+                total = _slotFound;
+                _carried = total;
                 if (notes is not null)
                 {
                     notes.AddRange(SlotNotes);
@@ -287,7 +287,7 @@ namespace CyriBex.Cheats
                 bool edits = pass.Clear || pass.Take;
                 // A container with a live inventory is edited in memory by Memory. The saved blob
                 // is worked only when that returns false.
-                bool handled = edits && Memory(zdo, pass, ref r, notes, out loaded);
+                bool handled = edits && Memory(zdo, pass, ref total, notes, out loaded);
                 if (Deferred)
                 {
                     return default(Tally);
@@ -306,7 +306,7 @@ namespace CyriBex.Cheats
                     bool changed;
                     // For edits, held pages are done before the inventory blob. If they cannot be
                     // edited, the object is deferred without retry and nothing is counted.
-                    if (edits && !loaded && !Custody(zdo, pass, ref r, false, out changed))
+                    if (edits && !loaded && !Custody(zdo, pass, ref total, false, out changed))
                     {
                         TakenNames.Clear();
                         TakenCounts.Clear();
@@ -319,21 +319,21 @@ namespace CyriBex.Cheats
                     data = zdo.GetByteArray(ZDOVars.s_items, null);
                     if (data is not null)
                     {
-                        Inventory(zdo, data, pass, ref r, notes);
+                        Inventory(zdo, data, pass, ref total, notes);
                     }
 
                     // A scan that ran out of time returns what it has. The slot and flag steps
                     // wait for a later call.
                     if (Unfinished)
                     {
-                        return r;
+                        return total;
                     }
 
                     // Counting passes look at held pages after the inventory, and only when no
                     // live inventory was found.
                     if (!edits && !loaded)
                     {
-                        Custody(zdo, pass, ref r, false, out changed);
+                        Custody(zdo, pass, ref total, false, out changed);
                     }
 
                     if (!loaded)
@@ -353,7 +353,7 @@ namespace CyriBex.Cheats
                 {
                     if (!resume && pass.Deadline != 0 && Stopwatch.GetTimestamp() >= pass.Deadline)
                     {
-                        return Pause(zdo, pass, -1, r, notes);
+                        return Pause(zdo, pass, -1, total, notes);
                     }
 
                     int held = zdo.GetInt(ZDOVars.s_item, 0);
@@ -362,13 +362,13 @@ namespace CyriBex.Cheats
                     // nothing further is done to it.
                     bool destroyed = held == 0 && Lookup(zdo.GetPrefab()).Found;
                     int holderItem = held != 0 ? held : (destroyed ? zdo.GetPrefab() : 0);
-                    if (Single(zdo, ZDOVars.s_itemData, data, holderItem, pass, ref r,
+                    if (Single(zdo, ZDOVars.s_itemData, data, holderItem, pass, ref total,
                         notes))
                     {
                         if (destroyed)
                         {
                             Destroy(zdo);
-                            return r;
+                            return total;
                         }
 
                         // Taking a held item zeroes its item number.
@@ -387,14 +387,14 @@ namespace CyriBex.Cheats
                     // slot forever.
                     if (!resume || slot > _nextSlot)
                     {
-                        return Pause(zdo, pass, slot, r, notes);
+                        return Pause(zdo, pass, slot, total, notes);
                     }
                 }
 
                 int hash = SlotHash(slot);
                 data = zdo.GetByteArray(hash, null);
                 if (data is not null && Single(zdo, hash, data, zdo.GetInt(SlotItemHash(slot), 0),
-                    pass, ref r, notes))
+                    pass, ref total, notes))
                 {
                     zdo.Set(SlotItemHash(slot), 0);
                 }
@@ -407,7 +407,7 @@ namespace CyriBex.Cheats
 
             if (!pass.Objects)
             {
-                return r;
+                return total;
             }
 
             bool flagged = false;
@@ -437,10 +437,10 @@ namespace CyriBex.Cheats
 
             if (flagged)
             {
-                r.Pieces += 1;
+                total.Pieces += 1;
             }
 
-            return r;
+            return total;
         }
 
         private static void Clear(ZDO zdo, int hash)
@@ -448,7 +448,7 @@ namespace CyriBex.Cheats
             zdo.Set(hash, 0);
         }
 
-        private static bool Memory(ZDO zdo, MarkPass pass, ref Tally r, List<string> notes, out bool loaded)
+        private static bool Memory(ZDO zdo, MarkPass pass, ref Tally total, List<string> notes, out bool loaded)
         {
             loaded = false;
             ZNetView view = ZNetScene.instance == null ? null : ZNetScene.instance.FindInstance(zdo);
@@ -477,7 +477,7 @@ namespace CyriBex.Cheats
             TakenNames.Clear();
             TakenCounts.Clear();
             bool changed;
-            if (!Custody(zdo, pass, ref r, true, out changed))
+            if (!Custody(zdo, pass, ref total, true, out changed))
             {
                 TakenNames.Clear();
                 TakenCounts.Clear();
@@ -531,8 +531,8 @@ namespace CyriBex.Cheats
 
             if (took)
             {
-                r.Items += cleared;
-                r.Removed += Doomed.Count;
+                total.Items += cleared;
+                total.Removed += Doomed.Count;
             }
 
             Doomed.Clear();
@@ -629,7 +629,7 @@ namespace CyriBex.Cheats
             return copy;
         }
 
-        private static bool Custody(ZDO zdo, MarkPass pass, ref Tally r, bool loaded, out bool changed)
+        private static bool Custody(ZDO zdo, MarkPass pass, ref Tally total, bool loaded, out bool changed)
         {
             changed = false;
             PageHashes();
@@ -654,12 +654,12 @@ namespace CyriBex.Cheats
                     {
                         if (held.m_cheated)
                         {
-                            r.Items += 1;
+                            total.Items += 1;
                         }
 
                         if (prefab != 0 && pass.Unwanted is not null && pass.Unwanted.Contains(prefab))
                         {
-                            r.Removed += 1;
+                            total.Removed += 1;
                             Took(Name(prefab), record.Count);
                         }
                     }
@@ -697,8 +697,8 @@ namespace CyriBex.Cheats
                 return true;
             }
 
-            r.Items += edit.Rewritten;
-            r.Removed += edit.Removed.Count;
+            total.Items += edit.Rewritten;
+            total.Removed += edit.Removed.Count;
             for (int index = 0; index < edit.Removed.Count; index += 1)
             {
                 int prefab;
@@ -791,7 +791,7 @@ namespace CyriBex.Cheats
             return found.Found ? found.Name : "item " + hash;
         }
 
-        private static bool Judge(ItemDrop.ItemData item, int prefab, MarkPass pass, ref Tally r, List<string> notes)
+        private static bool Judge(ItemDrop.ItemData item, int prefab, MarkPass pass, ref Tally total, List<string> notes)
         {
             if (prefab == 0)
             {
@@ -806,7 +806,7 @@ namespace CyriBex.Cheats
                     item.m_quality, limit.MaxQuality);
                 if (reason is not null)
                 {
-                    r.Impossible += 1;
+                    total.Impossible += 1;
                     if (notes is not null)
                     {
                         notes.Add("impossible " + Name(prefab) + " (" + reason + ")");
@@ -819,7 +819,7 @@ namespace CyriBex.Cheats
                 return false;
             }
 
-            r.Removed += 1;
+            total.Removed += 1;
             if (notes is not null)
             {
                 notes.Add("debug item " + Name(prefab) + " x" + item.m_stack);
@@ -828,7 +828,7 @@ namespace CyriBex.Cheats
             return true;
         }
 
-        private static bool Single(ZDO zdo, int hash, byte[] data, int holderItem, MarkPass pass, ref Tally r,
+        private static bool Single(ZDO zdo, int hash, byte[] data, int holderItem, MarkPass pass, ref Tally total,
             List<string> notes)
         {
             if (Oversized(data, pass))
@@ -856,7 +856,7 @@ namespace CyriBex.Cheats
                 ItemDrop.ItemData item = loaded.Item2;
                 if (item.m_cheated)
                 {
-                    r.Items += 1;
+                    total.Items += 1;
                     if (pass.Clear)
                     {
                         byte[] cleaned = (byte[])data.Clone();
@@ -877,7 +877,7 @@ namespace CyriBex.Cheats
 
                 // The number stored in the blob wins; the holder's number is used only when the
                 // blob has none.
-                return Judge(item, loaded.Item1 != 0 ? loaded.Item1 : holderItem, pass, ref r, notes) && pass.Take;
+                return Judge(item, loaded.Item1 != 0 ? loaded.Item1 : holderItem, pass, ref total, notes) && pass.Take;
             }
             catch (System.Exception exception)
             {
@@ -886,12 +886,12 @@ namespace CyriBex.Cheats
             }
         }
 
-        private static void Inventory(ZDO zdo, byte[] data, MarkPass pass, ref Tally r, List<string> notes)
+        private static void Inventory(ZDO zdo, byte[] data, MarkPass pass, ref Tally total, List<string> notes)
         {
             _storeZdo = zdo;
             try
             {
-                Stored(data, pass, ref r, notes, StoreItems);
+                Stored(data, pass, ref total, notes, StoreItems);
             }
             finally
             {
@@ -900,7 +900,7 @@ namespace CyriBex.Cheats
         }
 
         /// <summary>Works on a saved inventory blob, handing any rewritten blob to the store.</summary>
-        public static void Stored(byte[] data, MarkPass pass, ref Tally r, List<string> notes, System.Action<byte[]> store)
+        public static void Stored(byte[] data, MarkPass pass, ref Tally total, List<string> notes, System.Action<byte[]> store)
         {
             if (Oversized(data, pass))
             {
@@ -909,7 +909,7 @@ namespace CyriBex.Cheats
 
             if (!pass.Clear && !pass.Take)
             {
-                Scan(data, pass, ref r, notes);
+                Scan(data, pass, ref total, notes);
                 return;
             }
 
@@ -918,7 +918,7 @@ namespace CyriBex.Cheats
             if (_scanDone && data == _scanData && object.ReferenceEquals(pass.Unwanted, _scanUnwanted)
                 && pass.Flag == _scanFlag)
             {
-                Apply(data, pass, ref r, notes, store);
+                Apply(data, pass, ref total, notes, store);
                 return;
             }
 
@@ -1019,10 +1019,10 @@ namespace CyriBex.Cheats
                 }
             }
 
-            r.Add(found);
+            total.Add(found);
         }
 
-        private static void Scan(byte[] data, MarkPass pass, ref Tally r, List<string> notes)
+        private static void Scan(byte[] data, MarkPass pass, ref Tally total, List<string> notes)
         {
             // _scanIndex above 0 means an earlier chunk stopped part way through this same blob.
             bool resume = pass.Deadline != 0 && !_scanDone && _scanIndex > 0 && data == _scanData
@@ -1090,14 +1090,14 @@ namespace CyriBex.Cheats
             // Scan state is kept after a full pass, so an edit pass on the same blob can use it
             // through Apply.
             _scanDone = true;
-            r.Add(_scanFound);
+            total.Add(_scanFound);
             if (notes is not null)
             {
                 notes.AddRange(ScanNotes);
             }
         }
 
-        private static void Apply(byte[] data, MarkPass pass, ref Tally r, List<string> notes, System.Action<byte[]> store)
+        private static void Apply(byte[] data, MarkPass pass, ref Tally total, List<string> notes, System.Action<byte[]> store)
         {
             byte[] cleaned = null;
             if (pass.Clear && Marked.Count > 0)
@@ -1139,9 +1139,9 @@ namespace CyriBex.Cheats
             }
 
             // Counts from the scan are always added; removals are added only below.
-            r.Items += _scanFound.Items;
-            r.Pieces += _scanFound.Pieces;
-            r.Impossible += _scanFound.Impossible;
+            total.Items += _scanFound.Items;
+            total.Pieces += _scanFound.Pieces;
+            total.Impossible += _scanFound.Impossible;
             // Removals and their notes count only if the rewrite worked.
             if (rewritten is not null)
             {
@@ -1149,7 +1149,7 @@ namespace CyriBex.Cheats
                 {
                     if (Drop[index])
                     {
-                        r.Removed += 1;
+                        total.Removed += 1;
                         if (notes is not null && Noted[index] is not null)
                         {
                             notes.Add(Noted[index]);

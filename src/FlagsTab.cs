@@ -367,11 +367,11 @@ namespace CyriBex.Cheats
                 text.color = Theme.Bad;
                 text.alignment = TextAlignmentOptions.Left;
                 float textWidth = Mathf.Ceil(text.GetPreferredValues(label).x);
-                RectTransform r = text.rectTransform;
-                r.anchorMin = r.anchorMax = new Vector2(0f, .5f);
-                r.pivot = new Vector2(0f, .5f);
-                r.anchoredPosition = new Vector2(27f, 0f);
-                r.sizeDelta = new Vector2(textWidth, 20f);
+                RectTransform textRect = text.rectTransform;
+                textRect.anchorMin = textRect.anchorMax = new Vector2(0f, .5f);
+                textRect.pivot = new Vector2(0f, .5f);
+                textRect.anchoredPosition = new Vector2(27f, 0f);
+                textRect.sizeDelta = new Vector2(textWidth, 20f);
                 width = TagMath.ChipWidth(textWidth);
                 return (RectTransform)go.transform;
             }

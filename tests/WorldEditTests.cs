@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CyriBex.Tests
 {
-    /// <summary>The admin commands that edit the world (issue 12), each on a spot of its own, then the rules they rest on.</summary>
+    /// <summary>The admin commands that edit the world, each on a spot of its own, then the rules they rest on.</summary>
     public class WorldEditTests
     {
         /// <summary>Puts Ann at the spot facing north, as the commands measure from her.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CyriBex.Tests
 {
-    /// <summary>The stand-in world of issue 24: the boat and the wind, creatures that take notice, Bob's host id, saved positions, a second weather, the settings fields.</summary>
+    /// <summary>The stand-in world: the boat and the wind, creatures that take notice, Bob's host id, saved positions, a second weather, the settings fields.</summary>
     public class WorldFlowTests
     {
         private static Player Ann => Player.m_localPlayer;

@@ -12,6 +12,7 @@ namespace CyriBex.Tests
         /// <summary>Sets cheats.id as the settings window does; the config file keeps it, so tests put it back.</summary>
         internal static void Set<T>(string id, T value)
         {
+            Host.Run();
             var setting = (Setting<T>)Settings.Find("cheats." + id);
             Assert.True(setting.TrySetLocal(value, out string reason), reason);
         }

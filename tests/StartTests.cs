@@ -8,6 +8,7 @@ namespace CyriBex.Tests
         [Fact]
         public void SettingsKeyOpensTheWindowWhereAToggleChangesItsSetting()
         {
+            Host.Run();
             var setting = (Setting<bool>)Settings.Find("cheats.safe_stamina");
             bool before = setting.Value;
             string screen = Host.Run("key F7", "click Safe stamina", "screen");

@@ -115,11 +115,11 @@ namespace CyriBex.Cheats
                     first -= 2 * Math.PI;
                     second -= 2 * Math.PI;
                 }
-                var radIus = Math.Sqrt((points[0].X - cx) * (points[0].X - cx) + (points[0].Z - cz) * (points[0].Z - cz));
+                var radius = Math.Sqrt((points[0].X - cx) * (points[0].X - cx) + (points[0].Z - cz) * (points[0].Z - cz));
                 // Two sweeps, so the height is interpolated separately from mark 0 to 1 and from 1
                 // to 2.
-                Sweep(curved, cx, cz, radIus, a0, first, points[0].Y, points[1].Y);
-                Sweep(curved, cx, cz, radIus, a0 + first, second - first, points[1].Y, points[2].Y);
+                Sweep(curved, cx, cz, radius, a0, first, points[0].Y, points[1].Y);
+                Sweep(curved, cx, cz, radius, a0 + first, second - first, points[1].Y, points[2].Y);
                 var end = a0 + second;
                 // A circle's counterclockwise tangent at angle θ is (-sin θ, cos θ); sense flips
                 // it for a clockwise sweep so the heading follows the direction of travel.

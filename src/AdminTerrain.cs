@@ -268,7 +268,7 @@ namespace CyriBex.Cheats
                         float x = origin.x + ((ix - hmap.m_width * 0.5f) * hmap.m_scale);
                         float z = origin.z + ((iz - hmap.m_width * 0.5f) * hmap.m_scale);
                         float dx = x - center.x, dz = z - center.z;
-                        TerrainEdit edit2 = edit;
+                        TerrainEdit vertexEdit = edit;
                         float fraction;
                         if (routes != null)
                         {
@@ -282,7 +282,7 @@ namespace CyriBex.Cheats
                                 RouteRules.Nearest(route, x, z, out at, out height, out follows);
                                 if (at >= nearest || !RouteRules.Inside(at, follows, area.MinX, area.MaxX, area.Rect)) { continue; }
                                 nearest = at;
-                                if (levelAtPoints) { edit2.LevelY = height; }
+                                if (levelAtPoints) { vertexEdit.LevelY = height; }
                             }
                             if (nearest == float.MaxValue) { continue; }
                             // The blend fraction is distance over MaxX, e.g. 1 over 4 gives 0.25.
@@ -298,8 +298,8 @@ namespace CyriBex.Cheats
                             {
                                 // A slope is carried out as a level to a height that varies with
                                 // each vertex's position along the slope angle.
-                                edit2.Level = true;
-                                edit2.LevelY = center.y + SlopeRules.Rise(edit.SlopeHeight,
+                                vertexEdit.Level = true;
+                                vertexEdit.LevelY = center.y + SlopeRules.Rise(edit.SlopeHeight,
                                     SlopeRules.Along(dx, dz, edit.SlopeAngle), SlopeRules.Extent(area, edit.SlopeAngle));
                             }
                         }
@@ -328,7 +328,7 @@ namespace CyriBex.Cheats
                             float weight = TerrainRules.Weight(fraction, edit.Smooth);
                             // The new height is stored wholly in the level delta, and the smooth
                             // delta is zeroed.
-                            compiler.m_levelDelta[index] = TerrainRules.Height(edit2, current, baseHeight, weight) - baseHeight;
+                            compiler.m_levelDelta[index] = TerrainRules.Height(vertexEdit, current, baseHeight, weight) - baseHeight;
                             compiler.m_smoothDelta[index] = 0f;
                             compiler.m_modifiedHeight[index] = true;
                         }

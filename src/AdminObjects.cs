@@ -143,7 +143,7 @@ namespace CyriBex.Cheats
             Collider[] found = new Collider[256];
             // The count is re-read on every pass, so pieces added during the loop are expanded in
             // turn: a breadth-first spread that stops once the set reaches 5000.
-            for (int i = 0; i < picked.Count && picked.Count < 5000; i++)
+            for (int i = 0; i < picked.Count && picked.Count < AdminRules.MaxObjects; i++)
             {
                 foreach (Collider collider in picked[i].GetComponentsInChildren<Collider>())
                 {
@@ -157,7 +157,7 @@ namespace CyriBex.Cheats
                     // The box is the collider's world-aligned bounds, widened by 0.05 on each side
                     // (0.1 per axis), so pieces that only meet face to face still overlap. For a
                     // rotated collider the box is larger than the shape itself.
-                    int hits = Physics.OverlapBoxNonAlloc(bounds.center, bounds.extents + Vector3.one * 0.05f,
+                    int hits = Physics.OverlapBoxNonAlloc(bounds.center, bounds.extents + Vector3.one * ConnectRules.Reach,
                         found, Quaternion.identity, player.m_removeRayMask);
                     for (int h = 0; h < hits; h++)
                     {
@@ -170,7 +170,7 @@ namespace CyriBex.Cheats
 
                         // A missing id list means every name. Joins gets the current count and the
                         // 5000 limit, which decide whether the piece may still join.
-                        if (ConnectRules.Joins(AdminRules.Included(ids ?? "*", ignore, Name(view)), picked.Count, 5000))
+                        if (ConnectRules.Joins(AdminRules.Included(ids ?? "*", ignore, Name(view)), picked.Count, AdminRules.MaxObjects))
                         {
                             picked.Add(view);
                         }
@@ -319,7 +319,7 @@ namespace CyriBex.Cheats
                 {
                     picked.Add(view);
                     // Hard cap: the scan stops at 5000 picks.
-                    if (picked.Count == 5000)
+                    if (picked.Count == AdminRules.MaxObjects)
                     {
                         break;
                     }
@@ -1149,12 +1149,12 @@ namespace CyriBex.Cheats
 
             // Limits the copies so the object total stays within 5000; a result of 0 ends the
             // command.
-            int copies = PC.Copies(count, sources.Count, 5000);
+            int copies = PC.Copies(count, sources.Count, AdminRules.MaxObjects);
             if (copies == 0)
             {
                 return Lang.T("cheats.admin_too_many",
                     "Too many objects for one command: {0}. The most is {1}.",
-                    sources.Count, 5000);
+                    sources.Count, AdminRules.MaxObjects);
             }
 
             // Checked now, paid once they have all been made.
@@ -1197,7 +1197,7 @@ namespace CyriBex.Cheats
                 {
                     // Caps the record at 5000 steps. Once the cap is reached, every later copy
                     // breaks out of this inner loop at once.
-                    if (change.Steps.Count >= 5000)
+                    if (change.Steps.Count >= AdminRules.MaxObjects)
                     {
                         break;
                     }

@@ -419,7 +419,7 @@ namespace CyriBex.Cheats
           GameObject prefab = ZNetScene.instance.GetPrefab(Utils.GetPrefabName(made));
           // Creation stops counting at 5000 steps; SpawnRules.Kept thins the ghosts of the last
           // pass according to density.
-          if (prefab == null || change.Steps.Count >= 5000 ||
+          if (prefab == null || change.Steps.Count >= AdminRules.MaxObjects ||
             !AreaRules.Inside(area, there.x, there.z, 0f) || !SpawnRules.Kept(density, passes, UnityEngine.Random.value)) continue;
 
           ObjectSnap shape = new ObjectSnap { Prefab = prefab.name.GetStableHashCode(), Position = made.transform.position, Rotation = made.transform.rotation };

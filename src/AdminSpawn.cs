@@ -64,7 +64,7 @@ namespace CyriBex.Cheats
       Area area;
       if (!AreaRules.TryArea(args, out area)) return Lang.T("cheats.admin_bad_area", "The area is not valid.");
       // Without an area option, a fixed default Area is used for the scatter below.
-      if (!area.Given) area = new Area { Given = true, MaxX = 0.5f, Height = 1000f, Chance = 1f };
+      if (!area.Given) area = new Area { Given = true, MaxX = SpawnRules.DefaultRadius, Height = AreaRules.DefaultHeight, Chance = 1f };
 
       int count = SpawnRules.Amount(args.Float("amount", 1f));
 
@@ -337,7 +337,7 @@ namespace CyriBex.Cheats
       Area area;
       if (!AreaRules.TryArea(args, out area)) return Lang.T("cheats.admin_bad_area", "The area is not valid.");
       // The default area for vegetation is larger than the one for single objects.
-      if (!area.Given) area = new Area { Given = true, MaxX = 10f, Height = 1000f, Chance = 1f };
+      if (!area.Given) area = new Area { Given = true, MaxX = SpawnRules.DefaultVegetationRadius, Height = AreaRules.DefaultHeight, Chance = 1f };
 
       // --from only moves x and z here; a given height is ignored.
       Vector3 spot = player.transform.position;
@@ -349,7 +349,7 @@ namespace CyriBex.Cheats
       string ids = args.Get("id") ?? "*";
       string ignore = args.Get("ignore");
       // Density is clamped to 0 through 10 before SpawnRules.Passes turns it into a pass count.
-      float density = Mathf.Clamp(args.Float("density", 1f), 0f, 10f);
+      float density = Mathf.Clamp(args.Float("density", 1f), 0f, SpawnRules.MaxDensity);
       int passes = SpawnRules.Passes(density);
       // With seed world, TryParse fails, so a random seed is still rolled, but the first pass uses
       // each zone's own coordinates.
@@ -505,7 +505,7 @@ namespace CyriBex.Cheats
       // The nearest valid dungeon within 150 metres of the spot.
       DungeonGenerator dungeon = null;
       // The limit shrinks to each closer hit, so the nearest dungeon within 150 m wins.
-      float reach = 150f;
+      float reach = SpawnRules.DungeonReach;
       foreach (DungeonGenerator other in UnityEngine.Object.FindObjectsOfType<DungeonGenerator>())
       {
         if (other.m_nview == null || !other.m_nview.IsValid()) continue;

@@ -99,7 +99,7 @@ namespace CyriBex.Cheats
         // How many objects one spawn may create, between one and a thousand.
         // NaN is one.
         public static int Amount(float asked)
-            => float.IsNaN(asked) ? 1 : (int)Math.Max(1f, Math.Min(asked, 1000f));
+            => float.IsNaN(asked) ? 1 : (int)Math.Max(1f, Math.Min(asked, AdminRules.MaxSpawn));
 
         // Where, along a line of that many objects, object number index is, from
         // 0 to 1. A line of one sits at its start.

@@ -66,7 +66,7 @@ namespace CyriBex.Cheats
                 // solid circle, e.g. 5 to 5 becomes 0 to 5, and the outer radius is capped at 500.
                 if (!CyriBex.Core.AdminArgs.TryRange(ellipse, out area.MinX, out area.MaxX) || area.MinX < 0f || area.MaxX <= 0f) { return false; }
                 if (area.MinX == area.MaxX) { area.MinX = 0f; }
-                area.MaxX = Math.Min(area.MaxX, 500f);
+                area.MaxX = Math.Min(area.MaxX, AdminRules.MaxRadius);
                 area.Given = true;
             }
             else if (rect != null)
@@ -80,8 +80,8 @@ namespace CyriBex.Cheats
                 if (area.MinX < 0f || area.MinZ < 0f || area.MaxX <= 0f || area.MaxZ <= 0f) { return false; }
                 if (area.MinX == area.MaxX) { area.MinX = 0f; }
                 if (area.MinZ == area.MaxZ) { area.MinZ = 0f; }
-                area.MaxX = Math.Min(area.MaxX, 500f);
-                area.MaxZ = Math.Min(area.MaxZ, 500f);
+                area.MaxX = Math.Min(area.MaxX, AdminRules.MaxRadius);
+                area.MaxZ = Math.Min(area.MaxZ, AdminRules.MaxRadius);
                 area.Rect = area.Given = true;
             }
             // Returns true even when no shape was named; callers check Given.

@@ -66,12 +66,12 @@ namespace CyriBex.Cheats
             area.AngleDegrees = (float)(Math.Atan2(dx, dz) * 180.0 / Math.PI);
             if (area.Rect)
             {
-                area.MaxZ = Math.Min(spread, 500f);
+                area.MaxZ = Math.Min(spread, AdminRules.MaxRadius);
                 area.MinZ = 0;
             }
             else
             {
-                area.MaxX = Math.Min(spread, 500f);
+                area.MaxX = Math.Min(spread, AdminRules.MaxRadius);
                 // Keeps MinX from exceeding the new MaxX.
                 area.MinX = Math.Min(area.MinX, area.MaxX);
             }

@@ -38,11 +38,11 @@ namespace CyriBex.Cheats
             // Loaded ground is raised to at least 30 and then given one more unit: height 12 gives
             // 31, and height 50 gives 51.
             if (ZoneSystem.instance != null && ZoneSystem.instance.GetGroundHeight(new Vector3(x, 0f, z), out height))
-                return Mathf.Max(height, 30f) + 1f;
+                return Mathf.Max(height, TerrainRules.OceanLevel) + 1f;
 
             var world = WorldGenerator.instance;
             // With neither system present the result is still 31.
-            return Mathf.Max(world != null ? world.GetHeight(x, z) : 30f, 30f) + 1f;
+            return Mathf.Max(world != null ? world.GetHeight(x, z) : TerrainRules.OceanLevel, TerrainRules.OceanLevel) + 1f;
         }
 
         internal static bool TryPlayer(string name, out Vector3 position)

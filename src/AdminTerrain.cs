@@ -208,7 +208,7 @@ namespace CyriBex.Cheats
                 {
                     float x, z, y;
                     bool absolute;
-                    if (!AdminRules.TryPoint(definition, out x, out z, out y, out absolute) || route.Count >= 64) { return usage; }
+                    if (!AdminRules.TryPoint(definition, out x, out z, out y, out absolute) || route.Count >= RouteRules.MaxPoints) { return usage; }
                     route.Add(new RoutePoint(x, z, absolute ? y : Ground(x, z, center.y)));
                 }
                 if (route.Count < 2) { return usage; }
@@ -314,7 +314,7 @@ namespace CyriBex.Cheats
                         // delta 10 reads as 28.
                         float baseHeight = hmap.m_buildData.m_baseHeights[index] + origin.y;
                         float current = Mathf.Clamp(baseHeight + compiler.m_levelDelta[index] + compiler.m_smoothDelta[index],
-                            baseHeight - 8f, baseHeight + 8f);
+                            baseHeight - TerrainRules.DigLimit, baseHeight + TerrainRules.DigLimit);
                         if (!TerrainRules.Included(edit, current)) { continue; }
                         // Reset clears deltas and flags first, so a height or paint change in the
                         // same command is written over the cleared state.

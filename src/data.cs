@@ -637,7 +637,7 @@ namespace CyriBex.Cheats
             if (query == null || scene == null || zdos == null) return AdminPlayers.Usage("find");
             // NumberStyles.None rejects signs, so a count such as "-5" or a missing count gives
             // 10; a valid count is held between 1 and 100.
-            int count = int.TryParse(call.Args.Word(1), NumberStyles.None, CultureInfo.InvariantCulture, out count) ? Mathf.Clamp(count, 1, 100) : 10;
+            int count = int.TryParse(call.Args.Word(1), NumberStyles.None, CultureInfo.InvariantCulture, out count) ? Mathf.Clamp(count, 1, AdminRules.MaxFind) : 10;
             Vector3 origin = call.Origin;
             float coordinate;
             float second;

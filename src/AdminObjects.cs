@@ -618,7 +618,6 @@ namespace CyriBex.Cheats
 
                 bool placed = false;
                 bool remake = false;
-                ObjectSnap copy = before.Copy();
 
                 if (args.Has("move"))
                 {

@@ -1129,13 +1129,13 @@ namespace CyriBex.Cheats
             if (args.Has("to") && count > 1)
             {
                 // The group's size is measured only when the step text asks for it.
-                Vector3 freight = PlaceStepRules.UsesSize(args.Get("to"))
+                Vector3 groupSize = PlaceStepRules.UsesSize(args.Get("to"))
                     ? Size(sources, origin, sourceYaw)
                     : Vector3.zero;
                 float fw;
                 float fh;
                 float fu;
-                if (!PlaceStepRules.TryStep(args.Get("to"), freight.z, freight.x, freight.y, count,
+                if (!PlaceStepRules.TryStep(args.Get("to"), groupSize.z, groupSize.x, groupSize.y, count,
                     out fw, out fh, out fu))
                 {
                     return Lang.T("cheats.admin_bad_area", "The area is not valid.");

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using CyriBex.Core;
 using UnityEngine;
-using PC = CyriBex.Cheats.PlaceCostRules;
 
 namespace CyriBex.Cheats
 {
@@ -1029,7 +1028,7 @@ namespace CyriBex.Cheats
             }
 
             List<KeyValuePair<string, int>> missing =
-                PC.Missing(paid, item => player.GetInventory().CountItems(SharedName(item), -1, true));
+                PlaceCostRules.Missing(paid, item => player.GetInventory().CountItems(SharedName(item), -1, true));
             return missing.Count == 0 ? null : MissingText(missing);
         }
 
@@ -1071,7 +1070,7 @@ namespace CyriBex.Cheats
 
                 // The amount is split by Stacks using the item's maximum stack size. A stack the
                 // inventory cannot take is dropped 1 m ahead of and 1 m above the admin.
-                foreach (int stack in PC.Stacks(cost.Value, drop.m_itemData.m_shared.m_maxStackSize))
+                foreach (int stack in PlaceCostRules.Stacks(cost.Value, drop.m_itemData.m_shared.m_maxStackSize))
                 {
                     if (bag.CanAddItem(prefab, stack) && bag.AddItem(prefab, stack))
                     {
@@ -1148,7 +1147,7 @@ namespace CyriBex.Cheats
 
             // Limits the copies so the object total stays within 5000; a result of 0 ends the
             // command.
-            int copies = PC.Copies(count, sources.Count, AdminRules.MaxObjects);
+            int copies = PlaceCostRules.Copies(count, sources.Count, AdminRules.MaxObjects);
             if (copies == 0)
             {
                 return Lang.T("cheats.admin_too_many",
@@ -1168,7 +1167,7 @@ namespace CyriBex.Cheats
                 }
 
                 List<KeyValuePair<string, int>> missing =
-                    PC.Missing(need, item => bag.CountItems(SharedName(item), -1, true));
+                    PlaceCostRules.Missing(need, item => bag.CountItems(SharedName(item), -1, true));
                 if (missing.Count != 0)
                 {
                     return MissingText(missing);

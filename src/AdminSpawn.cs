@@ -99,32 +99,32 @@ namespace CyriBex.Cheats
 
       // --to spreads the objects along a line from the anchor to that point.
       Vector3 target = anchor;
-      bool swinging = false;
+      bool alongLine = false;
       float[] far = new float[3];
       // Unlike --pos, the height here is used as given, and the end point is measured from refPos,
       // not from a --from anchor.
       if (args.Has("to") && AdminArgs.TryNumbers(args.Get("to"), far))
       {
         target = refPos + reference * new Vector3(far[1], far[2], far[0]);
-        swinging = true;
+        alongLine = true;
       }
 
       // Splitting an empty string yields one empty element, which the first angle treats as no
       // text; later elements exist only when commas were given.
       string[] angles = (args.Get("rot") ?? "").Split(',');
       string[] sizes = (args.Get("scale") ?? "").Split(',');
-      ZNetView rules = prefab.GetComponent<ZNetView>();
+      ZNetView model = prefab.GetComponent<ZNetView>();
       WorldChange change = new WorldChange();
-      bool rolled; // reused through the loop and the character block
+      bool tame; // reused through the loop and the character block
 
       for (int i = 0; i < count; i++)
       {
         // On a line, each copy gets its own fraction from SpawnRules.Along, so copies are spread
         // between the anchor and the target.
-        Vector3 spot = swinging ? Vector3.Lerp(anchor, target, SpawnRules.Along(i, count)) : anchor;
+        Vector3 spot = alongLine ? Vector3.Lerp(anchor, target, SpawnRules.Along(i, count)) : anchor;
         // Random scatter is skipped for one copy without --radius or --rect, so a plain single
         // spawn lands exactly on the anchor.
-        if (!swinging && (count > 1 || args.Has("radius") || args.Has("rect")))
+        if (!alongLine && (count > 1 || args.Has("radius") || args.Has("rect")))
         {
           float dx, dz;
           AreaRules.Point(area, UnityEngine.Random.value, UnityEngine.Random.value, out dx, out dz);
@@ -135,9 +135,9 @@ namespace CyriBex.Cheats
         if (planted && ZoneSystem.instance.GetGroundHeight(spot, out float ground)) spot.y = ground;
 
         // A bad angle text leaves 0, because the return value is ignored here.
-        Rolled(angles.Length > 0 && angles[0].Length > 0 ? angles[0] : null, 0f, out float tilt);
-        Rolled(angles.Length > 1 ? angles[1] : null, 0f, out float turn);
-        Rolled(angles.Length > 2 ? angles[2] : null, 0f, out float roll);
+        Rolled(angles.Length > 0 && angles[0].Length > 0 ? angles[0] : null, 0f, out float yaw);
+        Rolled(angles.Length > 1 ? angles[1] : null, 0f, out float roll);
+        Rolled(angles.Length > 2 ? angles[2] : null, 0f, out float pitch);
 
         // The first --rot number is the y rotation, the second z and the third x, all applied
         // after the reference yaw.
@@ -145,11 +145,11 @@ namespace CyriBex.Cheats
         {
           Prefab = prefab.name.GetStableHashCode(),
           Position = spot,
-          Rotation = reference * Quaternion.Euler(roll, tilt, turn)
+          Rotation = reference * Quaternion.Euler(pitch, yaw, roll)
         };
 
         // Only where the prefab syncs its initial scale.
-        if (args.Has("scale") && rules.m_syncInitialScale && Rolled(sizes[0], 1f, out float big))
+        if (args.Has("scale") && model.m_syncInitialScale && Rolled(sizes[0], 1f, out float big))
         {
           // Width and depth default to the first value; the vector is (big, depth, width), so
           // --scale 1,2,3 gives (1, 3, 2).
@@ -177,7 +177,7 @@ namespace CyriBex.Cheats
         if (character != null && args.Has("health") && Rolled(args.Get("health"), 0f, out float hp) && hp > 0f)
         { character.SetMaxHealth(hp); character.SetHealth(hp); }
         // Taming is only switched on, never off, and only when --tame is present and reads as on.
-        if (character != null && AdminRules.TrySwitch(args.Get("tame"), false, out rolled) && args.Has("tame") && rolled) character.SetTamed(true);
+        if (character != null && AdminRules.TrySwitch(args.Get("tame"), false, out tame) && args.Has("tame") && tame) character.SetTamed(true);
         BaseAI ai = view.GetComponent<BaseAI>();
         // --hunt is applied both ways, so it can also turn hunting off.
         if (ai != null && args.Has("hunt") && AdminRules.TrySwitch(args.Get("hunt"), false, out bool hunting)) ai.SetHuntPlayer(hunting);
@@ -509,9 +509,9 @@ namespace CyriBex.Cheats
       foreach (DungeonGenerator other in UnityEngine.Object.FindObjectsOfType<DungeonGenerator>())
       {
         if (other.m_nview == null || !other.m_nview.IsValid()) continue;
-        float based = Vector3.Distance(other.transform.position, spot);
-        if (based >= reach) continue;
-        reach = based;
+        float distance = Vector3.Distance(other.transform.position, spot);
+        if (distance >= reach) continue;
+        reach = distance;
         dungeon = other;
       }
       if (dungeon == null) return Lang.T("cheats.admin_no_dungeon", "No dungeon is loaded around that spot. A room is added to a dungeon you are in or next to.");

@@ -56,15 +56,15 @@ namespace CyriBex.Cheats
             { return false; }
 
             // Either circle, radius or rect followed by one or two ranges of half dimensions.
-            string ellipse = args.Get("radius") ?? args.Get("circle");
+            string circle = args.Get("radius") ?? args.Get("circle");
             string rect = args.Get("rect");
             // Naming both a circle and a rectangle fails.
-            if (ellipse != null && rect != null) { return false; }
-            if (ellipse != null)
+            if (circle != null && rect != null) { return false; }
+            if (circle != null)
             {
                 // The inner radius must be at least 0 and the outer above 0. Equal values give a
                 // solid circle, e.g. 5 to 5 becomes 0 to 5, and the outer radius is capped at 500.
-                if (!CyriBex.Core.AdminArgs.TryRange(ellipse, out area.MinX, out area.MaxX) || area.MinX < 0f || area.MaxX <= 0f) { return false; }
+                if (!CyriBex.Core.AdminArgs.TryRange(circle, out area.MinX, out area.MaxX) || area.MinX < 0f || area.MaxX <= 0f) { return false; }
                 if (area.MinX == area.MaxX) { area.MinX = 0f; }
                 area.MaxX = Math.Min(area.MaxX, AdminRules.MaxRadius);
                 area.Given = true;

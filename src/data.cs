@@ -663,10 +663,10 @@ namespace CyriBex.Cheats
                 Vector3 position = found.GetPosition();
                 near.Add(Utils.DistanceXZ(position, origin), new KeyValuePair<string, Vector3>(name, position));
             }
-            ZoneSystem zone = ZoneSystem.instance;
-            if (zone != null)
+            ZoneSystem zones = ZoneSystem.instance;
+            if (zones != null)
             {
-                List<ZoneSystem.LocationInstance> locations = new List<ZoneSystem.LocationInstance>(zone.m_locationInstances.Values);
+                List<ZoneSystem.LocationInstance> locations = new List<ZoneSystem.LocationInstance>(zones.m_locationInstances.Values);
                 // A location without a location definition gets an empty name, so the indices from
                 // AdminRules.Find stay aligned with the locations list.
                 List<string> locationNames = locations.ConvertAll(p => p.m_location == null ? "" : (p.m_location.m_prefabName ?? ""));

@@ -147,8 +147,8 @@ namespace CyriBex.Cheats
                 if (Math.Abs(cross) < 0.001)
                 {
                     curved.Add(to);
-                    tangentX = (float)chordX;
-                    tangentZ = (float)chordZ;
+                    tangentX = chordX;
+                    tangentZ = chordZ;
                     continue;
                 }
                 // Signed radius of the circle that touches the heading at from and passes through
@@ -248,7 +248,7 @@ namespace CyriBex.Cheats
                 // raw is the projection along the piece in piece lengths. Clamping it gives the
                 // closest point on the piece, while the unclamped value shows whether the spot
                 // lies beyond an end.
-                var t = (float)Math.Max(0, Math.Min(1, raw));
+                var t = Math.Max(0, Math.Min(1, raw));
                 var px = a.X + dx * t - x;
                 var pz = a.Z + dz * t - z;
                 var d = (float)Math.Sqrt(px * px + pz * pz);

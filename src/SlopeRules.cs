@@ -53,7 +53,7 @@ namespace CyriBex.Cheats
         {
             // along is clamped to the extent: height 4, along 3 and extent 6 give a rise of 1. A
             // zero or negative extent gives no rise instead of dividing by zero.
-            return extent <= 0 ? 0f : height * 0.5f * (float)Math.Max(-1, Math.Min(1, along / extent));
+            return extent <= 0 ? 0f : height * 0.5f * Math.Max(-1, Math.Min(1, along / extent));
         }
 
         public static Area Between(Area area, float dx, float dz)

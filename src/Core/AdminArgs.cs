@@ -61,7 +61,7 @@ namespace CyriBex.Core
 
         /// <summary>Every value the option was given, in order; none when it was not given.</summary>
         public IReadOnlyList<string> All(string key)
-            => _options.TryGetValue(key, out List<string> values) ? values : (IReadOnlyList<string>)Array.Empty<string>();
+            => _options.TryGetValue(key, out List<string> values) ? values : Array.Empty<string>();
 
         public bool TryFloat(string key, out float value) => TryNumber(Get(key), out value);
 

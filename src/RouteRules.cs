@@ -102,14 +102,14 @@ namespace CyriBex.Cheats
             }
             else
             {
-                var a0 = Math.Atan2(points[0].Z - cz, points[0].X - cx);
-                var a1 = Math.Atan2(points[1].Z - cz, points[1].X - cx);
-                var a2 = Math.Atan2(points[2].Z - cz, points[2].X - cx);
+                var angle0 = Math.Atan2(points[0].Z - cz, points[0].X - cx);
+                var angle1 = Math.Atan2(points[1].Z - cz, points[1].X - cx);
+                var angle2 = Math.Atan2(points[2].Z - cz, points[2].X - cx);
                 // Gives the angles of marks 1 and 2 counterclockwise from mark 0, each in [0, 2π).
                 // If mark 2 comes first counterclockwise, the path must run clockwise, so both
                 // angles are shifted by -2π and become negative.
-                var first = Wrap(a1 - a0);
-                var second = Wrap(a2 - a0);
+                var first = Wrap(angle1 - angle0);
+                var second = Wrap(angle2 - angle0);
                 if (second < first)
                 {
                     first -= 2 * Math.PI;
@@ -118,9 +118,9 @@ namespace CyriBex.Cheats
                 var radius = Math.Sqrt((points[0].X - cx) * (points[0].X - cx) + (points[0].Z - cz) * (points[0].Z - cz));
                 // Two sweeps, so the height is interpolated separately from mark 0 to 1 and from 1
                 // to 2.
-                Sweep(curved, cx, cz, radius, a0, first, points[0].Y, points[1].Y);
-                Sweep(curved, cx, cz, radius, a0 + first, second - first, points[1].Y, points[2].Y);
-                var end = a0 + second;
+                Sweep(curved, cx, cz, radius, angle0, first, points[0].Y, points[1].Y);
+                Sweep(curved, cx, cz, radius, angle0 + first, second - first, points[1].Y, points[2].Y);
+                var end = angle0 + second;
                 // A circle's counterclockwise tangent at angle θ is (-sin θ, cos θ); sense flips
                 // it for a clockwise sweep so the heading follows the direction of travel.
                 var sense = second >= 0 ? 1d : -1d;
@@ -157,8 +157,8 @@ namespace CyriBex.Cheats
                 var turn = (chordX * chordX + chordZ * chordZ) / (2 * cross);
                 var centerX = from.X - unitZ * turn;
                 var centerZ = from.Z + unitX * turn;
-                var a0 = Math.Atan2(from.Z - centerZ, from.X - centerX);
-                var sweep = Wrap(Math.Atan2(to.Z - centerZ, to.X - centerX) - a0);
+                var start = Math.Atan2(from.Z - centerZ, from.X - centerX);
+                var sweep = Wrap(Math.Atan2(to.Z - centerZ, to.X - centerX) - start);
                 // Wrap gives a counterclockwise sweep, but a centre on the right means clockwise
                 // travel. In the example, π/2 - π wraps to 3π/2 and becomes -π/2, a quarter turn
                 // right.
@@ -166,9 +166,9 @@ namespace CyriBex.Cheats
                 // A tiny sweep counts as none; Sweep then still adds one point, at from's position
                 // with to's height.
                 if (Math.Abs(sweep) < 1e-6) sweep = 0;
-                Sweep(curved, centerX, centerZ, Math.Abs(turn), a0, sweep, from.Y, to.Y);
+                Sweep(curved, centerX, centerZ, Math.Abs(turn), start, sweep, from.Y, to.Y);
                 var normal = turn >= 0 ? 1d : -1d;
-                var heading = a0 + sweep;
+                var heading = start + sweep;
                 // Heading at the arc's end; in the example it becomes (1, 0), facing +X after the
                 // right turn.
                 tangentX = (float)(-Math.Sin(heading) * normal);
